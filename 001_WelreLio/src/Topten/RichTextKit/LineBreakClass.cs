@@ -1,0 +1,31 @@
+namespace Topten.RichTextKit;
+
+internal enum LineBreakClass : byte
+{
+    A = 0,
+    B = 1,
+    BA = 2,
+    BB = 3,
+    BK = 4,
+    CB = 5,
+    CL = 6,
+    CM = 7,
+    CP = 8,
+    CR = 9,
+    EX = 10,
+    GL = 11,
+    HY = 12,
+    ID = 13,
+    IN = 14,
+    IS = 15,
+    JL = 16,
+    JT = 17,
+    JV = 18,
+    LF = 19,
+    NS = 20,
+    NU = 21,
+    QU = 22,
+    OP = 0,
+    PO = 22,
+    XX = 255,
+}

@@ -1,0 +1,12 @@
+using SkiaSharp;
+
+
+namespace WelreLio.SkiaCommon
+{
+	public interface ISkiaTestView
+	{
+		void ApplyColor(SKColor color);
+
+		bool IsActive();
+	}
+}

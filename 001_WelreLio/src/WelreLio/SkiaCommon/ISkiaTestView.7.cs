@@ -1,0 +1,10 @@
+using SkiaSharp;
+
+namespace WelreLio.SkiaCommon;
+
+public interface ISkiaTestView
+{
+    void FillBackground(SKColor color);
+
+    bool HasDrawn();
+}

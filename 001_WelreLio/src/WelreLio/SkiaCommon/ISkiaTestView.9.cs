@@ -1,0 +1,10 @@
+using SkiaSharp;
+
+namespace WelreLio.SkiaCommon;
+
+public interface ISkiaTestView
+{
+	void SetBackground(SKColor color);
+
+	bool IsActive();
+}

@@ -1,0 +1,9 @@
+using SkiaSharp;
+
+namespace WelreLio.SkiaCommon;
+
+public interface ISkiaTypefaceManager
+{
+    SKTypeface GetTypeface(string fontFamily);
+    SKTypeface GetFallbackTypeface(string fontFamily, bool bold, char ch);
+}

@@ -1,0 +1,10 @@
+using SkiaSharp;
+
+namespace WelreLio.SkiaCommon;
+
+public interface ISkiaTypefaceManager
+{
+    SKTypeface GetTypeface(string familyName);
+
+    SKTypeface MatchTypeface(string familyName, bool bold, char character);
+}

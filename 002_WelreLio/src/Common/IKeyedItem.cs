@@ -1,0 +1,7 @@
+namespace WelreLio.Common {
+    public interface IKeyedItem<T> {
+    	T Key {
+            get;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace WelreLio.Common.Logging
+{
+    public class LogMessage
+    {
+        public string Format { get; set; }
+        public object[] Args { get; set; }
+
+        public static LogMessage Create(string format, params object[] args)
+        {
+            return new LogMessage
+                   {
+                           Format = format,
+                           Args = args
+                   };
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace WelreLio.Common
+{
+    public class UmbraPreserveAttribute : Attribute
+    {
+    }
+}

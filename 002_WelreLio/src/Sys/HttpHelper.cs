@@ -1,0 +1,430 @@
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using WelreLio.Sys.Logging;
+
+namespace WelreLio.Sys;
+
+public static class HttpHelper
+{
+    private static readonly ILogger Logger = LogManager.GetLogger(Decrypt("", "L\u0018á\u001CùûÓzR"));
+
+    private static string GitHubHost = Decrypt("", "IA5ªÁm+\u009F");
+
+    private static string[] SpecialPages = new string[4]
+    {
+        Decrypt("¼´\u008F\u008C", ""),
+        Decrypt("ÀÔÃÖ®ºª", " b\u0081¡OUçXã¯'L"),
+        Decrypt("\u000F\u0007\u001B\u001F\u001BíèóíÉÈÀÆ", ""),
+        Decrypt("Z[6?2=\u0004\u001B", "H\u0013áùv")
+    };
+
+    private static readonly string[] CharsetAliases = new string[18]
+    {
+        Decrypt("", "Ü¹\u007Fô\u0092¦"),
+        Decrypt("|{wDHYF\u0011rxdh", "<F\u008CûD\n%Þ\u008Aü"),
+        Decrypt("áù¡¥«\u0094", "Z±:<á"),
+        Decrypt("J-%66\u0017\u0014CDN¶»", ""),
+        Decrypt("LF\u000Cv~`", ""),
+        Decrypt("ÂÕ\u00AD®¾¯¬ËÜÆÎ1", ""),
+        Decrypt("5-UYGJ", "¤å#¨\u009E\"+s"),
+        Decrypt("_FXY+<!tQU[F", "è\u009A5oüG'çÈ#"),
+        Decrypt("\u0082\u0098ÞÄÈ1", ""),
+        Decrypt("L+'48)\u0016ABH´¼", "\u0014\u00A0K;\u001Fk"),
+        Decrypt("/#kS]Z", "´|ã7\u0092\u001B×"),
+        Decrypt("¶¡¡²²\u0093\u0098ßÈ3=:", "mß\u00A0Ó¸°Æ"),
+        Decrypt("\u0012\u0008N´¸¢", "³(ÁÓ³Ó7\r(×"),
+        Decrypt("", "/=R$µ\u0012P7\u0098"),
+        Decrypt("\u0099r8\"\")", "\u0097\u0086%·E×tõ"),
+        Decrypt("ovHI[L1daekR", ""),
+        Decrypt(".$jP\\H", "\u000C3#ê\u008B\u00A0_Hñ"),
+        Decrypt("", "Ø¶4\u00A0Rb^y@«?j")
+    };
+
+    /// <summary>
+    /// 获取Http连接
+    /// Get Http connection
+    /// </summary>
+    /// <param name="url"></param>
+    /// <param name="timeout"></param>
+    /// <returns></returns>
+    public static async Task<HttpWebResponse?> GetResponseAsync(string url, int timeout)
+    {
+        try
+        {
+            if (System.Net.WebRequest.Create(url) is not HttpWebRequest httpWebRequest)
+            {
+                Logger.Info(LogMessage.Create(Decrypt("JzkMF^Y[\u0013?8\t\u0007\u001A\0\u0018\u0010öé©ºÑÚÀÔÑ¡¦ò½\u008F\u0090\u0080\u0099\u0093eo{wG\u0007[GPIjq#o\u001B", " Æ \u0007\u0087,@Â3Ha"), new object[1] { url }));
+                return null;
+            }
+            httpWebRequest.MaximumAutomaticRedirections = 10;
+            httpWebRequest.MaximumResponseHeadersLength = 4;
+            httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
+            httpWebRequest.Timeout = timeout;
+            httpWebRequest.UserAgent = Decrypt("", "D»\u008D\u008DPý;");
+            httpWebRequest.AutomaticDecompression = DecompressionMethods.GZip;
+            httpWebRequest.MaximumResponseHeadersLength = 16;
+            return (HttpWebResponse)(await httpWebRequest.GetResponseAsync());
+        }
+        catch (Exception ex)
+        {
+            Logger.Info(LogMessage.Create(Decrypt("ÇñóòîÑÅÜÔáº®¿®\u0081\u008FÒ\u008Eima6iVR[W'g::|\u0007\u0005\u0006\u0016\u0013éìð»×ÛÜ½\u009Eå·ã§ëÈÏ\u008DÌx", "¨\u0086\u008BÇ\tËy`"), new object[2] { url, ex.Message }));
+            return null;
+        }
+    }
+
+    private static string Decrypt(string text, string key)
+    {
+        char c = (char)(key[0] + key[1] + key[2] + key[3]);
+        char[] array = text.ToCharArray();
+        for (int i = 0; i < array.Length; i++)
+        {
+            array[i] = (char)(array[i] ^ (c + i * 7) % 255);
+        }
+        return new string(array);
+    }
+
+    /// <summary>
+    /// 获取网页uri网站的成品
+    /// Obtaining a finished product of the web page URI
+    /// </summary>
+    /// <param name="url"></param>
+    /// <param name="timeout"></param>
+    /// <returns>网页title</returns>
+    public static async Task<string> GetTitleAsync(string url, int timeout)
+    {
+        if (url.StartsWith(Decrypt("", "\u00AD5°8")))
+        {
+            return url.Substring(7);
+        }
+        if (GetGitHubName(url) != null)
+        {
+            return GetGitHubName(url);
+        }
+        HttpWebResponse httpWebResponse = await GetResponseAsync(url, timeout);
+        if (httpWebResponse != null && httpWebResponse.ContentType.StartsWith(Decrypt("RHLOm!$:2", "\u00A0HgÕVT\u000C")))
+        {
+            return await GetTitleAsync(httpWebResponse);
+        }
+        int num = url.LastIndexOf('/');
+        if (num == url.Length - 1)
+        {
+            url = url.Substring(0, num);
+            num = url.LastIndexOf('/');
+        }
+        if (num == -1)
+        {
+            return null;
+        }
+        string text = url.Substring(num + 1);
+        int num2 = text.LastIndexOf('.');
+        if (num2 == -1)
+        {
+            return text;
+        }
+        return text.Substring(0, num2);
+    }
+
+    /// <summary>
+    /// 获取 GitHub 仓库名称
+    /// Get the GitHub repository name
+    /// </summary>
+    /// <param name="url"></param>
+    /// <returns>仓库名称</returns>
+    private static string GetGitHubName(string url)
+    {
+        string result = null;
+        if (url.GetHost().Equals(GitHubHost, StringComparison.InvariantCultureIgnoreCase))
+        {
+            try
+            {
+                string[] array = url.Substring(url.ToLowerInvariant().IndexOf(GitHubHost) + GitHubHost.Length + 1).Split(new char[1] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (array.Length == 1)
+                {
+                    if (SpecialPages.Contains(array[0]))
+                    {
+                        result = Decrypt("", "z¶ÅTÙÄL\u0098\u001BÇ§\u0004¸M") + array[0][0].ToString().ToUpperInvariant() + array[0].Substring(1);
+                    }
+                    else
+                    {
+                        result = Decrypt("\u0005", "]ÓRÁ´¯\u009EAÍ\u0019BØ") + array[0];
+                    }
+                }
+                else
+                {
+                    result = Decrypt("ã", "") + array[0] + Decrypt("", "(ÄggT\u001AJ5");
+                }
+            }
+            catch
+            {
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// 获取网页title Get web page title
+    /// </summary>
+    /// <param name="response"></param>
+    /// <returns></returns>
+    public static async Task<string> GetTitleAsync(HttpWebResponse response)
+    {
+        if (response != null)
+        {
+            Stream stream = response.GetResponseStream();
+            string characterSet = response.CharacterSet;
+            if (characterSet.StartsWith(Decrypt("", "å\\\u009B°ûó<¸"), StringComparison.OrdinalIgnoreCase))
+            {
+                characterSet = Decrypt("\u00A0¨\u0085ÇÉ", "{#ª\u008Cóö=ê");
+            }
+            else
+            {
+                for (int i = 0; i < CharsetAliases.Length; i += 2)
+                {
+                    if (CharsetAliases[i].Equals(characterSet, StringComparison.OrdinalIgnoreCase))
+                    {
+                        characterSet = CharsetAliases[i + 1];
+                        break;
+                    }
+                }
+            }
+            Encoding encoding;
+            try
+            {
+                encoding = Encoding.GetEncoding(characterSet);
+            }
+            catch
+            {
+                Logger.Debug(LogMessage.Create(Decrypt("", "½OªÂ\u0006") + characterSet + Decrypt("", "")));
+                encoding = Encoding.UTF8;
+            }
+            StreamReader streamReader = new StreamReader(stream, encoding);
+            char[] array = new char[256];
+            string[] array2 = new string[3]
+            {
+                "",
+                "",
+                ""
+            };
+            string result = "";
+            string text = "";
+            bool flag = false;
+            int read = await streamReader.ReadAsync(array, 0, 256);
+            while (read > 0)
+            {
+                string text2 = new string(array, 0, read);
+                array2[0] = array2[1];
+                array2[1] = array2[2];
+                array2[2] = text2;
+                string text3 = array2[0] + array2[1] + array2[2];
+                string text4 = Decrypt("·ÿüÔÆ\u008EÅÎ¬º´ª«\u009FÐÖ\u0094d0eqkJH\u0016\u001B!&>#;\u000B\u0018NX", "");
+                if (text3.ToLower().Contains(text4))
+                {
+                    int num = text3.IndexOf(text4) + text4.Length;
+                    for (int j = num; j < text3.Length - 1; j++)
+                    {
+                        if (text3[j] == '"' && text3[j + 1] == '>')
+                        {
+                            flag = true;
+                            break;
+                        }
+                    }
+                    if (flag)
+                    {
+                        string text5 = "";
+                        while (text3[num] != '"')
+                        {
+                            text5 += text3[num];
+                            num++;
+                        }
+                        text = WebUtility.HtmlDecode(text5);
+                        Logger.Info(LogMessage.Create(Decrypt("", ""), new object[1] { text }));
+                        break;
+                    }
+                    read = await streamReader.ReadAsync(array, 0, 256);
+                    continue;
+                }
+                if (text3.ToLower().Contains(Decrypt("IS÷ãåôú\u0098", "Ì3\u00A0ÔON\u009E\u0018")))
+                {
+                    Match match = Regex.Match(text3, Decrypt("ñ\u00A0²\u0096\u0085\u0095ÉÖ]S(F\t\0", "{u$¸Z\u0080o\u009F"), RegexOptions.IgnoreCase);
+                    if (match.Success)
+                    {
+                        result = WebUtility.HtmlDecode(match.Groups[1].Value);
+                        Logger.Info(LogMessage.Create(Decrypt("", ""), new object[1] { result }));
+                        break;
+                    }
+                }
+                read = await streamReader.ReadAsync(array, 0, 256);
+            }
+            string text6 = (flag ? text : result);
+            await streamReader.ReadToEndAsync();
+            response.Close();
+            streamReader.Close();
+            if (text6 == null || text6.Trim().Length == 0)
+            {
+                return null;
+            }
+            text6 = text6.Replace(Decrypt("\u0003", "ü®Õ\u008C\u0090s"), "");
+            text6 = text6.Replace(Decrypt("V", ""), "");
+            text6 = text6.Trim();
+            while (text6.Contains(Decrypt("òù", "Yà<\\ó")))
+            {
+                text6 = text6.Replace(Decrypt("ôû", "\"8p\nPLÄÝ\u0094¶\u0094"), Decrypt("Å", "\u00AD\"\u00ADhE&¸\u009A<g"));
+            }
+            return text6;
+        }
+        return null;
+    }
+
+    public static string ReadContent(HttpWebResponse response)
+    {
+        if (response != null)
+        {
+            Stream responseStream = response.GetResponseStream();
+            string characterSet = response.CharacterSet;
+            if (characterSet.StartsWith(Decrypt("r\u0011\u0006}ofPU^", "ÇÓt+e-·ì\u001A·xÔ\u0088E"), StringComparison.OrdinalIgnoreCase))
+            {
+                characterSet = Decrypt("\u0003\tâ¦ª", "Ï#<G¢");
+            }
+            else
+            {
+                for (int i = 0; i < CharsetAliases.Length; i += 2)
+                {
+                    if (CharsetAliases[i].Equals(characterSet, StringComparison.OrdinalIgnoreCase))
+                    {
+                        characterSet = CharsetAliases[i + 1];
+                        break;
+                    }
+                }
+            }
+            Encoding encoding;
+            try
+            {
+                encoding = Encoding.GetEncoding(characterSet);
+            }
+            catch
+            {
+                Logger.Debug(LogMessage.Create(Decrypt("", "¬Dc\u009DÃ") + characterSet + Decrypt("", "nøüÑéTÍ\u000FÐð")));
+                encoding = Encoding.UTF8;
+            }
+            StreamReader streamReader = new StreamReader(responseStream, encoding);
+            int num = 4096;
+            StringBuilder stringBuilder = new StringBuilder();
+            char[] array = new char[num];
+            int num2 = streamReader.Read(array, 0, num);
+            while (num2 > 0)
+            {
+                stringBuilder.Append(array, 0, num2);
+                num2 = streamReader.Read(array, 0, num);
+            }
+            streamReader.ReadToEnd();
+            response.Close();
+            streamReader.Close();
+            return stringBuilder.ToString();
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// 从已知站点的地址中提取标识
+    /// Extract the identifier from the URL of a known host
+    /// </summary>
+    /// <param name="url"></param>
+    /// <param name="host"></param>
+    public static string GetResourceId(string url, out string host)
+    {
+        host = url.GetHost();
+        string text = null;
+        if (host == Decrypt("", "ðkÎ>X\u0092"))
+        {
+            text = ExtractAfterHost(url);
+        }
+        else if (host == Decrypt("", "8\u0019ãùz\u009D^Ù"))
+        {
+            text = ExtractPathId(url);
+        }
+        else if (host == Decrypt("óüå·ÙÈÛÁÉ¡¯ÿ»°\u008B", ""))
+        {
+            text = ExtractPathId(url);
+        }
+        else if (host == Decrypt("íËÄÕØ\u0090¦£¾", "Ñ77[ÏæF22"))
+        {
+            text = ExtractQueryValue(url);
+        }
+        return text;
+    }
+
+    private static string ExtractAfterHost(string url)
+    {
+        string host = url.GetHost();
+        string result = null;
+        int num = url.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
+        int num2 = url.IndexOf(Decrypt("\u0015", "~N\u009E¾Åe\u001C"), num, StringComparison.InvariantCultureIgnoreCase);
+        if (num2 != -1)
+        {
+            result = url.Substring(num, num2 - num);
+        }
+        else
+        {
+            result = url.Substring(num);
+        }
+        return result;
+    }
+
+    private static string ExtractQueryValue(string url)
+    {
+        string result = null;
+        int num = url.IndexOf(Decrypt("", "Ù\u0083ð\u0011é~"), StringComparison.InvariantCultureIgnoreCase);
+        if (num != -1)
+        {
+            num += 5;
+            int num2 = url.IndexOf(Decrypt("L", "ÞìÒÔ'\u0087ë\u0090±"), num, StringComparison.InvariantCultureIgnoreCase);
+            if (num2 == -1)
+            {
+                num2 = url.IndexOf(Decrypt("N", "4a\u00938=\u0098a¬,z0"), num, StringComparison.InvariantCultureIgnoreCase);
+            }
+            if (num2 != -1)
+            {
+                result = url.Substring(num, num2 - num);
+            }
+            else
+            {
+                result = url.Substring(num);
+            }
+            if (!result.IsValid())
+            {
+                result = null;
+            }
+        }
+        return result;
+    }
+
+    private static string ExtractPathId(string url)
+    {
+        string result = null;
+        int num = url.IndexOf(Decrypt("\u0007I{", ""), StringComparison.InvariantCultureIgnoreCase);
+        if (num == -1)
+        {
+            num = url.IndexOf(Decrypt("µ×\u0087", "í©£_]©\u0018 ?8"), StringComparison.InvariantCultureIgnoreCase);
+        }
+        if (num == -1)
+        {
+            num = url.IndexOf(Decrypt("\rD\u0004", "§\u009D\u0088]\u0002~b¸0xn\u000C}"), StringComparison.InvariantCultureIgnoreCase);
+        }
+        if (num != -1)
+        {
+            num += 3;
+            int num2 = url.IndexOf(Decrypt("P", "µ»9Ëè\r\u009A"), num, StringComparison.InvariantCultureIgnoreCase);
+            if (num2 != -1)
+            {
+                result = url.Substring(num, num2 - num);
+            }
+            else
+            {
+                result = url.Substring(num);
+            }
+        }
+        return result;
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelreLio.Sys
+{
+	public interface IKeyedItem<T>
+	{
+		T Key
+		{
+			get;
+		}
+	}
+}

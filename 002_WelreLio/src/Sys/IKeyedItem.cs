@@ -1,0 +1,7 @@
+namespace WelreLio.Sys
+{
+    public interface IKeyedItem<T>
+    {
+        T Key { get; }
+    }
+}

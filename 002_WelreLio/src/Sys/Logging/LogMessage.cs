@@ -1,0 +1,9 @@
+namespace WelreLio.Sys.Logging
+{
+    public class LogMessage
+    {
+        public string Format { get; set; }
+        public object[] Args { get; set; }
+        public static LogMessage Create(string format, params object[] args) => new LogMessage { Format = format, Args = args };
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace WelreLio._xx___x___xxxxxx_xxxxxx
+{
+    public class SectionProfiler
+    {
+        private static readonly _xx_xx____lorlerix_xx_x_x.ILogger Logger =
+            _xx_xx____lorlerix_xx_x_x.___x__xxxxxx_x_x_xx_xx.___xx__x_xx__xx_xx__x_x_(Decode("pCW{2&';r0\u0013\u0002V7éùçëÍÝÄÒÌ", ""));
+        private Dictionary<string, System.Diagnostics.Stopwatch> _sectionWatches;
+        private Dictionary<string, System.Diagnostics.Stopwatch> _stepWatches;
+        private System.Diagnostics.Stopwatch _totalWatch;
+
+        public SectionProfiler()
+        {
+            Reset();
+        }
+
+        public void Reset()
+        {
+            this._sectionWatches =
+                new Dictionary<string, System.Diagnostics.Stopwatch>();
+            this._stepWatches =
+                new Dictionary<string, System.Diagnostics.Stopwatch>();
+            this._totalWatch = new System.Diagnostics.Stopwatch();
+        }
+
+
+        [System.Diagnostics.Conditional("DEBUG")]
+        public void Start(string section,
+                          string step)
+        {
+            if (!this._sectionWatches.ContainsKey(section))
+            {
+                this._sectionWatches[section] =
+                    new System.Diagnostics.Stopwatch();
+            }
+
+            string key = section +
+                         Decode("b", "R[n<ß\u0096") +
+                         step;
+            if (!this._stepWatches.ContainsKey(key))
+            {
+                this._stepWatches[key] =
+                    new System.Diagnostics.Stopwatch();
+            }
+
+            this._sectionWatches[section].Start();
+            this._stepWatches[key].Start();
+            this._totalWatch.Start();
+        }
+
+        [System.Diagnostics.Conditional("DEBUG")]
+        public void Stop(string section,
+                         string step)
+        {
+            if (!this._sectionWatches
+                    .ContainsKey(section))
+            {
+                Logger.__x___x_xxxxx_xxx___xx__(
+                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                        Decode("", "\u008CÊ¾üUQ"),
+                        new object[] { section }), 44);
+                return;
+            }
+
+            string key = section +
+                         Decode("Õ", ")©=ßxþ9\u0094\u0085´áî") +
+                         step;
+            if (!this._stepWatches.ContainsKey(key))
+            {
+                Logger.__x___x_xxxxx_xxx___xx__(
+                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                        Decode("", "\u000FËÂh÷³\u0010"),
+                        new object[] { section }), 49);
+                return;
+            }
+
+            this._sectionWatches[section].Stop();
+            this._stepWatches[key].Stop();
+            this._totalWatch.Stop();
+        }
+
+        [System.Diagnostics.Conditional("DEBUG")]
+        public void LogReport()
+        {
+            foreach (string key in this._sectionWatches.Keys)
+            {
+                int percentage = (int)(100d *
+                                       this._sectionWatches[key].Elapsed.TotalSeconds /
+                                       this._totalWatch.Elapsed.TotalSeconds);
+                Logger._x__x_xx__x__xx_xx_xx___(
+                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                        Decode("1atrU[\t[¸©ë¦²\u0091Ñ\u0096", ""),
+                        new object[] { key, percentage }), 60);
+
+                foreach (string key2 in this._stepWatches.Keys)
+                {
+                    if (key2.StartsWith(key))
+                    {
+                        int percentage2 = (int)
+                            (100d * this._stepWatches[key2].Elapsed.TotalSeconds /
+                             this._sectionWatches[key].Elapsed.TotalSeconds);
+                        int percentage3 = (int)
+                            (100d * this._stepWatches[key2].Elapsed.TotalSeconds /
+                             this._totalWatch.Elapsed.TotalSeconds);
+                        Logger._x__x_xx__x__xx_xx_xx___(
+                            _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                                Decode("·¾\u0085×\u0083\u0096ìûü«ýÞËÒÙ!s>:)Y\u000E\u0012\u0019`gnu'QFE\u0005Z¦âò»ÖÆÄÖÒ", "ïÙ]pdCqC\u0099³\u0018«<åÁý"),
+                                new object[]
+                                {
+                                    key2.Replace(
+                                        key + Decode("Y", "»'ü\u0083"),
+                                        ""), percentage2, percentage3
+                                }), 66);
+                    }
+                }
+            }
+        }
+
+        private static string Decode(
+        string text, string key)
+        {
+            char num = (char)(key[0] +
+                              key[1] +
+                              key[2] +
+                              key[3]);
+            char[] array = text.ToCharArray();
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = (char)(array[i] ^ (num + i * 7) % 255);
+            }
+
+            return new string(array);
+        }
+    }
+}

@@ -1,0 +1,188 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
+namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
+{
+    /// <summary>
+    /// Utility class for efficiently counting the words of rich text from the web.
+    /// </summary>
+    public class HtmlWordCounter : TextWriter
+    {
+        private static HtmlWordCounter.CharKind Classify(char c)
+        {
+            bool flag = c == '\'' || c == '’';
+            HtmlWordCounter.CharKind result;
+            if (flag)
+            {
+                result = HtmlWordCounter.CharKind.Apostrophe;
+            }
+            else
+            {
+                bool flag2 = c == '.';
+                if (flag2)
+                {
+                    result = HtmlWordCounter.CharKind.Period;
+                }
+                else
+                {
+                    bool flag3 = c == ',';
+                    if (flag3)
+                    {
+                        result = HtmlWordCounter.CharKind.Comma;
+                    }
+                    else
+                    {
+                        bool flag4 = char.IsLetter(c);
+                        if (flag4)
+                        {
+                            result = HtmlWordCounter.CharKind.Letter;
+                        }
+                        else
+                        {
+                            bool flag5 = char.IsWhiteSpace(c);
+                            if (flag5)
+                            {
+                                result = HtmlWordCounter.CharKind.WhiteSpace;
+                            }
+                            else
+                            {
+                                bool flag6 = char.IsNumber(c);
+                                if (flag6)
+                                {
+                                    result = HtmlWordCounter.CharKind.Digit;
+                                }
+                                else
+                                {
+                                    result = HtmlWordCounter.CharKind.Other;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+
+        public override Encoding Encoding
+        {
+            get
+            {
+                return Encoding.UTF8;
+            }
+        }
+
+        private HtmlWordCounter()
+        {
+        }
+
+        public static int CountWords(string html)
+        {
+            string text = HtmlWordCounter.MarkupPattern.Replace(html, "");
+            HtmlWordCounter counter = new HtmlWordCounter();
+            WebUtility.HtmlDecode(text, counter);
+            return counter.wordCount;
+        }
+
+        public override void Write(char value)
+        {
+            HtmlWordCounter.CharKind kind = HtmlWordCounter.Classify(value);
+            bool flag = this.state == HtmlWordCounter.State.BetweenWords;
+            if (flag)
+            {
+                bool flag2 = kind == HtmlWordCounter.CharKind.Letter;
+                if (flag2)
+                {
+                    this.state = HtmlWordCounter.State.InWord;
+                    this.wordCount++;
+                }
+                else
+                {
+                    bool flag3 = kind == HtmlWordCounter.CharKind.Digit;
+                    if (flag3)
+                    {
+                        this.state = HtmlWordCounter.State.InNumber;
+                        this.wordCount++;
+                    }
+                }
+            }
+            else
+            {
+                bool flag4 = this.state == HtmlWordCounter.State.InWord;
+                if (flag4)
+                {
+                    bool flag5 = kind != HtmlWordCounter.CharKind.Letter && kind != HtmlWordCounter.CharKind.Apostrophe;
+                    if (flag5)
+                    {
+                        bool flag6 = kind == HtmlWordCounter.CharKind.Digit;
+                        if (flag6)
+                        {
+                            this.state = HtmlWordCounter.State.InNumber;
+                        }
+                        else
+                        {
+                            this.state = HtmlWordCounter.State.BetweenWords;
+                        }
+                    }
+                }
+                else
+                {
+                    bool flag7 = this.state == HtmlWordCounter.State.InNumber && kind != HtmlWordCounter.CharKind.Digit && kind != HtmlWordCounter.CharKind.Period && kind != HtmlWordCounter.CharKind.Comma;
+                    if (flag7)
+                    {
+                        this.state = HtmlWordCounter.State.BetweenWords;
+                    }
+                }
+            }
+        }
+
+        private static string Decode(string text, string key)
+        {
+            char c = (char)((int)key[0] + (int)key[1] + (int)key[2] + (int)key[3]);
+            char[] array = text.ToCharArray();
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = (char)(array[i] ^ (int)(c + (char)(i * 7)) % 255);
+            }
+            return new string(array);
+        }
+
+        private static readonly Regex MarkupPattern = new Regex(HtmlWordCounter.Decode("\u0006obph", "«B\u001F-!"));
+
+        private HtmlWordCounter.State state;
+
+        private int wordCount;
+
+        private enum State
+        {
+            BetweenWords,
+
+            InWord,
+
+            InPunctuation,
+
+            InSymbol,
+
+            InNumber
+        }
+
+        private enum CharKind
+        {
+            Apostrophe,
+
+            Letter,
+
+            Digit,
+
+            Period,
+
+            Comma,
+
+            WhiteSpace,
+
+            Other
+        }
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
+{
+    /// <summary>
+    /// A task scheduler with a fixed amount of threads for processing many requests without creating an enormous
+    /// amount of tasks, which generally causes the thread pool to over-saturate and degrade performance.
+    /// </summary>
+    public class WorkQueue<T>
+    {
+        public WorkQueue(int maxWorkers, Action<T> process)
+        {
+            this.maxWorkers = maxWorkers;
+            this.process = process;
+            this.onIdle = delegate
+            {
+            };
+        }
+
+        public WorkQueue(int maxWorkers, Action<T> process, Action onIdle)
+        {
+            this.maxWorkers = maxWorkers;
+            this.process = process;
+            this.onIdle = onIdle;
+        }
+
+        public bool IsPaused
+        {
+            get
+            {
+                return this.pauseCount > 0;
+            }
+        }
+
+        public void Pause()
+        {
+            object lockObject = this.syncRoot;
+            lock (lockObject)
+            {
+                this.pauseCount++;
+            }
+        }
+
+        public void Resume()
+        {
+            object lockObject = this.syncRoot;
+            lock (lockObject)
+            {
+                this.pauseCount--;
+                bool flag2 = this.pauseCount > 0;
+                if (!flag2)
+                {
+                    while (this.pending.Count > 0 && this.activeWorkers < this.maxWorkers)
+                    {
+                        T item = this.pending.Dequeue();
+                        this.activeWorkers++;
+                        _xxxxx___x_xx__xx__x__.EnableExceptionLogging(Task.Run(delegate ()
+                        {
+                            this.Work(item);
+                        }));
+                    }
+                }
+            }
+        }
+
+        public void Enqueue(T item)
+        {
+            object lockObject = this.syncRoot;
+            lock (lockObject)
+            {
+                bool flag2 = this.pauseCount == 0 && this.activeWorkers < this.maxWorkers;
+                if (flag2)
+                {
+                    this.activeWorkers++;
+                    _xxxxx___x_xx__xx__x__.EnableExceptionLogging(Task.Run(delegate ()
+                    {
+                        this.Work(item);
+                    }));
+                }
+                else
+                {
+                    this.pending.Enqueue(item);
+                }
+            }
+        }
+
+        public void Clear()
+        {
+            object lockObject = this.syncRoot;
+            lock (lockObject)
+            {
+                this.pending.Clear();
+            }
+        }
+
+        public void WaitUntilEmpty(string name = "")
+        {
+            bool flag = false;
+            while (!flag)
+            {
+                int count;
+                object lockObject = this.syncRoot;
+                lock (lockObject)
+                {
+                    count = this.pending.Count;
+                }
+                bool flag3 = count == 0;
+                if (flag3)
+                {
+                    flag = true;
+                }
+                else
+                {
+                    bool flag4 = !string.IsNullOrEmpty(name);
+                    if (flag4)
+                    {
+                        Console.WriteLine(WorkQueue<T>.Decode("", "") + name + WorkQueue<T>.Decode("¦\u00A0¹»\u0081\u0089ßÑ\u009E±\u00AD\u00A0±\u0092ÈÒÖ", "¹  \u008C") + string.Format("{0}", count));
+                        Thread.Sleep(5000);
+                    }
+                }
+            }
+            Console.WriteLine(WorkQueue<T>.Decode("®\u009E\u0096e'JpmVOD]V(*t\u001E\u0014\u000C\u0002\u000E\níåýý\u0081ÎÀÄ\u009Déæò", "") + name + WorkQueue<T>.Decode("Ú", "â\u009Eä\u008E8AÛ"));
+        }
+
+        private void Work(T item)
+        {
+            bool flag;
+            do
+            {
+                try
+                {
+                    this.process(item);
+                }
+                catch (Exception ex)
+                {
+                    WorkQueue<T>.Logger.__xx_xxxxxxxx___xxxxx_xx(WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._xxx_x_xx____x_xxx_xx___.___xxx_x_____x____x_xxx_(WorkQueue<T>.Decode("ªj~x:NN\u000FBD4.r\"P\u001AN\u0001\u0014ñïæ¸þÈ\u008DÑÃ¡¬\u00A0£·\u008A\u0082ÉÚy8m\u001De\u0017Q", "\u00AD\nSò½ÌúÎz "), new object[]
+                    {
+                    typeof(T),
+                    ex.Message,
+                    ex.StackTrace
+                    }), 121);
+                }
+                flag = false;
+                bool flag2 = false;
+                object lockObject = this.syncRoot;
+                lock (lockObject)
+                {
+                    bool flag4 = this.pauseCount == 0 && this.pending.Count > 0;
+                    if (flag4)
+                    {
+                        item = this.pending.Dequeue();
+                        flag = true;
+                    }
+                    else
+                    {
+                        this.activeWorkers--;
+                        bool flag5 = this.activeWorkers == 0;
+                        if (flag5)
+                        {
+                            flag2 = true;
+                        }
+                    }
+                }
+                bool flag6 = flag2;
+                if (flag6)
+                {
+                    this.onIdle();
+                }
+            } while (flag);
+        }
+
+        private static string Decode(string text, string key)
+        {
+            char c = (char)((int)key[0] + (int)key[1] + (int)key[2] + (int)key[3]);
+            char[] array = text.ToCharArray();
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = (char)(array[i] ^ (int)(c + (char)(i * 7)) % 255);
+            }
+            return new string(array);
+        }
+
+        private readonly int maxWorkers;
+
+        private readonly Action<T> process;
+
+        private readonly Action onIdle;
+
+        private int activeWorkers;
+
+        private int pauseCount;
+
+        private readonly object syncRoot = new object();
+
+        private readonly Queue<T> pending = new Queue<T>();
+
+        private static readonly WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_.ILogger Logger = WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._x___lorlerix_lorlerix__x___.___x_x___x__x____x_lorlerix(WorkQueue<T>.Decode("m(\"\u000C'=\n\u0004_+\u0006õ£ÙîÎÝÙãÖ·©²¾\u0084\u008C¸\u0099\u008FniaJNGC", ""));
+    }
+}
