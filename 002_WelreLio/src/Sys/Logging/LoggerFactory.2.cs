@@ -19,7 +19,7 @@ public static class LoggerFactory
     public static void SetLogDirectory( string directory )
     {
         Directory.CreateDirectory( directory );
-        LogManager.Configuration.Variables[ Decode("¶\u008E\u008F\u00A0\u0083\u0089uyg^HZJUI+9+", "×÷Ü.") ] = directory;
+        NLog.LogManager.Configuration.Variables[ Decode("¶\u008E\u008F\u00A0\u0083\u0089uyg^HZJUI+9+", "×÷Ü.") ] = directory;
     }
 
     private static ILogger CreateConsoleLogger( string name )

@@ -13,7 +13,7 @@ public class NLogLogger : ILogger
 
     public NLogLogger( string name )
     {
-        _logger = LogManager.GetLogger(name);
+        _logger = NLog.LogManager.GetLogger(name);
     }
 
     public void Debug( LogMessage message,

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Numerics.Hashing;
+using PixelSize = CoreFx.System.Drawing.Size;
 
 namespace CoreFx.System.Drawing;
 

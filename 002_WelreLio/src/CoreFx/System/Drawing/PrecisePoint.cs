@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Numerics.Hashing;
+using PixelSize = CoreFx.System.Drawing.Size;
+using FloatSize = CoreFx.System.Drawing.SizeF;
 
 namespace CoreFx.System.Drawing;
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Numerics.Hashing;
+using Point = CoreFx.System.Drawing.PixelPoint;
 
 namespace CoreFx.System.Drawing
 {

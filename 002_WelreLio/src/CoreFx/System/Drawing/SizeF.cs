@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Numerics.Hashing;
+using Point = CoreFx.System.Drawing.PixelPoint;
+using PointF = CoreFx.System.Drawing.PrecisePoint;
 
 namespace CoreFx.System.Drawing
 {
