@@ -10,9 +10,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using WelreLio.Sys.Logging;
+using TaskExtensions = WelreLio.Common.ConcurrencyHelpers;
 
 namespace WelreLio {
     namespace Sys {
+#if REPEAT_NOT_BUILT // repeat of WelreLio.Sys.WordCounter; the copy in Sys/WordCounter.cs is built
             public class WordCounter : TextWriter {
                 public override Encoding Encoding => Encoding.UTF8;
                 private enum CharKind {
@@ -149,6 +151,7 @@ namespace WelreLio {
                 }
                 
             }
+#endif
             
             internal sealed class StringEscaper {
                 private static void AppendUnicodeEscape(StringBuilder builder, char c)
@@ -255,6 +258,7 @@ namespace WelreLio {
                 
             }
             
+#if REPEAT_NOT_BUILT // repeat of WelreLio.Sys.KeyedTreeNode; the copy in Sys/___xxxxx__x_x__xxx___x.cs is built
             public class KeyedTreeNode<T, TKey> : TreeNode<T> where T : IKeyedItem<TKey> {
                 public KeyedTreeNode()
                 {
@@ -295,6 +299,7 @@ namespace WelreLio {
                 }
                 
             }
+#endif
             
             public static class MathHelper {
                 public const float Pi = 3.14159265358979f;
@@ -325,7 +330,7 @@ namespace WelreLio {
                 private int _pauseCount;
                 private readonly object _sync = new object();
                 private readonly Queue<TItem> _pending = new Queue<TItem>();
-                private static readonly ILogger Logger = LogManager.GetLogger(Unscramble("`GTR", "\u0003"));
+                private static readonly ILogger Logger = LoggerFactory.GetLogger(Unscramble("`GTR", "\u0003"));
                 public WorkQueue(int maxConcurrency, Action<TItem> action)
                 {
                     _maxConcurrency = maxConcurrency;
@@ -467,7 +472,7 @@ namespace WelreLio {
                         }
                         catch (Exception ex)
                         {
-                            Logger.Error(StringFormatter.Format(Unscramble("ïÐ´¦ô´\u0084É\u0084\u008E\u008Ec-o+_\tD_L ;s;\u000FH\n\u000E\u001EáûæðÏÉ\u0094\u0095Çò·Û£í\u009B", ""), new object[]{typeof(TItem), ex.Message, ex.StackTrace}), 121);
+                            Logger.Error(LogMessage.Create(Unscramble("ïÐ´¦ô´\u0084É\u0084\u008E\u008Ec-o+_\tD_L ;s;\u000FH\n\u000E\u001EáûæðÏÉ\u0094\u0095Çò·Û£í\u009B", ""), new object[]{typeof(TItem), ex.Message, ex.StackTrace}), 121);
                         }
                         
                         hasNext = false;

@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System;
 using System.Linq.Expressions;
+using WelreLio.Common;
 
 namespace WelreLio.BrainCom
 {
@@ -11,7 +12,7 @@ namespace WelreLio.BrainCom
     /// </summary>
     /// <typeparam name="T">Object to serialize</typeparam>
     /// <typeparam name="TKey">Unique key type</typeparam>
-    public class StreamedKeyedTreeT<T, TKey> : StreamedKeyedTree<T> where T : IKeyedItem<TKey>
+    public class StreamedKeyedTreeT<T, TKey> : TreeNode<T> where T : IKeyedItem<TKey>
     {
         /// <summary>
         /// Serialization ctor
@@ -29,14 +30,14 @@ namespace WelreLio.BrainCom
         public StreamedKeyedTreeT<T, TKey> GetKeyedChild(TKey itemKey)
         {
             // straight BFS
-            var bfsqueue = new Queue<StreamedKeyedTree<T>>();
+            var bfsqueue = new Queue<TreeNode<T>>();
 
             bfsqueue.Enqueue(this);
             while (bfsqueue.Count > 0)
             {
-                foreach (StreamedKeyedTreeT<T, TKey> kchild in bfsqueue.Dequeue().ChildNodes)
+                foreach (StreamedKeyedTreeT<T, TKey> kchild in bfsqueue.Dequeue().Children)
                 {
-                    if (kchild.Object.ObjectKey.Equals(itemKey))
+                    if (kchild.Value.Key.Equals(itemKey))
                         return kchild;
 
                     bfsqueue.Enqueue(kchild);

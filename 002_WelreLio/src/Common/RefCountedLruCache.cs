@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using WelreLio.Common.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Common
 {
 	public class RefCountedLruCache<TKey, TValue>
 	{
-		private static readonly ILogger Logger = LogManager.GetLogger(Decode("óÆÐþ±«¸¶ñµ\u0094\u0087ÕOXD[~EEQ", "{6Ú\u001BÖD]"));
+		private static readonly ILogger Logger = LoggerFactory.GetLogger(Decode("óÆÐþ±«¸¶ñµ\u0094\u0087ÕOXD[~EEQ", "{6Ú\u001BÖD]"));
 
 		private readonly ConcurrentDictionary<TKey, LinkedListNode<CacheEntry>> nodesByKey;
 
@@ -53,7 +53,7 @@ namespace WelreLio.Common
 		{
 			if (nodesByKey.Count >= capacity && !TryEvict())
 			{
-				Logger.Info(LogFormatter.Format(Decode("u]Y'88/B\u001A\u0019\r\u001B¥ãõº", "") + $"{capacity}" + Decode("", "®eþ×¸ïLs'")));
+				Logger.Info(LogMessage.Create(Decode("u]Y'88/B\u001A\u0019\r\u001B¥ãõº", "") + $"{capacity}" + Decode("", "®eþ×¸ïLs'")));
 			}
 			LinkedListNode<CacheEntry> newNode = new LinkedListNode<CacheEntry>(new CacheEntry
 			{

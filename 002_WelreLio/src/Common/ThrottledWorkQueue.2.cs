@@ -2,28 +2,33 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using WelreLio.Common.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Common
 {
-	public class ThrottledWorkQueue<T>
+	public partial class ThrottledWorkQueue<TItem>
 	{
+#if REPEAT_NOT_BUILT // repeat of members ThrottledWorkQueue.cs builds
 		private readonly int maxConcurrency;
 
 		private readonly Action<T> processItem;
 
 		private readonly Action onIdle;
+#endif
 
 		private readonly object sync = new object();
 
-		private readonly Queue<T> pending = new Queue<T>();
+		private readonly Queue<TItem> pending = new Queue<TItem>();
 
+#if REPEAT_NOT_BUILT // repeat of members ThrottledWorkQueue.cs builds
 		private int runningCount;
 
 		private int pauseCount;
 
 		private static readonly ILogger Logger = LogManager.GetLogger(Decode("{^X\u0006930\u000EI=\u000C\u000F\u00ADÇäôëÏùÜÉ§¨´²º²\u0083\u0081\u0091g{@xqI", ""));
+#endif
 
+#if REPEAT_NOT_BUILT // repeat of members ThrottledWorkQueue.cs builds
 		public ThrottledWorkQueue(int maxConcurrency, Action<T> processItem)
 		{
 			this.maxConcurrency = maxConcurrency;
@@ -47,6 +52,7 @@ namespace WelreLio.Common
 				pauseCount++;
 			}
 		}
+#endif
 
 		private static string Decode(string text, string key)
 		{
@@ -59,6 +65,7 @@ namespace WelreLio.Common
 			return new string(chars);
 		}
 
+#if REPEAT_NOT_BUILT // repeat of members ThrottledWorkQueue.cs builds
 		public void Resume()
 		{
 			lock (sync)
@@ -97,20 +104,21 @@ namespace WelreLio.Common
 				}
 			}
 		}
+#endif
 
-		public bool IsQueued(T item)
+		public bool IsQueued(TItem item)
 		{
-			lock (sync)
+			lock (syncRoot)
 			{
-				return pending.Contains(item);
+				return pendingItems.Contains(item);
 			}
 		}
 
 		public void ClearQueue()
 		{
-			lock (sync)
+			lock (syncRoot)
 			{
-				pending.Clear();
+				pendingItems.Clear();
 			}
 		}
 
@@ -120,9 +128,9 @@ namespace WelreLio.Common
 			while (!done)
 			{
 				int count;
-				lock (sync)
+				lock (syncRoot)
 				{
-					count = pending.Count;
+					count = pendingItems.Count;
 				}
 				if (count == 0)
 				{
@@ -130,14 +138,14 @@ namespace WelreLio.Common
 				}
 				else if (!string.IsNullOrEmpty(name))
 				{
-					Logger.Info(LogFormatter.Format(Decode("\u0083º\u008B\u009D¶\u0098\u008CQbfpvFv^P,?;zLEO", "U6&#÷ëÁ") + name + Decode(",>7\u0001\u000B\u000FY[d?3*\u000B\u0014NH\\", "¹\"êE\u009D") + $"{count}"));
+					Logger.Info(LogMessage.Create(Decode("\u0083º\u008B\u009D¶\u0098\u008CQbfpvFv^P,?;zLEO", "U6&#÷ëÁ") + name + Decode(",>7\u0001\u000B\u000FY[d?3*\u000B\u0014NH\\", "¹\"êE\u009D") + $"{count}"));
 					Thread.Sleep(pollIntervalMs);
 				}
 			}
-			Logger.Info(LogFormatter.Format(Decode("", "NÇ\u007FÏj") + name + Decode(",", "")));
+			Logger.Info(LogMessage.Create(Decode("", "NÇ\u007FÏj") + name + Decode(",", "")));
 		}
 
-		private void Process(T item)
+		private void Process(TItem item)
 		{
 			bool hasNext;
 			do
@@ -148,7 +156,7 @@ namespace WelreLio.Common
 				}
 				catch (Exception ex)
 				{
-					Logger.Error(LogFormatter.Format(Decode("7\u0008\u001C\u001E\\ìì±ìæÖÈ\u0094Àò´ð£¶\u0097\u0089\u0084Úcg0rfFICN('!l}\u001FZ\u000Fsûµó", "Óï°ëßn\u0006¿\u0018}jÔÂ"), typeof(T), ex.Message, ex.StackTrace));
+					Logger.Error(LogMessage.Create(Decode("7\u0008\u001C\u001E\\ìì±ìæÖÈ\u0094Àò´ð£¶\u0097\u0089\u0084Úcg0rfFICN('!l}\u001FZ\u000Fsûµó", "Óï°ëßn\u0006¿\u0018}jÔÂ"), typeof(TItem), ex.Message, ex.StackTrace));
 				}
 				hasNext = false;
 				bool becameIdle = false;

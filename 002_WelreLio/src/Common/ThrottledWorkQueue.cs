@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using WelreLio.Common.Logging;
+using WelreLio.Sys.Logging;
+using TaskHelper = WelreLio.Common.ConcurrencyHelpers;
 
 namespace WelreLio.Common
 {
-    public class ThrottledWorkQueue<TItem>
+    public partial class ThrottledWorkQueue<TItem>
 {
     private readonly int maxConcurrency;
 
@@ -22,7 +23,7 @@ namespace WelreLio.Common
 
     private readonly Queue<TItem> pendingItems = new Queue<TItem>();
 
-    private static readonly ILogger Logger = LogManager.GetLogger(Decrypt("", ""));
+    private static readonly ILogger Logger = LoggerFactory.GetLogger(Decrypt("", ""));
 
     public bool IsPaused
     {
@@ -137,7 +138,7 @@ namespace WelreLio.Common
             }
             catch (Exception ex)
             {
-                Logger.Error(StringHelper.Format(Decrypt("XyoO\u000B]_`37%9C\u0011A\u0005_òåæþÕ\u0089ÑÙ\u009E\u00A0´°¿\u0091\u009C\u0086\u0099\u0093?,h+\\\"T\u0004@", "\u0003ld;2ÚPxÌ"), new object[] { typeof(TItem), ex.Message, ex.StackTrace }), 121);
+                Logger.Error(LogMessage.Create(Decrypt("XyoO\u000B]_`37%9C\u0011A\u0005_òåæþÕ\u0089ÑÙ\u009E\u00A0´°¿\u0091\u009C\u0086\u0099\u0093?,h+\\\"T\u0004@", "\u0003ld;2ÚPxÌ"), new object[] { typeof(TItem), ex.Message, ex.StackTrace }), 121);
             }
             flag = false;
             bool flag2 = false;

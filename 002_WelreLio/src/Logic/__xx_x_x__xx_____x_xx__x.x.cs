@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using WelreLio.Common;
 
 namespace WelreLio.Logic {
   public class KeyedTreeNode<T, TKey> : TreeNode<T> where T : IKeyedItem<TKey> {

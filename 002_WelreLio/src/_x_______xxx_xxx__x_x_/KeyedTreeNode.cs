@@ -1,8 +1,9 @@
 using System.Collections.Generic;
+using WelreLio.Common;
 
 namespace WelreLio._x_______xxx_xxx__x_x_;
 
-public class KeyedTreeNode<T, TKey> : ___xx____x_x___x_xx_____<T> where T : IKeyedItem<TKey>
+public class KeyedTreeNode<T, TKey> : TreeNode<T> where T : IKeyedItem<TKey>
 {
     public KeyedTreeNode()
     {
@@ -15,13 +16,13 @@ public class KeyedTreeNode<T, TKey> : ___xx____x_x___x_xx_____<T> where T : IKey
 
     public KeyedTreeNode<T, TKey> FindNode(TKey key)
     {
-        Queue<___xx____x_x___x_xx_____<T>> queue = new Queue<___xx____x_x___x_xx_____<T>>();
+        Queue<TreeNode<T>> queue = new Queue<TreeNode<T>>();
         queue.Enqueue(this);
         while (queue.Count > 0)
         {
-            foreach (KeyedTreeNode<T, TKey> node in queue.Dequeue().___x___x_xx_x_xx__x_x__x)
+            foreach (KeyedTreeNode<T, TKey> node in queue.Dequeue().Children)
             {
-                if (node._xxxxxx_xxxxx_____xx__._x__x_x___x_x___xxx_xx.Equals(key))
+                if (node.Value.Key.Equals(key))
                 {
                     return node;
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
+using WelreLio.Common;
 namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 {
     /// <summary>
@@ -26,7 +27,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 TreeNode<T> node = queue.Dequeue();
                 foreach (KeyedTreeNode<T, TKey> child in node.Children)
                 {
-                    bool flag = child.Item._xxxxxx____xxx_xx_x_x_x_.Equals(key);
+                    bool flag = child.Item.Key.Equals(key);
                     if (flag)
                     {
                         return child;

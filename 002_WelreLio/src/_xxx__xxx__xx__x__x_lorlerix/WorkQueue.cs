@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
+using _xxxxx___x_xx__xx__x__ = WelreLio.Common.ConcurrencyHelpers;
 namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 {
     /// <summary>
@@ -136,7 +137,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 }
                 catch (Exception ex)
                 {
-                    WorkQueue<T>.Logger.__xx_xxxxxxxx___xxxxx_xx(WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._xxx_x_xx____x_xxx_xx___.___xxx_x_____x____x_xxx_(WorkQueue<T>.Decode("ªj~x:NN\u000FBD4.r\"P\u001AN\u0001\u0014ñïæ¸þÈ\u008DÑÃ¡¬\u00A0£·\u008A\u0082ÉÚy8m\u001De\u0017Q", "\u00AD\nSò½ÌúÎz "), new object[]
+                    WorkQueue<T>.Logger.Error(WelreLio.Sys.Logging.LogMessage.Create(WorkQueue<T>.Decode("ªj~x:NN\u000FBD4.r\"P\u001AN\u0001\u0014ñïæ¸þÈ\u008DÑÃ¡¬\u00A0£·\u008A\u0082ÉÚy8m\u001De\u0017Q", "\u00AD\nSò½ÌúÎz "), new object[]
                     {
                     typeof(T),
                     ex.Message,
@@ -197,6 +198,6 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         private readonly Queue<T> pending = new Queue<T>();
 
-        private static readonly WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_.ILogger Logger = WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._x___lorlerix_lorlerix__x___.___x_x___x__x____x_lorlerix(WorkQueue<T>.Decode("m(\"\u000C'=\n\u0004_+\u0006õ£ÙîÎÝÙãÖ·©²¾\u0084\u008C¸\u0099\u008FniaJNGC", ""));
+        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(WorkQueue<T>.Decode("m(\"\u000C'=\n\u0004_+\u0006õ£ÙîÎÝÙãÖ·©²¾\u0084\u008C¸\u0099\u008FniaJNGC", ""));
     }
 }

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio._xxx_x_x_xxx_lorlerix__x_xx
 {
     public class __xx_xx_xx__x____lorlerix
     {
-        static readonly ILogger _logger = _xxxxxxxxxx_xx_x___xxx_x
-            .__x__xx_xx__x_x__x_xx__(Unscramble("", "\u0091\u001D¼õÚñ\u00AD"));
+        static readonly ILogger _logger = LoggerFactory
+            .GetLogger(Unscramble("", "\u0091\u001D¼õÚñ\u00AD"));
 
         private Dictionary<string, Stopwatch> 
             _sectionTimers;
@@ -103,8 +103,8 @@ namespace WelreLio._xxx_x_x_xxx_lorlerix__x_xx
                 __xx_x_xx__xxx_xxx__xxx_) == false)
             {
                 _logger.
-                    lorlerix________x_x_xxxxxx_(
-                        _x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(
+                    Warn(
+                        LogMessage.Create(
                             Unscramble(
                                 "\u0098¶¹½«!SGyiW[]M4\"<\u0008fC\u0004\u001EX\u0014ãô´ýÍÛ\u0090Ôß±©´µ\u0093\u0091ÕÖÚ~<n=",
                                 "ñ,ßß\u001A;¹"),
@@ -123,8 +123,8 @@ namespace WelreLio._xxx_x_x_xxx_lorlerix__x_xx
                 subKey) == false)
             {
                 _logger.
-                    lorlerix________x_x_xxxxxx_(
-                        _x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(
+                    Warn(
+                        LogMessage.Create(
                             Unscramble(
                                 "\u0081\u0099\u0080\u0096²Çµ½\u0093pxbvTSKGayj?7\u007F\r\u0008\r[äæâ·ýÄØÖÝ®º¶ìýÃ\u0090Â\u0084&",
                                 "²\u0097><»"),
@@ -157,8 +157,8 @@ namespace WelreLio._xxx_x_x_xxx_lorlerix__x_xx
                             _totalTimer.Elapsed.TotalSeconds);
 
                 _logger.
-                    _x_xxx_x_xx_xx__x__xx__(
-                        _x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(
+                    Info(
+                        LogMessage.Create(
                             Unscramble(
                                 "%51#x>.. )55xu{%<87$11|2*@i*5_\"o+5#p<312&&4>`srd\'tP\'u$%7.%}8," + 
                                 "/{,=C[J5]DJV5.KC?)E4q?!D@7}'&(-01*0.~q63-3!%?rj<$/)vcl0%9~#|();(nh@.Yg/n" + 
@@ -195,8 +195,8 @@ namespace WelreLio._xxx_x_x_xxx_lorlerix__x_xx
                                     _totalTimer.Elapsed.TotalSeconds);
 
                         _logger.
-                            _x_xxx_x_xx_xx__x__xx__(
-                                _x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(
+                            Info(
+                                LogMessage.Create(
                                     Unscramble(
                                         "\u0090\u0097\u009E¾üÿ÷ÒÛ\u0092ÖÇ%,3:Z\u0019\u0003\u0002@akry@GN\u000EN¯¾ì½¿ÉË\u0094Ï\u00AD½±»",
                                         "ÉúìþÆ\u0097Ð"),

@@ -8,8 +8,8 @@ namespace WelreLio.drasaren;
 
 public class __xx______x__x_xx_xxx
 {
-    private static readonly _x_xx_x_xx__x_x_xx_x_x_.ILogger Logger =
-        _x_xx_x_xx__x_x_xx_x_x_._lorlerix__xxx__xx____xxx_._x_____x_xxxxx__xxx_xx(DecryptString(
+    private static readonly WelreLio.Sys.Logging.ILogger Logger =
+        WelreLio.Sys.Logging.LoggerFactory.GetLogger(DecryptString(
             @"™ƒ†­ÉÓÆ‚qŠpmvS]TO_|ºÈ²À†²ÀÁ±©²ÉÃ¸ñûïêóíï¶ì§Ôüöôô»", "]bf)È"));
 
     private Dictionary<string, Stopwatch>
@@ -54,8 +54,8 @@ public class __xx______x__x_xx_xxx
     {
         if (!_groupTimers.ContainsKey(____x__x___xx___xxxxx_x_))
         {
-            Logger._x_xxx_xx__x__x____x___x(
-                _x_xx_x_xx__x_x_xx_x_x_.____xx__xxx_xxxxxx_xx_xx._x__xxxxx___x_x__x_x_xx(
+            Logger.Warn(
+                WelreLio.Sys.Logging.LogMessage.Create(
                     DecryptString(
                         "\u008C\u0082\u0085\u0091·Ì¨²m}cgqQXVH\u001Cro82D\0\u0017\0\u00A0ááç¼ÀËÅÝØ©¿\u00ADáÂÎ\u008BÇ\u0083!",
                         @"NicEf≠ú"), new object[] { ____x__x___xx___xxxxx_x_ }), 44);
@@ -65,8 +65,8 @@ public class __xx______x__x_xx_xxx
         var section = ____x__x___xx___xxxxx_x_ + DecryptString("&", "ó\n\u0085\u0098·0Í") + ___x__xxxxx_xxx___xxx__x;
         if (!_sectionTimers.ContainsKey(section))
         {
-            Logger._x_xxx_xx__x__x____x___x(
-                _x_xx_x_xx__x_x_xx_x_x_.____xx__xxx_xxxxxx_xx_xx._x__xxxxx___x_x__x_x_xx(
+            Logger.Warn(
+                WelreLio.Sys.Logging.LogMessage.Create(
                     DecryptString(@"""1BpkåÏÐ¼Î", @"äíúåçÖÈÁ¿Â"),
                     new object[] { ____x__x___xx___xxxxx_x_ }), 49);
             return;
@@ -84,8 +84,8 @@ public class __xx______x__x_xx_xxx
         {
             var percentage = (int)(100 * _groupTimers[keyParent].Elapsed.TotalSeconds /
                                    _totalTimer.Elapsed.TotalSeconds);
-            Logger._x_xxx_xx__x__x____x___x(
-                _x_xx_x_xx__x_x_xx_x_x_.____xx__xxx_xxxxxx_xx_xx._x__xxxxx___x_x__x_x_xx(
+            Logger.Info(
+                WelreLio.Sys.Logging.LogMessage.Create(
                     DecryptString(
                         "Bpkcfj\u001EJKX\u0004·¡\u00A0æ\u0087",
                         @"×w^CË*gÒe"),
@@ -101,8 +101,8 @@ public class __xx______x__x_xx_xxx
                 var percentageTotal = (int)(100 * _sectionTimers[key].Elapsed.TotalSeconds /
                                             _totalTimer.Elapsed.TotalSeconds);
 
-                Logger._x_xxx_xx__x__x____x___x(
-                    _x_xx_x_xx__x_x_xx_x_x_.____xx__xxx_xxxxxx_xx_xx._x__xxxxx___x_x__x_x_xx(
+                Logger.Info(
+                    WelreLio.Sys.Logging.LogMessage.Create(
                         DecryptString(
                             "=\u0004\u000BI\tlj}f!CPQX_¦ö¥·\u0096Ô\u0095\u0097\u009Eåìóú\u009AÚÃÂ\u0080 ,||\u0001\\@B\\(",
                             @"ß§XéFúËOª£ìÝä»Õ"),
