@@ -60,7 +60,7 @@ namespace WelreLio.Common
 				Key = key,
 				Value = value
 			});
-			nodesByKey.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => newNode);
+			nodesByKey.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (lruList) { lruList.Remove(existing); } return newNode; });
 			keysByValue.TryAdd(value, key);
 			refCounts.TryAdd(key, 1);
 			lock (lruList)
