@@ -11,7 +11,7 @@ namespace WelreLio.Sys
     {
         public static string CleanText(string text)
         {
-            return ReplaceExoticWhitespace(TextConverter.Convert(text));
+            return ReplaceExoticWhitespace(TextNormalizer.Normalize(text));
         }
         private static string Decrypt(string data, string key)
         {
@@ -33,7 +33,7 @@ namespace WelreLio.Sys
                 int num = char.ConvertToUtf32(text, i);
                 if (num > 126 && char.IsWhiteSpace(text[i]))
                 {
-                    Logger.Log(LogFormat.Format(Decrypt("\u00155\u0014\u0006\u000BV\náâàý\u0080ÐÆÜÈ¦¹¡¹¼\u0083Í\u0080\u0093b~1zmCL_Hb\u00031!?6\u000F\u0001\u0013ñü¯»°\u0084þ\u0099Âðý\u0096á¡ÃªÑ", "Þ\u0099)±×X\u0099UðìM") + i.ToString() + Decrypt("%2KEWBT_*$6x(\u000F\u0019\u001C[ã©þøìÈÍß\u009A²¸®µ¸Ä\u0088\u009A\u0098silbxV\u0005", "\u0087\u00A0åüU<Ð"), new object[] { num }), 45);
+                    Logger.Debug(LogMessage.Create(Decrypt("\u00155\u0014\u0006\u000BV\náâàý\u0080ÐÆÜÈ¦¹¡¹¼\u0083Í\u0080\u0093b~1zmCL_Hb\u00031!?6\u000F\u0001\u0013ñü¯»°\u0084þ\u0099Âðý\u0096á¡ÃªÑ", "Þ\u0099)±×X\u0099UðìM") + i.ToString() + Decrypt("%2KEWBT_*$6x(\u000F\u0019\u001C[ã©þøìÈÍß\u009A²¸®µ¸Ä\u0088\u009A\u0098silbxV\u0005", "\u0087\u00A0åüU<Ð"), new object[] { num }), 45);
                     stringBuilder.Append(' ');
                 }
                 else
@@ -323,7 +323,7 @@ namespace WelreLio.Sys
 
             return result.Trim();
         }
-        private static readonly ILogger Logger = LogManager.GetLogger("Helper");
+        private static readonly ILogger Logger = LoggerFactory.GetLogger("Helper");
         private static readonly string NonBreakingSpaceReplacement = Decrypt("1pG_C\u0001", "\u0090~ÆA\u0012å");
         private static readonly string NonBreakingSpace = char.ConvertFromUtf32(160);
         private static readonly string SpaceClass = string.Concat(Decrypt("\\.Ih\u007FXmVc ", ""), NonBreakingSpace, Decrypt("\u0004", ""));

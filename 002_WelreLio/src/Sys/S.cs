@@ -13,7 +13,7 @@ namespace WelreLio.Sys
     {
         public static string D(string enc)
         {
-            return DX(StringDecoder.Decode(enc));
+            return DX(TextNormalizer.Normalize(enc));
         }
 
         public static string DX(string str)
@@ -25,8 +25,8 @@ namespace WelreLio.Sys
                 int codePoint = char.ConvertToUtf32(str, i);
                 if (codePoint > 126 && char.IsWhiteSpace(str[i]))
                 {
-                    var msg = LogFormatter.Format(Decrypt("", "÷\u009B\u001B¶fñ´÷£\u0096q") + i.ToString() + Decrypt("\u008E\u0087üÐÌ¯«²±±\u0081Í\u0083\u0092wb1y?HBFV#%p$.\u0004\u000F\u0016ZâàîäüÇß×Ëî", "®R \u007F,\u001AkÌ*ä"), new object[] { codePoint });
-                    Logger.LogDebug(msg, 44);
+                    var msg = LogMessage.Create(Decrypt("", "÷\u009B\u001B¶fñ´÷£\u0096q") + i.ToString() + Decrypt("\u008E\u0087üÐÌ¯«²±±\u0081Í\u0083\u0092wb1y?HBFV#%p$.\u0004\u000F\u0016ZâàîäüÇß×Ëî", "®R \u007F,\u001AkÌ*ä"), new object[] { codePoint });
+                    Logger.Debug(msg, 44);
                     sb.Append(' ');
                     if (char.IsSurrogatePair(str, i))
                         i++;
@@ -162,7 +162,7 @@ namespace WelreLio.Sys
 
         public static string DM_iqiyi(string value, string key)
         {
-            return DDownUrl(MediaUrlParser.Parse(key, out _));
+            return DDownUrl(SourceResolver.Resolve(key, out _));
         }
 
         public static string DDownUrl(string url)
@@ -234,9 +234,9 @@ namespace WelreLio.Sys
                         if (match.Groups.Count >= 2)
                         {
                             var src = match.Groups[1].Value;
-                            if (!MediaStore.IsCached(src) && !src.ToLower().StartsWith(Decrypt(";\r\u0007\u0017C", "")))
+                            if (!UrlHelper.IsAbsolute(src) && !src.ToLower().StartsWith(Decrypt(";\r\u0007\u0017C", "")))
                             {
-                                var target = MediaStore.Resolve(baseDir, src);
+                                var target = UrlHelper.Combine(baseDir, src);
                                 text = RR2(regex, text, src, target);
                                 replaced = true;
                                 break;
@@ -345,7 +345,7 @@ namespace WelreLio.Sys
             return "";
         }
 
-        private static readonly ILogger Logger = LogManager.GetLogger(Decrypt("", "áü²ò±\u001FÃe"));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decrypt("", "áü²ò±\u001FÃe"));
 
         private static readonly string _NbspReplacement = Decrypt("\u0083ÂÑÉ±ó", "÷ïnOXR");
 

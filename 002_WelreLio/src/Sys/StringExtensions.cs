@@ -757,7 +757,7 @@ namespace WelreLio.Sys
                 host = uri.Host;
 
             if (host == "")
-                Logger.Error(WelreLio.Sys.Logging.LogFormat.SafeFormat(Unscramble("\n?\"2\u0001\u0002T\u000E¡ìêâøÖÆÛ×¥çªº±\u0082\u0083\u009FØfh|5iQF\u0011\u001ADv0v", "\u008EvhÛ/V\u00142¢"), new object[] { url }), 903);
+                Logger.Error(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("\n?\"2\u0001\u0002T\u000E¡ìêâøÖÆÛ×¥çªº±\u0082\u0083\u009FØfh|5iQF\u0011\u001ADv0v", "\u008EvhÛ/V\u00142¢"), new object[] { url }), 903);
 
             return host;
         }
@@ -1027,7 +1027,7 @@ namespace WelreLio.Sys
             return format;
         }
 
-        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LogFactory.GetLogger(Unscramble("fQ%\u0005<45\rD\"\u0001\u000C¨ØàòÎÚ", "á6v£\u0095gí"));
+        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Unscramble("fQ%\u0005<45\rD\"\u0001\u000C¨ØàòÎÚ", "á6v£\u0095gí"));
 
         public static readonly DateTime UnixEpoch = DateTimeOffset.FromUnixTimeSeconds(0L).UtcDateTime;
 

@@ -1241,7 +1241,7 @@ namespace WelreLio.Sys
 
         static char[] foldTable = null;
 
-        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LogManager.GetLogger(Unscramble("", "#»,É\u0080^?ÑÅ"));
+        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Unscramble("", "#»,É\u0080^?ÑÅ"));
 
         public static readonly System.DateTime UnixEpoch = System.DateTimeOffset.FromUnixTimeSeconds(0L).UtcDateTime;
 

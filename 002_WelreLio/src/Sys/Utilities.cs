@@ -755,7 +755,7 @@ namespace WelreLio.Sys
 			}
 			if (result == "")
 			{
-				Logger.Warn(MessageFormatter.Format(Decode("", "2[8Ü2@2"), new object[] { url }), 905);
+				Logger.Warn(LogMessage.Create(Decode("", "2[8Ü2@2"), new object[] { url }), 905);
 			}
 			return result;
 		}
@@ -1043,7 +1043,7 @@ namespace WelreLio.Sys
 			return format;
 		}
 
-		private static readonly ILogger Logger = LogManager.GetLogger(Decode("", "×°èi\t\u0080B"));
+		private static readonly ILogger Logger = LoggerFactory.GetLogger(Decode("", "×°èi\t\u0080B"));
 
 		public static readonly DateTime UnixEpoch = DateTimeOffset.FromUnixTimeSeconds(0L).UtcDateTime;
 

@@ -1021,7 +1021,7 @@ namespace WelreLio.Sys {
 
 		private static readonly WelreLio.Sys.Logging.ILogger
 			Logger =
-				WelreLio.Sys.Logging.LogManager
+				WelreLio.Sys.Logging.LoggerFactory
 					.GetLogger( Decode( "", "" ) );
 
 		private static readonly string SpecialCharacters = Decode( "d¬/°>¾ě\u008Cċ\u0094", "êCò\u009BÐdöhÓ" );

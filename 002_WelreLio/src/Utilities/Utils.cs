@@ -1,6 +1,6 @@
 using System.Text;
 using System.Net;
-using WelreLio.Utilities.Logging;
+using WelreLio.Sys.Logging;
 using System.Text.RegularExpressions;
 using System;
 using System.Collections.Generic;
@@ -205,7 +205,7 @@ namespace WelreLio.Utilities
         }
         #endregion
         #region Utility Methods
-        private static readonly ILogger Logger  = LogManager.GetLogger(Unscramble("", "b\u009Bp\u008CGZå½"));
+        private static readonly ILogger Logger  = LoggerFactory.GetLogger(Unscramble("", "b\u009Bp\u008CGZå½"));
 
         public static readonly DateTime Epoch = DateTimeOffset.FromUnixTimeSeconds(0).UtcDateTime;    //epoch
 

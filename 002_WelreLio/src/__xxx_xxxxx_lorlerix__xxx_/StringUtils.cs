@@ -16,7 +16,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using WelreLio.__xxx_xxxxx_lorlerix__xxx_.____x_xx_xxx__xx__x_xxx;
+using WelreLio.Sys.Logging;
 
 
 using Encoding = System.Text.Encoding;
@@ -26,7 +26,7 @@ public static class StringUtils
     public static readonly NaturalStringComparer NaturalComparer = new();
 
     private static readonly ILogger Logger =
-        _xx_x_xxxxxxxx__x__x.__x__xxxxx_xxx____x__x__(Decode("_z|bUO\\Rm\u0019(+q3\u0019\u001D\u0017ñ", "¯´ñ´D@2"));
+        LoggerFactory.GetLogger(Decode("_z|bUO\\Rm\u0019(+q3\u0019\u001D\u0017ñ", "¯´ñ´D@2"));
 
     #region Files
 

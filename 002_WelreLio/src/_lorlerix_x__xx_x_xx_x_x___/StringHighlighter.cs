@@ -1,6 +1,7 @@
 namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
 {
-    using WelreLio._lorlerix_x__xx_x_xx_x_x___.__xxx_xxxxx__x__x___xx__;
+    using WelreLio.Sys.Logging;
+    using WelreLio.Sys;
     using System;
     using System.Text;
     using System.Text.RegularExpressions;
@@ -11,7 +12,7 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
         #region private fields
 
         /// <summary>The logger.</summary>
-        private static readonly ILogger Logger = __xx_lorlerix_xxxxxx_x_x_x_._xx_x_____xx__x____x__xx(Decrypt("úÝÙ\u0081¸°±±È¾\u008D\u0088-BeussY]W+=)", ""));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decrypt("úÝÙ\u0081¸°±±È¾\u008D\u0088-BeussY]W+=)", ""));
 
         /// <summary>The tokenize regex.</summary>
         private static readonly string TokenizeRegex = Decrypt("Q\u0010çÿã¡", "\u008F¤4\u000FHÙ\t¼");
@@ -81,7 +82,7 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
         /// </summary>
         public static string HighlightUrl(string url)
         {
-            return KeepNonTextAscii(__xx_lorlerix_x_xxx_lorlerix_.__x___x_xx_xx__x__xx____(url));
+            return KeepNonTextAscii(TextNormalizer.Normalize(url));
         }
 
         /// <summary>
@@ -103,7 +104,7 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
                 int codePoint = char.ConvertToUtf32(str, index);
                 if (codePoint > 126 && char.IsWhiteSpace(str[index]))
                 {
-                    Logger._xx__x__x__xx_xx_lorlerix_(_lorlerix_x__xx_x_xx_x_x___.__xxx_xxxxx__x__x___xx__.___xx__xx_x_x_xx__xxx_x_.___xx_xx__xxxxx_x____x__(Decrypt("x*9=>A\u001F\n\u001F\u000Fà«åñÉÓËÆÌ¢©´ø«\u008E\u008C\u0080ÛaxtytU\r~Z4(\u00034,\u000C\u001C\u0007Z¬¥¯Ã¶ß\u009B\u0088áôºî\u0095ü", "") + index.ToString() + Decrypt("", "\u0016Ó·Á\u009FôM"), new object[]
+                    Logger.Debug(LogMessage.Create(Decrypt("x*9=>A\u001F\n\u001F\u000Fà«åñÉÓËÆÌ¢©´ø«\u008E\u008C\u0080ÛaxtytU\r~Z4(\u00034,\u000C\u001C\u0007Z¬¥¯Ã¶ß\u009B\u0088áôºî\u0095ü", "") + index.ToString() + Decrypt("", "\u0016Ó·Á\u009FôM"), new object[]
                     {
                         codePoint,
                     }), 44);
@@ -456,9 +457,9 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
                         {
                             string value = match.Groups[1].Value;
 
-                            if (!_x_xx_____x_xx_x__xxx_x.__xxx_xxx_x__xxxxx___x(value) && !value.ToLower().StartsWith(Decrypt("/9;;_", "\u0087¥RÉÃÁ")))
+                            if (!UrlHelper.IsAbsolute(value) && !value.ToLower().StartsWith(Decrypt("/9;;_", "\u0087¥RÉÃÁ")))
                             {
-                                string replacement = _x_xx_____x_xx_x__xxx_x.___x_lorlerix_x___x_lorlerix_x(root, value);
+                                string replacement = UrlHelper.Combine(root, value);
                                 text = Replace(regex, text, value, replacement);
 
                                 replaced = true;
