@@ -59,7 +59,7 @@ namespace WelreLio.Sys
             if (text.IndexOfAny(new char[] { ' ', '\n', '\r' }) < 0)
                 return text;
 
-            string[] words = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = text.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 1)
                 return "";
 
@@ -331,7 +331,7 @@ namespace WelreLio.Sys
 
         private static void BuildSeparatorTable()
         {
-            numberSeparatorTable = new bool[ushort.MaxValue];
+            numberSeparatorTable = new bool[ushort.MaxValue + 1];
             for (int index = 0; index < NumberSeparatorChars.Length; index++)
             {
                 numberSeparatorTable[NumberSeparatorChars[index]] = true;
@@ -357,7 +357,7 @@ namespace WelreLio.Sys
 
         private static void BuildFoldTable()
         {
-            foldTable = new char[ushort.MaxValue];
+            foldTable = new char[ushort.MaxValue + 1];
             for (int index = 0; index < foldTable.Length; index++)
             {
                 foldTable[index] = (char)index;
@@ -905,7 +905,7 @@ namespace WelreLio.Sys
             return Convert.ToBase64String(md5.ComputeHash(bytes));
         }
 
-        public static int ParseHex(string hex) { int value = -1; int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value); return value; }
+        public static int ParseHex(string hex) { int value = -1; if (!int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value)) return -1; return value; }
 
         // Characters
 

@@ -407,7 +407,7 @@ namespace WelreLio.Sys
 
         static void BuildFoldTable()
         {
-            foldTable = new char[65535];
+            foldTable = new char[char.MaxValue + 1];
             for (int i = 0; i < foldTable.Length; i++)
             {
                 foldTable[i] = (char)i;
@@ -1247,7 +1247,7 @@ namespace WelreLio.Sys
 
         static void BuildSeparatorTable()
         {
-            separatorTable = new bool[65535];
+            separatorTable = new bool[char.MaxValue + 1];
             for (int i = 0; i<DigitSeparators.Length; i++)
             {
                 separatorTable[DigitSeparators[i]] = true;

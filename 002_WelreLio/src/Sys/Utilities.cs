@@ -60,7 +60,7 @@ namespace WelreLio.Sys
 			{
 				return value;
 			}
-			string[] array = value.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] array = value.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 			if (array.Length < 1)
 			{
 				return string.Empty;
@@ -325,7 +325,7 @@ namespace WelreLio.Sys
 
 		private static void InitNumberSeparatorMap()
 		{
-			numberSeparatorMap = new bool[65535];
+			numberSeparatorMap = new bool[char.MaxValue + 1];
 			for (int i = 0; i < NumberSeparatorChars.Length; i++)
 			{
 				numberSeparatorMap[(int)NumberSeparatorChars[i]] = true;
@@ -352,7 +352,7 @@ namespace WelreLio.Sys
 
 		private static void InitFoldingMap()
 		{
-			foldingMap = new char[65535];
+			foldingMap = new char[char.MaxValue + 1];
 			for (int i = 0; i < foldingMap.Length; i++)
 			{
 				foldingMap[i] = (char)i;

@@ -60,7 +60,7 @@ namespace WelreLio.Sys {
 				return name;
 			}
 
-			string[] parts = name.Split( new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries );
+			string[] parts = name.Split( new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries );
 			if ( parts.Length < 1 ) {
 				return "";
 			}
@@ -401,7 +401,7 @@ namespace WelreLio.Sys {
 		}
 
 		private static void InitNumberSeparators() {
-			numberSeparatorFlags = new bool[65535];
+			numberSeparatorFlags = new bool[char.MaxValue + 1];
 			for ( int i = 0; i < NumberSeparators.Length; i++ ) {
 				numberSeparatorFlags[NumberSeparators[i]] = true;
 			}
@@ -425,7 +425,7 @@ namespace WelreLio.Sys {
 		}
 
 		private static void InitFoldMap() {
-			foldMap = new char[65535];
+			foldMap = new char[char.MaxValue + 1];
 			for ( int i = 0; i < foldMap.Length; i++ ) {
 				foldMap[i] = (char)i;
 			}
@@ -1073,8 +1073,8 @@ namespace WelreLio.Sys {
 
 		public static int ParseHex( string text ) {
 			int result = -1;
-			int.TryParse( text, NumberStyles.HexNumber,
-				CultureInfo.InvariantCulture, out result );
+			if( !int.TryParse( text, NumberStyles.HexNumber,
+				CultureInfo.InvariantCulture, out result ) ) return -1;
 			return result;
 		}
 

@@ -61,7 +61,7 @@ namespace WelreLio.Utilities
                 return text;
             }
             
-            string[] words = text.Split (new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = text.Split (new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 1)
             {
                 return "";
@@ -340,7 +340,7 @@ namespace WelreLio.Utilities
 
         static void InitCombiningCharTable()
         {
-            combiningCharTable = new bool[65535];
+            combiningCharTable = new bool[char.MaxValue + 1];
             for(int i = 0; i < CombiningChars.Length;i++) combiningCharTable[CombiningChars[i]] = true;
         }
 
@@ -359,7 +359,7 @@ namespace WelreLio.Utilities
 
         static void InitDiacriticsMap()
         {
-            diacriticsMap = new char[65535];
+            diacriticsMap = new char[char.MaxValue + 1];
             for(int i = 0; i < diacriticsMap.Length; i++) 
                 diacriticsMap[i] = (char)i;
             for(int i = 0; i < diacriticsMap.Length;  i++) 
@@ -707,7 +707,7 @@ namespace WelreLio.Utilities
         public static int ParseHex(string text)
         {
             int value;
-            int.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
+            if(!int.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value)) return -1;
             return value;
         }
 

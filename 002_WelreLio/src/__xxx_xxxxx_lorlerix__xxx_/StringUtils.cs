@@ -110,7 +110,7 @@ public static class StringUtils
 
         if (text.IndexOfAny(new[] { '\x0020', '\n', '\r' }) < 0) return text;
 
-        var words = text.Split(new[] { '\x0020' }, StringSplitOptions.RemoveEmptyEntries);
+        var words = text.Split(new[] { '\x0020', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
         if (words.Length < 1) return "";
 
@@ -526,7 +526,7 @@ public static class StringUtils
 
     private static void InitSeparatorLookup()
     {
-        separatorLookup = new bool[65535];
+        separatorLookup = new bool[char.MaxValue + 1];
         for (var index = 0; index < NumberSeparators.Length; index++)
             separatorLookup[NumberSeparators[index]] = true;
     }
@@ -593,7 +593,7 @@ public static class StringUtils
 
     private static void InitFoldMap()
     {
-        foldMap = new char[65535];
+        foldMap = new char[char.MaxValue + 1];
         for (var index = 0; index < foldMap.Length; index++)
             foldMap[index] = (char)index;
 
