@@ -1,7 +1,6 @@
 namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
 {
     using WelreLio.Sys.Logging;
-    using WelreLio.Sys;
     using System;
     using System.Text;
     using System.Text.RegularExpressions;
@@ -82,7 +81,7 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
         /// </summary>
         public static string HighlightUrl(string url)
         {
-            return KeepNonTextAscii(TextNormalizer.Normalize(url));
+            return KeepNonTextAscii(WelreLio.Sys.TextNormalizer.Normalize(url));
         }
 
         /// <summary>
@@ -457,9 +456,9 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
                         {
                             string value = match.Groups[1].Value;
 
-                            if (!UrlHelper.IsAbsolute(value) && !value.ToLower().StartsWith(Decrypt("/9;;_", "\u0087¥RÉÃÁ")))
+                            if (!WelreLio.Sys.UrlHelper.IsAbsolute(value) && !value.ToLower().StartsWith(Decrypt("/9;;_", "\u0087¥RÉÃÁ")))
                             {
-                                string replacement = UrlHelper.Combine(root, value);
+                                string replacement = WelreLio.Sys.UrlHelper.Combine(root, value);
                                 text = Replace(regex, text, value, replacement);
 
                                 replaced = true;
