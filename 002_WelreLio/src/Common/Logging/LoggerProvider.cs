@@ -27,7 +27,7 @@ namespace WelreLio.Common.Logging
 
         private static ILogger CreateAlternateLogger(string name)
         {
-            return new _x_xxx_x__xx__xxx___x_xx(name);
+            return new ZLogger(name);
         }
 
         private static string DecodeString(string value, string key)

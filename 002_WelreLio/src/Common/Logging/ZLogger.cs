@@ -31,6 +31,11 @@ public class ZLogger : ILogger
         Save(Decode("³¯WCA", "»\u009AÉÖ\u0086."), lineNumber, zMsg);
     }
 
+    public void Debug(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogDebug(ZLogMessage.C(message.Format, message.Args), lineNumber);
+    public void Info(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogInfo(ZLogMessage.C(message.Format, message.Args), lineNumber);
+    public void Warn(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogWarning(ZLogMessage.C(message.Format, message.Args), lineNumber);
+    public void Error(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogError(ZLogMessage.C(message.Format, message.Args), lineNumber);
+
     private void Save(string logMsg, int lineNumber, ZLogMessage zMsg)
     {
         var success = false;

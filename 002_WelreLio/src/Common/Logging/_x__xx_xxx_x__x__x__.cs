@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Numerics.Hashing;
+using SizeZero = CoreFx.System.Drawing.Size;
+using SizeFZero = CoreFx.System.Drawing.SizeF;
 
 namespace WelreLio.Common.Logging
 {
@@ -32,6 +34,11 @@ namespace WelreLio.Common.Logging
         {
             Save(NLog.LogLevel.Error, lineNumber, zMsg);
         }
+
+        public void Debug(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogDebug(ZLogMessage.C(message.Format, message.Args), lineNumber);
+        public void Info(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogInfo(ZLogMessage.C(message.Format, message.Args), lineNumber);
+        public void Warn(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogWarning(ZLogMessage.C(message.Format, message.Args), lineNumber);
+        public void Error(LogMessage message, [System.Runtime.CompilerServices.CallerLineNumber] int lineNumber = 0) => LogError(ZLogMessage.C(message.Format, message.Args), lineNumber);
 
         private void Save(NLog.LogLevel level, int lineNumber, ZLogMessage zMsg)
         {

@@ -1,5 +1,7 @@
 using System.Runtime.CompilerServices;
 
+using __x_xx_x_xxxxxxx_xx___ = WelreLio.Sys.Logging.LogMessage;
+
 namespace WelreLio._x_x_xxx__xx__x_xxx_x___.__xxx_xx_xx_xx__x_x__xx_;
 
 public interface ILogger

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using WelreLio._xx_x__x__x_x__x_x_xx;
-using WelreLio._xx_x__x__x_x__x_x_xx._xxxxxx__x___xx___xx_;
 
 namespace WelreLio._xx_x__x__x_x__x_x_xx._x_xxx__x_x_x_xx__x_x___
 {

@@ -2,7 +2,7 @@ using System.Runtime.CompilerServices;
 
 namespace WelreLio._xxxxxx__xx__xx_xxxxxx._x_x_x_x___x_______xxx__
 {
-    public interface ILogger
+    public partial interface ILogger
     {
         /// <summary>
         /// 输出调试信息
