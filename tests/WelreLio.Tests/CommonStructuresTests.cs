@@ -25,6 +25,8 @@ public class CommonStructuresTests
 
         Assert.Equal(new TreeNode<Item>[] { c2, root }, c3.GetAncestors());
         Assert.Empty(root.GetAncestors());
+        var sysRoot = new Sys.TreeNode<int>(1);
+        Assert.Equal(new[] { sysRoot }, new Sys.TreeNode<int>(2) { Parent = sysRoot }.GetAncestors());
         Assert.Same(c3, root.Find(3));
         Assert.False(root.Contains(9));
 
