@@ -55,7 +55,7 @@ namespace WelreLio.Sys
         {
             if (!_routeTimers.ContainsKey(route))
             {
-                Logger.Warn(Logging.LogFormat.Format(
+                Logger.Warn(Logging.LogMessage.Create(
                     DecodeString("\u009F³º\u00A0¤Ý^D|nRX@BI!9\u000Fc@\t\u0001U\u0017æó±þðÔ\u008D×Ú¶¬·¸¬\u009CÖÓÝy9m0",
                         "IÑðÎ\u0086)"), new object[] { route }));
             }
@@ -64,7 +64,7 @@ namespace WelreLio.Sys
                 var RouteGroup_ = route + DecodeString("·", "¡©ßb\u00955õLû®,") + group;
                 if (!_routeGroupTimers.ContainsKey(RouteGroup_))
                 {
-                    Logger.Warn(Logging.LogFormat.Format(
+                    Logger.Warn(Logging.LogMessage.Create(
                         DecodeString("", ""), new object[] { route }));
                     return;
                 }
@@ -82,7 +82,7 @@ namespace WelreLio.Sys
             {
                 int percentRouteOfRoot_ = (int)(100 * _routeTimers[route_].Elapsed.TotalSeconds /
                                                 _rootTimer.Elapsed.TotalSeconds);
-                Logger.Info(Logging.LogFormat.Format(
+                Logger.Info(Logging.LogMessage.Create(
                     DecodeString("9y|zmS\u0011S@¡ó¾º©Ù\u008E", "\\ó¾3j¨¼¬\u0091\u00A0ð\u0092Rf{j"), new object[] { route_, percentRouteOfRoot_ }));
                 foreach (var RouteGroup_ in _routeGroupTimers.Keys)
                 {
@@ -92,7 +92,7 @@ namespace WelreLio.Sys
                                                          _routeTimers[route_].Elapsed.TotalSeconds);
                         int percentGroupOfRoot_ = (int)(100 * _routeGroupTimers[RouteGroup_].Elapsed.TotalSeconds /
                                                         _rootTimer.Elapsed.TotalSeconds);
-                        Logger.Info(Logging.LogFormat.Format(
+                        Logger.Info(Logging.LogMessage.Create(
                             DecodeString("", ""), new object[] { RouteGroup_.Replace(route_ + DecodeString("F", "Å\nIcòC\u0005ðº2æK"), ""),
                             percentGroupOfRoute_, percentGroupOfRoot_ }));
                     }
@@ -100,6 +100,6 @@ namespace WelreLio.Sys
             }
         }
 
-        private static readonly Logging.ILogger Logger = Logging.LogManager.GetLogger(DecodeString("", "\u00A0ë3\u009C"));
+        private static readonly Logging.ILogger Logger = Logging.LoggerFactory.GetLogger(DecodeString("", "\u00A0ë3\u009C"));
     }
 }

@@ -36,7 +36,7 @@ namespace WelreLio.Sys
                 sectionTimers[section] = new Stopwatch();
             }
 
-            var partKey = section + "P" + part;
+            var partKey = section + Decode("¹", "1MCÁ´") + part;
             if (!partTimers.ContainsKey(partKey))
             {
                 partTimers[partKey] = new Stopwatch();
@@ -52,14 +52,14 @@ namespace WelreLio.Sys
         {
             if (!sectionTimers.ContainsKey(section))
             {
-                Logger.Warn(Logging.LogFormatter.Format(Decode("¸\u00225J`-\u0014aLa¸»æñã<:@.)4i~\u007Fp\u007FGH\rëÓä0»~|OpsOymNo~\tccJjV!ìÔö\u0087Ñ­n\n\u0014\u0001\u0003÷ö{ÿÿ?*>M{\u007F\u000F\u000F\u008F÷ÕÛ<<(@[\r\u0008\r\n\u000E$=\u0014 §ÏÜ", "1·\u0008±Å\u000CP"), new object[] { section }), 44);
+                Logger.Warn(Logging.LogMessage.Create(Decode("¸\u00225J`-\u0014aLa¸»æñã<:@.)4i~\u007Fp\u007FGH\rëÓä0»~|OpsOymNo~\tccJjV!ìÔö\u0087Ñ­n\n\u0014\u0001\u0003÷ö{ÿÿ?*>M{\u007F\u000F\u000F\u008F÷ÕÛ<<(@[\r\u0008\r\n\u000E$=\u0014 §ÏÜ", "1·\u0008±Å\u000CP"), new object[] { section }), 44);
                 return;
             }
 
             var partKey = section + Decode("¹", "1MCÁ´") + part;
             if (!partTimers.ContainsKey(partKey))
             {
-                Logger.Warn(Logging.LogFormatter.Format(Decode("\u0012\u000C7#!ZÚÀàâîÔÄÆÍ¥µ\u0093ïü\u008D\u0085Ñ\u0093e~.ssQ\nRYK#*;)\u001BSPP\u0005µñ´", "Z÷9ËVA&"), new object[] { section }), 49);
+                Logger.Warn(Logging.LogMessage.Create(Decode("\u0012\u000C7#!ZÚÀàâîÔÄÆÍ¥µ\u0093ïü\u008D\u0085Ñ\u0093e~.ssQ\nRYK#*;)\u001BSPP\u0005µñ´", "Z÷9ËVA&"), new object[] { section }), 49);
                 return;
             }
 
@@ -85,7 +85,7 @@ namespace WelreLio.Sys
             foreach (var entry in sectionTimers.Keys)
             {
                 var sectionPercentage = (int)(100 * sectionTimers[entry].Elapsed.TotalSeconds / totalTimer.Elapsed.TotalSeconds);
-                Logger.Info(Logging.LogFormatter.Format(Decode("", "\u0001\ruÝ\u0091Õy¯:"), new object[] { entry, sectionPercentage }), 70);
+                Logger.Info(Logging.LogMessage.Create(Decode("", "\u0001\ruÝ\u0091Õy¯:"), new object[] { entry, sectionPercentage }), 70);
 
                 foreach (var refEntry in partTimers.Keys)
                 {
@@ -93,13 +93,13 @@ namespace WelreLio.Sys
                     {
                         var refPercentageOfTotal = (int)(100 * partTimers[refEntry].Elapsed.TotalSeconds / sectionTimers[entry].Elapsed.TotalSeconds);
                         var refPercentageSection = (int)(100 * partTimers[refEntry].Elapsed.TotalSeconds / totalTimer.Elapsed.TotalSeconds);
-                        Logger.Info(Logging.LogFormatter.Format(Decode("ãV³S`pNB@6+\r?=", "[pê2è\u0087w~"), new object[] { refEntry.Replace(entry + Decode("ä", "\u0007ST0\u0003G:¸"), ""), refPercentageOfTotal, refPercentageSection }), 76);
+                        Logger.Info(Logging.LogMessage.Create(Decode("ãV³S`pNB@6+\r?=", "[pê2è\u0087w~"), new object[] { refEntry.Replace(entry + Decode("ä", "\u0007ST0\u0003G:¸"), ""), refPercentageOfTotal, refPercentageSection }), 76);
                     }
                 }
             }
         }
 
-        private static readonly Logging.ILogger Logger = Logging.LogManager.GetLogger(Decode("\u0014/+\u0017.\u0002\u0003\u001FV,ÿþºÓÍÝÃÇÑ±¸¶¨", "¥-nþäÃû\u0085'R\u0092»"));
+        private static readonly Logging.ILogger Logger = Logging.LoggerFactory.GetLogger(Decode("\u0014/+\u0017.\u0002\u0003\u001FV,ÿþºÓÍÝÃÇÑ±¸¶¨", "¥-nþäÃû\u0085'R\u0092»"));
     }
 
     public class HtmlText

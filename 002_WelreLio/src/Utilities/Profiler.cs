@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using WelreLio.Utilities.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Utilities
 {
@@ -56,13 +56,13 @@ namespace WelreLio.Utilities
         {
             if (!_sectionTimers.ContainsKey(section))
             {
-                Logger.Warn(StringFormatter.Format(Decode("rl\u0017\u0003\u0001z: \0\u0002\u000EôäæíÅÕó\u008F\u009C\u00AD¥ñ³º\u009FÍ\u0092\u0094q*rykCJ[I;spp%U\u0011T", "Ê3û=J"), section), 54);
+                Logger.Warn(LogMessage.Create(Decode("rl\u0017\u0003\u0001z: \0\u0002\u000EôäæíÅÕó\u008F\u009C\u00AD¥ñ³º\u009FÍ\u0092\u0094q*rykCJ[I;spp%U\u0011T", "Ê3û=J"), section), 54);
                 return;
             }
             var key = section + Decode("Ø", ")F¿³nØ") + subsection;
             if (!_subsectionTimers.ContainsKey(key))
             {
-                Logger.Warn(StringFormatter.Format(Decode("\u0092\u008C·£¡ÚYA\u007FcmUCGN$:\u0012l}\n\u0004R\u0012åþ®óóÑ\u008AÒÙË£ª»©\u009BÓÐÐ\u00856p3", "\u001C%¦ïp"), section), 59);
+                Logger.Warn(LogMessage.Create(Decode("\u0092\u008C·£¡ÚYA\u007FcmUCGN$:\u0012l}\n\u0004R\u0012åþ®óóÑ\u008AÒÙË£ª»©\u009BÓÐÐ\u00856p3", "\u001C%¦ïp"), section), 59);
                 return;
             }
             _sectionTimers[section].Stop();
@@ -76,19 +76,19 @@ namespace WelreLio.Utilities
             foreach (var section in _sectionTimers.Keys)
             {
                 var sectionPercent = (int)(((100.0 * _sectionTimers[section].Elapsed.TotalSeconds) / _totalTimer.Elapsed.TotalSeconds));
-                Logger.Info(StringFormatter.Format(Decode("Î\u008Cïçâî¢Æ×Ô\u00802&%e:", "Y'\u00032q\u0086ZEÅÀè"), section, sectionPercent), 70);
+                Logger.Info(LogMessage.Create(Decode("Î\u008Cïçâî¢Æ×Ô\u00802&%e:", "Y'\u00032q\u0086ZEÅÀè"), section, sectionPercent), 70);
                 foreach (var key in _subsectionTimers.Keys)
                 {
                     if (key.StartsWith(section))
                     {
                         var percentOfSection = (int)(((100.0 * _subsectionTimers[key].Elapsed.TotalSeconds) / _sectionTimers[section].Elapsed.TotalSeconds));
                         var percentOfTotal = (int)(((100.0 * _subsectionTimers[key].Elapsed.TotalSeconds) / _totalTimer.Elapsed.TotalSeconds));
-                        Logger.Info(StringFormatter.Format(Decode("29\0\\\u001E\u0019\u0011py,xeFMT[ù¸¼£ã\u0080\u008C\u0093\u009Aáèï\u00ADïÈß\u008FÜ!gi6iK_SU", "\u00ADë.J\u0002âî\u0002YY"), key.Replace(section + Decode("\u0092", "Ä½y¬î"), ""), percentOfSection, percentOfTotal), 76);
+                        Logger.Info(LogMessage.Create(Decode("29\0\\\u001E\u0019\u0011py,xeFMT[ù¸¼£ã\u0080\u008C\u0093\u009Aáèï\u00ADïÈß\u008FÜ!gi6iK_SU", "\u00ADë.J\u0002âî\u0002YY"), key.Replace(section + Decode("\u0092", "Ä½y¬î"), ""), percentOfSection, percentOfTotal), 76);
                     }
                 }
             }
         }
 
-        private static readonly ILogger Logger = LogManager.GetLogger(Decode("àÓ§\u008B¢¶·\u008BÂ\u00A0\u0083q'XxjV\\\\N5-=", "ý\u0018èµ\u0084.ö³ÇnS~"));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decode("àÓ§\u008B¢¶·\u008BÂ\u00A0\u0083q'XxjV\\\\N5-=", "ý\u0018èµ\u0084.ö³ÇnS~"));
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using WelreLio.__xxxxxx_x_x___x_xx___x._x_xxx_x___xxx_________x;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.__xxxxxx_x_x___x_xx___x
 {
@@ -26,7 +26,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
         /// </summary>
         Stopwatch _globalTimer;
 
-        private static readonly ILogger Logger = _x_x_lorlerix_x__xxxxx____x_.____x___x__x_x_lorlerix__x__(DecodeText("", ""));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeText("", ""));
 
         /// <summary>
         /// Default constructor
@@ -57,7 +57,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
             //store a new timing area
             if (!_timers.ContainsKey(area)) { _timers[area] = new Stopwatch(); }
 
-            string subKey = area + "ý" + subArea;
+            string subKey = area + DecodeText("Ô", "\u001C³]Á\u000CÈ½\u008C") + subArea;
             if (!_subTimers.ContainsKey(subKey)) { _subTimers[subKey] = new Stopwatch(); }
 
             //start the timing
@@ -88,13 +88,13 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
             //check if the area exists
             if (!_timers.ContainsKey(area))
             {
-                Logger.__x__xx_xx_xx__x__xxx__(_x_xxx_x___xxx_________x._xx_lorlerix_____xx___x_x_x._xxxxxxx_lorlerix___x_x_x__x(DecodeText("", "A©\u00819Oç{\u0083ÄÍ"), new object[] { area }), 45);
+                Logger.Warn(LogMessage.Create(DecodeText("", "A©\u00819Oç{\u0083ÄÍ"), new object[] { area }), 45);
                 return;
             }
             string subKey = area + DecodeText("Ô", "\u001C³]Á\u000CÈ½\u008C") + subArea;
             if (!_subTimers.ContainsKey(subKey))
             {
-                Logger.__x__xx_xx_xx__x__xxx__(_x_xxx_x___xxx_________x._xx_lorlerix_____xx___x_x_x._xxxxxxx_lorlerix___x_x_x__x(DecodeText("EU\\ZN\u0003qyWK5=;/\u0016\u000C\u0002*D¥âüºÊÍÖ\u0096Û«¹òº\u0081\u0093\u008B\u0092\u0093vr(9\u0007\\\u001EH\u001B", "\u0094h6Ì"), new object[] { area }), 50);
+                Logger.Warn(LogMessage.Create(DecodeText("EU\\ZN\u0003qyWK5=;/\u0016\u000C\u0002*D¥âüºÊÍÖ\u0096Û«¹òº\u0081\u0093\u008B\u0092\u0093vr(9\u0007\\\u001EH\u001B", "\u0094h6Ì"), new object[] { area }), 50);
                 return;
             }
 
@@ -114,7 +114,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
             foreach (string area in _timers.Keys)
             {
                 int percentage = (int)(100 * _timers[area].Elapsed.TotalSeconds / _globalTimer.Elapsed.TotalSeconds);
-                Logger.____xx___x_x_lorlerix__xx_x(_x_xxx_x___xxx_________x._xx_lorlerix_____xx___x_x_x._xxxxxxx_lorlerix___x_x_x__x(DecodeText("", "\u009C*\u0090ú"), new object[] { area, percentage }), 61);
+                Logger.Info(LogMessage.Create(DecodeText("", "\u009C*\u0090ú"), new object[] { area, percentage }), 61);
 
                 foreach (string subKey in _subTimers.Keys)
                 {
@@ -122,7 +122,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
                     {
                         int areaPercentage = (int)(100 * _subTimers[subKey].Elapsed.TotalSeconds / _timers[area].Elapsed.TotalSeconds);
                         int totalPercentage = (int)(100 * _subTimers[subKey].Elapsed.TotalSeconds / _globalTimer.Elapsed.TotalSeconds);
-                        Logger.____xx___x_x_lorlerix__xx_x(_x_xxx_x___xxx_________x._xx_lorlerix_____xx___x_x_x._xxxxxxx_lorlerix___x_x_x__x(DecodeText("LSZú¸£»®\u0097Ö\u0092\u0083àçîõ§ÒÆÅ\u0085%'.5<\u0003\nJ\n\u0013r0q{\r\u000FP\u0003\u0011ñíÿ", ""), new object[] { subKey.Replace(area + DecodeText("\u0090", ":@WØ%\u0098%"), ""), areaPercentage, totalPercentage }), 67);
+                        Logger.Info(LogMessage.Create(DecodeText("LSZú¸£»®\u0097Ö\u0092\u0083àçîõ§ÒÆÅ\u0085%'.5<\u0003\nJ\n\u0013r0q{\r\u000FP\u0003\u0011ñíÿ", ""), new object[] { subKey.Replace(area + DecodeText("\u0090", ":@WØ%\u0098%"), ""), areaPercentage, totalPercentage }), 67);
                     }
                 }
             }

@@ -46,14 +46,14 @@ namespace WelreLio._x_______xxx_xxx__x_x_
         {
             if (!_categoryTimers.ContainsKey(category))
             {
-                Logger._____x___x___xx_xx_xx_x_(_xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("\u001E0;?%^ÞÄüîÒØÀÂÉ¡¹\u008FãÀ\u0089\u0081Õ\u0097ar2\u007FOU\u000EV]7/67-\u001FWT\\ù¹í°", "NAxS\u00989#ðv"), new object[] { category }), 44);
+                Logger.Warn(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("\u001E0;?%^ÞÄüîÒØÀÂÉ¡¹\u008FãÀ\u0089\u0081Õ\u0097ar2\u007FOU\u000EV]7/67-\u001FWT\\ù¹í°", "NAxS\u00989#ðv"), new object[] { category }), 44);
                 return;
             }
 
             var key = category + DecodeString("Þ", "_Y \u000C\u001B¤½:") + subCategory;
             if (!_subCategoryTimers.ContainsKey(key))
             {
-                Logger._____x___x___xx_xx_xx_x_(_xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("\u009E°»¿¥Þ]E{oQY_CJ >\u000E`A\u0006\0V\u0016áò²ÿÏÕ\u008EÖÝ·¯¶·\u00AD\u009F×ÔÜx:l?", "\u0007(6v-\u0015"), new object[] { category }), 49);
+                Logger.Warn(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("\u009E°»¿¥Þ]E{oQY_CJ >\u000E`A\u0006\0V\u0016áò²ÿÏÕ\u008EÖÝ·¯¶·\u00AD\u009F×ÔÜx:l?", "\u0007(6v-\u0015"), new object[] { category }), 49);
                 return;
             }
 
@@ -68,14 +68,14 @@ namespace WelreLio._x_______xxx_xxx__x_x_
             foreach (var category in _categoryTimers.Keys)
             {
                 var categoryPercent = (int)(100.0 * _categoryTimers[category].Elapsed.TotalSeconds / _totalTimer.Elapsed.TotalSeconds);
-                Logger._x__xx_x_xx__xxx_x___(_xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("P\u0002\u0015mtx(|YJ\nIS²ð±", "Bùê\u0004D"), new object[] { category, categoryPercent }), 60);
+                Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("P\u0002\u0015mtx(|YJ\nIS²ð±", "Bùê\u0004D"), new object[] { category, categoryPercent }), 60);
                 foreach (var key in _subCategoryTimers.Keys)
                 {
                     if (key.StartsWith(category))
                     {
                         var percentOfCategory = (int)(100.0 * _subCategoryTimers[key].Elapsed.TotalSeconds / _categoryTimers[category].Elapsed.TotalSeconds);
                         var percentOfTotal = (int)(100.0 * _subCategoryTimers[key].Elapsed.TotalSeconds / _totalTimer.Elapsed.TotalSeconds);
-                        Logger._x__xx_x_xx__xxx_x___(_xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("ñøÿ\u009DÝØÖ09l8%\u0006\r\u0014\u001B9x|c#@LSZ¡¨¯í¯\u0088\u009FÏ\u009Cà¨¨õ¨\u008C\u009E\u0090\u0094", "\u009DL\u0089^Ð¿ü¨Îò"), new object[] { key.Replace(category + DecodeString("\u0087", ""), ""), percentOfCategory, percentOfTotal }), 66);
+                        Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("ñøÿ\u009DÝØÖ09l8%\u0006\r\u0014\u001B9x|c#@LSZ¡¨¯í¯\u0088\u009FÏ\u009Cà¨¨õ¨\u008C\u009E\u0090\u0094", "\u009DL\u0089^Ð¿ü¨Îò"), new object[] { key.Replace(category + DecodeString("\u0087", ""), ""), percentOfCategory, percentOfTotal }), 66);
                     }
                 }
             }
@@ -90,6 +90,6 @@ namespace WelreLio._x_______xxx_xxx__x_x_
             return new string(chars);
         }
 
-        private static readonly _xx__x_xxx________x_x___.ILogger Logger = _xx__x_xxx________x_x___._xx___x_xx__x___x_x_x_x._xx_x___x_x__x_____xxx_(DecodeString("", "B\u000BÎ\\\u0091<;ÊØ¹ò"));
+        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(DecodeString("", "B\u000BÎ\\\u0091<;ÊØ¹ò"));
     }
 }

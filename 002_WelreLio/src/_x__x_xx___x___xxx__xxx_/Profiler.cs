@@ -61,14 +61,14 @@ namespace WelreLio._x__x_xx___x___xxx__xxx_
 		{
 			if (!_categoryTimers.ContainsKey(category))
 			{
-				Log._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__
+				Log.Warn(WelreLio.Sys.Logging.LogMessage.Create
 				(Decrypt("\u0094\u008A\u008D©¿Ô\u00A0KeekoIY@^0\u0014jw0\nL\u0018\u001Fø¨éùï\u0084ÈÓÍ¥\u00A0¡§¥ÙÊÖ\u00830z)", ""), category), 54);
 				return;
 			}
 			string sectionKey = category + Decrypt("q", "ÚT%ö\u00AD(Íó") + section;
 			if (!_sectionTimers.ContainsKey(sectionKey))
 			{
-				Log._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__
+				Log.Warn(WelreLio.Sys.Logging.LogMessage.Create
 				(Decrypt("", "z\u0082\t®\u009E"), category), 59);
 				return;
 			}
@@ -83,7 +83,7 @@ namespace WelreLio._x__x_xx___x___xxx__xxx_
 			foreach (string category in _categoryTimers.Keys)
 			{
 				int categoryPercent = (int)((100 * _categoryTimers[category].Elapsed.TotalSeconds) / _totalTimer.Elapsed.TotalSeconds);
-				Log._x_xx__x_x_x_xx_x_x___x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__
+				Log.Info(WelreLio.Sys.Logging.LogMessage.Create
 				(Decrypt("", ""), category, categoryPercent), 70);
 				foreach (string sectionKey in _sectionTimers.Keys)
 				{
@@ -91,7 +91,7 @@ namespace WelreLio._x__x_xx___x___xxx__xxx_
 					{
 						int sectionPercentOfCategory = (int)((100 * _sectionTimers[sectionKey].Elapsed.TotalSeconds) / _categoryTimers[category].Elapsed.TotalSeconds);
 						int sectionPercentOfTotal = (int)((100 * _sectionTimers[sectionKey].Elapsed.TotalSeconds) / _totalTimer.Elapsed.TotalSeconds);
-						Log._x_xx__x_x_x_xx_x_x___x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__
+						Log.Info(WelreLio.Sys.Logging.LogMessage.Create
 						(Decrypt("\u0098\u009Fæ¶ä÷ÏÚÃ\u008AÞ<-4;\u0002R\u0001\u001B\n8iszAHOV\u0006¶§¦ä\u0085\u0087ÁÓ\u009C·¥¥¹³", ""), sectionKey.Replace(category + Decrypt(";", "(àÑ&Ç¹\u0014Æ"), ""),
 						sectionPercentOfCategory, sectionPercentOfTotal), 76);
 					}
@@ -99,7 +99,7 @@ namespace WelreLio._x__x_xx___x___xxx__xxx_
 			}
 		}
 
-		static readonly WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.ILogger Log =
-		WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___._x__lorlerix_x_____xxx._x_xx_x__x_x_xxx___xxxxx(Decrypt("aT&\u0008#96\u0008C'\u0002ñ§ØøêÖÜÜÎµ\u00AD½", " ã\u000C%\ró@x\u00ADMY"));
+		static readonly WelreLio.Sys.Logging.ILogger Log =
+		WelreLio.Sys.Logging.LoggerFactory.GetLogger(Decrypt("aT&\u0008#96\u0008C'\u0002ñ§ØøêÖÜÜÎµ\u00AD½", " ã\u000C%\ró@x\u00ADMY"));
 	}
 }

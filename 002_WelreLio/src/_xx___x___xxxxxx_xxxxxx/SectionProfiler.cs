@@ -6,8 +6,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
 {
     public class SectionProfiler
     {
-        private static readonly _xx_xx____lorlerix_xx_x_x.ILogger Logger =
-            _xx_xx____lorlerix_xx_x_x.___x__xxxxxx_x_x_xx_xx.___xx__x_xx__xx_xx__x_x_(Decode("pCW{2&';r0\u0013\u0002V7éùçëÍÝÄÒÌ", ""));
+        private static readonly WelreLio.Sys.Logging.ILogger Logger =
+            WelreLio.Sys.Logging.LoggerFactory.GetLogger(Decode("pCW{2&';r0\u0013\u0002V7éùçëÍÝÄÒÌ", ""));
         private Dictionary<string, System.Diagnostics.Stopwatch> _sectionWatches;
         private Dictionary<string, System.Diagnostics.Stopwatch> _stepWatches;
         private System.Diagnostics.Stopwatch _totalWatch;
@@ -58,8 +58,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
             if (!this._sectionWatches
                     .ContainsKey(section))
             {
-                Logger.__x___x_xxxxx_xxx___xx__(
-                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                Logger.Warn(
+                    WelreLio.Sys.Logging.LogMessage.Create(
                         Decode("", "\u008CÊ¾üUQ"),
                         new object[] { section }), 44);
                 return;
@@ -70,8 +70,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                          step;
             if (!this._stepWatches.ContainsKey(key))
             {
-                Logger.__x___x_xxxxx_xxx___xx__(
-                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                Logger.Warn(
+                    WelreLio.Sys.Logging.LogMessage.Create(
                         Decode("", "\u000FËÂh÷³\u0010"),
                         new object[] { section }), 49);
                 return;
@@ -90,8 +90,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                 int percentage = (int)(100d *
                                        this._sectionWatches[key].Elapsed.TotalSeconds /
                                        this._totalWatch.Elapsed.TotalSeconds);
-                Logger._x__x_xx__x__xx_xx_xx___(
-                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                Logger.Info(
+                    WelreLio.Sys.Logging.LogMessage.Create(
                         Decode("1atrU[\t[¸©ë¦²\u0091Ñ\u0096", ""),
                         new object[] { key, percentage }), 60);
 
@@ -105,8 +105,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                         int percentage3 = (int)
                             (100d * this._stepWatches[key2].Elapsed.TotalSeconds /
                              this._totalWatch.Elapsed.TotalSeconds);
-                        Logger._x__x_xx__x__xx_xx_xx___(
-                            _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                        Logger.Info(
+                            WelreLio.Sys.Logging.LogMessage.Create(
                                 Decode("·¾\u0085×\u0083\u0096ìûü«ýÞËÒÙ!s>:)Y\u000E\u0012\u0019`gnu'QFE\u0005Z¦âò»ÖÆÄÖÒ", "ïÙ]pdCqC\u0099³\u0018«<åÁý"),
                                 new object[]
                                 {

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-using WelreLio._xxx______xxxxx_xx__xxx_.___xx_x_xx__x_x_xx__x___;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio._xxx______xxxxx_xx__xxx_
 {
     public class PerformanceProfiler
     {
-        private static readonly ILogger Logger = _xx_x_xxx_lorlerix__x_xx_.___xx_xx_xx_x_x_xx_xxx__(Decrypt("ÊÍÉñÈ\u00A0¡¡ø\u008E\u009D\u0098Ü±n||frP_WK", "Wòó`R¦"));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decrypt("ÊÍÉñÈ\u00A0¡¡ø\u008E\u009D\u0098Ü±n||frP_WK", "Wòó`R¦"));
 
         private Dictionary<string, Stopwatch> _sectionTimers;
         private Dictionary<string, Stopwatch> _subsectionTimers;
@@ -49,14 +49,14 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
         {
             if (!_sectionTimers.ContainsKey(section))
             {
-                Logger._x_______x_xx__x_xxx____(__x_lorlerix_lorlerix_xx___xx___.______x__x___x_x_x_x_x(Decrypt("tjm\t\u001Ft\0*\u0006\u0004\u0004\u000EêøçÿÓõ\u0095\u0096Ó«ë¹¼\u0099Ç\u0088\u009A\u008E$hsmE@AGEyjv#o\u001BJ", ""), new object[] { section }), 54);
+                Logger.Warn(LogMessage.Create(Decrypt("tjm\t\u001Ft\0*\u0006\u0004\u0004\u000EêøçÿÓõ\u0095\u0096Ó«ë¹¼\u0099Ç\u0088\u009A\u008E$hsmE@AGEyjv#o\u001BJ", ""), new object[] { section }), 54);
                 return;
             }
 
             var key = section + Decrypt("G", "«\u000B`f\u0007?EÅÇ") + subsection;
             if (!_subsectionTimers.ContainsKey(key))
             {
-                Logger._x_______x_xx__x_xxx____(__x_lorlerix_lorlerix_xx___xx___.______x__x___x_x_x_x_x(Decrypt(")!(ÎÚ¯ÍÕËßÁÉ¯³º°®¾ÐÑ\u0096o'epe\u0003L^J\u001F%, >\u0005\u0006\u0002\u000ED¥«èªÜ\u008F", ""), new object[] { section }), 59);
+                Logger.Warn(LogMessage.Create(Decrypt(")!(ÎÚ¯ÍÕËßÁÉ¯³º°®¾ÐÑ\u0096o'epe\u0003L^J\u001F%, >\u0005\u0006\u0002\u000ED¥«èªÜ\u008F", ""), new object[] { section }), 59);
                 return;
             }
 
@@ -71,7 +71,7 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
             foreach (var section in _sectionTimers.Keys)
             {
                 var sectionPercent = (int)(100.0 * _sectionTimers[section].Elapsed.TotalSeconds / _totalTimer.Elapsed.TotalSeconds);
-                Logger._xx_xx___x__xx_xx_xx__(__x_lorlerix_lorlerix_xx___xx___.______x__x___x_x_x_x_x(Decrypt("1atrU[\t[¸©ë¦²\u0091Ñ\u0096", ""), new object[] { section, sectionPercent }), 70);
+                Logger.Info(LogMessage.Create(Decrypt("1atrU[\t[¸©ë¦²\u0091Ñ\u0096", ""), new object[] { section, sectionPercent }), 70);
 
                 foreach (var key in _subsectionTimers.Keys)
                 {
@@ -79,7 +79,7 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
                     {
                         var sectionShare = (int)(100.0 * _subsectionTimers[key].Elapsed.TotalSeconds / _sectionTimers[section].Elapsed.TotalSeconds);
                         var totalShare = (int)(100.0 * _subsectionTimers[key].Elapsed.TotalSeconds / _totalTimer.Elapsed.TotalSeconds);
-                        Logger._xx_xx___x__xx_xx_xx__(__x_lorlerix_lorlerix_xx___xx___.______x__x___x_x_x_x_x(Decrypt("", "\u0015W[0\u0089"), new object[] { key.Replace(section + Decrypt("d", "\u0010O\u0015é"), ""), sectionShare, totalShare }), 76);
+                        Logger.Info(LogMessage.Create(Decrypt("", "\u0015W[0\u0089"), new object[] { key.Replace(section + Decrypt("d", "\u0010O\u0015é"), ""), sectionShare, totalShare }), 76);
                     }
                 }
             }
