@@ -115,7 +115,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
 
         private static string ConvertEntity(string entity)
         {
-            if (entity.StartsWith("5"))
+            if (entity.StartsWith("#"))
             {
                 int code = 0;
                 if (!int.TryParse(entity.Substring(1), out code)) { return ""; }
