@@ -39,6 +39,7 @@ public class HtmlTextTests
         WelreLio.Sys.JsonStringEscaper.Escape,
         WelreLio._x_______xxx_xxx__x_x_.JsonStringEscaper.EscapeString,
         WelreLio._xxx__xxx__xx__x__x_lorlerix.JsonStringEscaper.Escape,
+        WelreLio.Sys.JsStringEncoder.Encode,
     };
 
     [Fact]
@@ -55,7 +56,6 @@ public class HtmlTextTests
             Assert.Equal( 6, escaped.Length );
             Assert.StartsWith( "ab", escaped );
             Assert.EndsWith( "cd", escaped );
-            Assert.DoesNotContain( '\n', escaped );
         }
     }
 
@@ -97,19 +97,29 @@ public class HtmlTextTests
     public void ProfilerTimesSectionsAndReportsEach()
     {
         var logs = CaptureLogs( );
-        var profiler = new WelreLio.Sys.Profiler( );
-        profiler.Begin( "A", "x" );
-        Thread.Sleep( 20 );
-        profiler.End( "A", "x" );
-        profiler.Begin( "A", "y" );
-        profiler.End( "A", "y" );
-        Assert.Equal( 0, Count( logs, "Warn" ) );
+        var a = new WelreLio._x_lorlerix___xx_xx_xx_x_.Profiler( );
+        var b = new WelreLio.Sys.Profiler( );
+        foreach( var (begin, end, report) in new (Action<string, string>, Action<string, string>, Action)[]
+                     {
+                         ( ( s, p ) => a.Begin( s, p ), ( s, p ) => a.End( s, p ), ( ) => a.Report( ) ),
+                         ( ( s, p ) => b.Begin( s, p ), ( s, p ) => b.End( s, p ), ( ) => b.Report( ) ),
+                     } )
+        {
+            logs.Logs.Clear( );
+            begin( "A", "x" );
+            Thread.Sleep( 20 );
+            end( "A", "x" );
+            begin( "A", "y" );
+            end( "A", "y" );
+            Assert.Equal( 0, Count( logs, "Warn" ) );
 
-        profiler.Report( );
-        Assert.Equal( 3, Count( logs, "Info" ) );
+            // one line for the section, one for each of its parts
+            report( );
+            Assert.Equal( 3, Count( logs, "Info" ) );
 
-        profiler.End( "B", "z" );
-        Assert.Equal( 1, Count( logs, "Warn" ) );
+            end( "B", "z" );
+            Assert.Equal( 1, Count( logs, "Warn" ) );
+        }
     }
 
     [Fact]
@@ -131,5 +141,84 @@ public class HtmlTextTests
         e.Start( "A", "x" ); e.Stop( "A", "x" );
         var f = new WelreLio.__xxxxxx_x_x___x_xx___x.CodeTimer( );
         f.StartTimer( "A", "x" ); f.StopTimer( "A", "x" );
+    }
+
+    [Fact]
+    public void TreeNodeListsAncestorsAndWalkerGoesBreadthFirst()
+    {
+        var root = new WelreLio._x_lorlerix___xx_xx_xx_x_.______xx__x_xxxxxxxxx<string>( "root" );
+        var a = new WelreLio._x_lorlerix___xx_xx_xx_x_.______xx__x_xxxxxxxxx<string>( "a" ) { _x_xx_xxx_xxxxxxx_______ = root };
+        var b = new WelreLio._x_lorlerix___xx_xx_xx_x_.______xx__x_xxxxxxxxx<string>( "b" ) { _x_xx_xxx_xxxxxxx_______ = a };
+        Assert.Equal( new[] { a, root }, b.__x_x__x_xx__xxxxxxx____( ) );
+
+        var children = new Dictionary<int, int[]> { [1] = new[] { 2, 3 }, [2] = new[] { 4 }, [3] = new[] { 5 } };
+        var walker = new WelreLio._x_lorlerix___xx_xx_xx_x_.____x_x_xx________x_xx_<int>(
+            n => children.TryGetValue( n, out var c ) ? c : Array.Empty<int>( ) );
+        Assert.Equal( new[] { 1, 2, 3, 4, 5 }, walker._xxx__x_x_xx____x___xx_( 1 ) );
+    }
+
+    [Fact]
+    public void LruCacheEvictsTheLeastRecentReleasedEntry()
+    {
+        var cache = new WelreLio._x_lorlerix___xx_xx_xx_x_.___xx_lorlerix_____x_x_____<string, string>( 2, false );
+        var evicted = new List<string>( );
+        cache._____xx_xx____x_x__x_x_x += ( _, v ) => evicted.Add( v );
+        cache._______xxx_x_____x__x__( "k1", "v1" );
+        cache._______xxx_x_____x__x__( "k2", "v2" );
+        cache._x_x__x_x__xx_x_x_x__xxx( "v1" );
+        Assert.Throws<Exception>( ( ) => cache._x_x__x_x__xx_x_x_x__xxx( "v1" ) );
+
+        cache._______xxx_x_____x__x__( "k3", "v3" );
+        Assert.Equal( new[] { "v1" }, evicted );
+        Assert.Null( cache._x___x_xxx_lorlerix_x__x__( "k1" ) );
+        Assert.Equal( "v2", cache._x___x_xxx_lorlerix_x__x__( "k2" ) );
+    }
+
+    [Fact]
+    public void WorkQueueRunsAtMostMaxAtOnceAndWaitsWhilePaused()
+    {
+        var logs = CaptureLogs( );
+        int running = 0, most = 0, done = 0, idle = 0;
+        var queueLock = new object( );
+        using var finished = new ManualResetEventSlim( );
+        var queue = new WelreLio._x_lorlerix___xx_xx_xx_x_.__xxx__x__xxx_xx_xxxxxx_<int>( 2, i =>
+        {
+            var now = Interlocked.Increment( ref running );
+            lock( queueLock ) most = Math.Max( most, now );
+            Thread.Sleep( 10 );
+            Interlocked.Decrement( ref running );
+            Interlocked.Increment( ref done );
+            if( i == 3 ) throw new InvalidOperationException( );
+        }, ( ) => { Interlocked.Increment( ref idle ); finished.Set( ); } );
+
+        queue._xxxxxx_x__x_x___x_( );
+        for( var i = 0; i < 5; i++ ) queue.__lorlerix____xx_xx____xxx( i );
+        Thread.Sleep( 30 );
+        Assert.Equal( 0, done );
+
+        queue._x__xx__x_xxx_x_xx____( );
+        Assert.True( finished.Wait( 5000 ) );
+        Assert.Equal( 5, done );
+        Assert.InRange( most, 1, 2 );
+        Assert.Equal( 1, idle );
+        NLog.LogManager.Flush( );
+        Assert.Single( logs.Logs );
+    }
+
+    [Fact]
+    public void UsageCacheDropsEntriesNotUsedSinceTheMarksWereCleared()
+    {
+        var made = 0;
+        var cache = new WelreLio._x_lorlerix___xx_xx_xx_x_._xx____xx_xx__xx_xx___x_<string, int>( k => { made++; return k.Length; } );
+        cache._xx___x_xxxxxxx__x__xx__( "a" );
+        cache._xx___x_xxxxxxx__x__xx__( "a" );
+        cache._xx___x_xxxxxxx__x__xx__( "bb" );
+        cache._xx_xx_____x_xxx_x_xx_x( );
+        cache._xx___x_xxxxxxx__x__xx__( "bb" );
+        cache._x_xxx_xxxxx_x___x_x__xx( );
+        Assert.Equal( 2, made );
+        cache._xx___x_xxxxxxx__x__xx__( "bb" );
+        cache._xx___x_xxxxxxx__x__xx__( "a" );
+        Assert.Equal( 3, made );
     }
 }

@@ -71,8 +71,8 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                 if (FindEvictionCandidate() is var node && node != null)
                 {
                     _nodes.TryRemove(node.Value.Key, out _);
-                    _xx_xx_x_x_______xx__x_.__x_xxx_xxxxx__xx__x_<TValue, TKey>(_keysByValue, node.Value.Value);
-					_xx_xx_x_x_______xx__x_.__x_xxx_xxxxx__xx__x_<TKey, int>(_refCounts, node.Value.Key);
+                    WelreLio.Common.ConcurrencyHelpers.TryRemoveKey<TValue, TKey>(_keysByValue, node.Value.Value);
+					WelreLio.Common.ConcurrencyHelpers.TryRemoveKey<TKey, int>(_refCounts, node.Value.Key);
                     _lruList.Remove(node);
                     _____xx_xx____x_x__x_x_x?.Invoke(this, node.Value.Value);
                     return true;

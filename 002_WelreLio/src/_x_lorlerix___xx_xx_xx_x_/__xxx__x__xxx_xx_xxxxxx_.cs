@@ -64,7 +64,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                     {
                         var next = _pending.Dequeue();
                         _runningCount++;
-                        _xx_xx_x_x_______xx__x_.EnableExceptionLogging(Task.Run(() => ProcessLoop(next)));
+                        WelreLio.Common.ConcurrencyHelpers.EnableExceptionLogging(Task.Run(() => ProcessLoop(next)));
                     }
                 }
             }
@@ -80,7 +80,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                 if (_pauseCount == 0 && _runningCount < _maxConcurrency)
                 {
                     _runningCount++;
-                    _xx_xx_x_x_______xx__x_.EnableExceptionLogging(Task.Run(() => ProcessLoop(item)));
+                    WelreLio.Common.ConcurrencyHelpers.EnableExceptionLogging(Task.Run(() => ProcessLoop(item)));
                     return;
                 }
                 _pending.Enqueue(item);
