@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
-using Helper = WelreLio.Sys.Helper;
 using S = WelreLio.Sys.S;
 using StringHelper = WelreLio._x_lorlerix___xx_xx_xx_x_.StringHelper;
 using StringUtils = WelreLio.Sys.StringUtils;
@@ -9,6 +8,8 @@ using Utility = WelreLio.Sys.Utility;
 using Utils = WelreLio.Utilities.Utils;
 
 namespace WelreLio.Tests;
+
+using Helper = WelreLio.Sys.Helper; // inside the namespace, so that it wins over namespace WelreLio.Helper
 
 // Only paths that meet no damaged hidden string are tested (see README, issue 4).
 public class StringUtilitiesTests
