@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using WelreLio.Converter.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Converter
 {
@@ -68,7 +68,7 @@ namespace WelreLio.Converter
     };
         public static string NormalizeText(string text)
         {
-            return ReplaceUnicodeWhitespace(TextNormalizer.Normalize(text));
+            return ReplaceUnicodeWhitespace(Sys.TextNormalizer.Normalize(text));
         }
 
         /// <summary>아무 공백 문자나 하나의 공백으로 대체함</summary>
@@ -81,7 +81,7 @@ namespace WelreLio.Converter
         int codePoint = char.ConvertToUtf32(text, index);
         if (codePoint > 126 && char.IsWhiteSpace(text[index]))
         {
-          Logger.Log(WelreLio.Converter.Logging.LogFormatter.Format(Decode("Ggzxy\u0004\\WP2#n\"4\n\u001E\u0014\u000B\u000Fçîñ»ÖÁÑÃ\u009E§¾¶»\u008A\u009BÏ¼\u009Csm@ySA_B\u001Difr\u000CK\u001C^O$·÷±Ø¿", "") + index.ToString() + Decode("", ""), new object[1]
+          Logger.Debug(LogMessage.Create(Decode("Ggzxy\u0004\\WP2#n\"4\n\u001E\u0014\u000B\u000Fçîñ»ÖÁÑÃ\u009E§¾¶»\u008A\u009BÏ¼\u009Csm@ySA_B\u001Difr\u000CK\u001C^O$·÷±Ø¿", "") + index.ToString() + Decode("", ""), new object[1]
           {
             (object) codePoint
           }), 44);
@@ -257,11 +257,11 @@ namespace WelreLio.Converter
                         if (match.Groups.Count >= 2)
                         {
                             string source = match.Groups[1].Value;
-                            bool isExternal = ImageHelper.IsExternalSource(source);
+                            bool isExternal = Sys.UrlHelper.IsAbsolute(source);
                             bool isInline = source.ToLower().StartsWith(Decode("", "X$\u009BÈk"));
                             if (isExternal == false && isInline == false)
                             {
-                                string replaceStr = ImageHelper.ToEmbeddedSource(basePath, source);
+                                string replaceStr = Sys.UrlHelper.Combine(basePath, source);
                                 text = ReplaceInMatches(regex, text, source, replaceStr);
                                 replaced = true;
                                 break;

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 namespace WelreLio._xxx__xxx__xx__x__x_lorlerix {
   public static class HtmlTextHelper {
     public static string ConvertAndNormalizeWhitespace(string input) {
-      return NormalizeWhitespace(_xxxxx___x__xx_xx____x_.lorlerix_xxx___x_______xx(input));
+      return NormalizeWhitespace(Sys.TextNormalizer.Normalize(input));
     }
 
     public static string NormalizeWhitespace(string text) {
@@ -11,7 +11,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix {
       for (var i = 0; i < text.Length;) {
         int cp = char.ConvertToUtf32(text, i);
         if (cp > 126 && char.IsWhiteSpace(text[i])) {
-          Logger._x_x__xxx_xx_xx_xx__x_x(WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._xxx_x_xx____x_xxx_xx___.___xxx_x_____x____x_xxx_(Decode("", "") + i.ToString() + Decode("", "\u0004ÜØúUOç±6µÙm8\u009B"), new object[] { cp }), 44);
+          Logger.Debug(WelreLio.Sys.Logging.LogMessage.Create(Decode("", "") + i.ToString() + Decode("", "\u0004ÜØúUOç±6µÙm8\u009B"), new object[] { cp }), 44);
           stringBuilder.Append(' ');
         } else {
           stringBuilder.Append(text[i]);
@@ -24,7 +24,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix {
       return stringBuilder.ToString();
     }
 
-    private static readonly WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_.ILogger Logger = WelreLio._xxx__xxx__xx__x__x_lorlerix.__xxxxx_xxx______x_x__x_._x___lorlerix_lorlerix__x___.___x_x___x__x____x_lorlerix(Decode("¨lnPkAN@\u001Bo:9\u007F\u0010+\u000B\u0001!\u000Fëåùãç", "x\u009B}k)6"));
+    private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Decode("¨lnPkAN@\u001Bo:9\u007F\u0010+\u000B\u0001!\u000Fëåùãç", "x\u009B}k)6"));
     private static readonly string NonBreakingSpaceReplacement = Decode("\u0011P'?#a", "ê¥è½©\u001A7ºí");
     private static readonly string NonBreakingSpace = char.ConvertFromUtf32(160);
     private static readonly string SpacePattern = Decode("", "") + NonBreakingSpace + Decode("\u009E", "");
@@ -102,8 +102,8 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix {
           foreach (Match match in matches) {
             if (match.Groups.Count >= 2) {
               var link = match.Groups[1].Value;
-              if (!_lorlerix_xx____xx_xx_xxx_._x__x___x_x_xx__x___xx(link) && !link.ToLower().StartsWith(Decode("zJFT\u0002", "\u00038qo\u0092"))) {
-                string resolved = _lorlerix_xx____xx_xx_xxx_.__xx_lorlerix__x_x_xx_x_x_x_(context, link);
+              if (!Sys.UrlHelper.IsAbsolute(link) && !link.ToLower().StartsWith(Decode("zJFT\u0002", "\u00038qo\u0092"))) {
+                string resolved = Sys.UrlHelper.Combine(context, link);
                 html = ReplaceWithinMatches(regex, html, link, resolved);
                 replaced = true;
                 break;
