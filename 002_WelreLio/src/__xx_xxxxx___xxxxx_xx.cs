@@ -11,7 +11,7 @@ namespace WelreLio
     {
         public static class __xx_xxxxx___xxxxx_xx
         {
-            private static readonly WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__.ILogger Log = WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__.lorlerix__x____x____xxx_x_.____xxxxx_x__x_x_xx__xx(
+            private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger(
             Decode("ÕàêÔïÅÂÜ\u0097\u0093¾½û\u008B\u0086\u0088¤\u008CikgauFY", "ÁOó|Ç;c"));
             public static async Task<HttpWebResponse> __lorlerix__xx__x__lorlerix_(string url, int timeout)
             {
@@ -20,8 +20,8 @@ namespace WelreLio
                     HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                     if (request == null)
                     {
-                        Log._x_____xx______xx_x__x_x(
-                            WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                        Log.Info(
+                            WelreLio.Sys.Logging.LogMessage.Create(
                                 Decode("éÛÌ¬¥¿¶º°\u009E\u009F¨gz`xpVI\t\u001A1: 41\u0001\u0006R\u001DïðàùóÂÎØÖØæ¸¦·èÉÐ\u008CÎ{", "ní@\u0011"),
                                 new object[]
                                 {
@@ -41,8 +41,8 @@ namespace WelreLio
                 }
                 catch (Exception x)
                 {
-                    Log._x_____xx______xx_x__x_x(
-                        WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                    Log.Info(
+                        WelreLio.Sys.Logging.LogMessage.Create(
                             Decode("", "Ði\u009EíëÓ.aüä"),
                             new object[]
                             {
@@ -94,7 +94,7 @@ namespace WelreLio
             private static string GetSectionName(string url)
             {
                 string videoPlaylistId = null;
-                if (_x___xx_xxx_xxx_xx_x__x._xxx_xx__x__x_xx__xxx_x(url).Equals(SectionMarker,
+                if (Sys.StringUtils.GetHost(url).Equals(SectionMarker,
                         StringComparison.InvariantCultureIgnoreCase))
                 {
                     try
@@ -166,8 +166,8 @@ namespace WelreLio
                     }
                     catch
                     {
-                        Log.___x__xx___xxxxxxx_x____(
-                            WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                        Log.Debug(
+                            WelreLio.Sys.Logging.LogMessage.Create(
                                 Decode("áÏÜÐ¦®ñ¬°Æ\u008A\u0091\u008F#o\u007F{pBDZ\\b", "") +
                                 characterSet + Decode("", "\u008BÌ\u000Bj\u0003|Î"),
                                 Array.Empty<object>()),
@@ -216,8 +216,8 @@ namespace WelreLio
                                 }
 
                                 videoId1 = WebUtility.HtmlDecode(videoId2);
-                                Log._x_____xx______xx_x__x_x(
-                                    WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                                Log.Info(
+                                    WelreLio.Sys.Logging.LogMessage.Create(
                                         Decode("", "»]>jãN^\u008A"),
                                         new object[]
                                         {
@@ -237,8 +237,8 @@ namespace WelreLio
                             if (match.Success)
                             {
                                 videoVoiceText = WebUtility.HtmlDecode(match.Groups[1].Value);
-                                Log._x_____xx______xx_x__x_x(
-                                    WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                                Log.Info(
+                                    WelreLio.Sys.Logging.LogMessage.Create(
                                         Decode("0\u000Fàëáýû\u0086ÙÝÏ®¬ðíþ\u009EÜ\u008E", ""),
                                         new object[]
                                         {
@@ -311,8 +311,8 @@ namespace WelreLio
                     }
                     catch
                     {
-                        Log.___x__xx___xxxxxxx_x____(
-                            WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx.____x_______xx___lorlerix_x(
+                        Log.Debug(
+                            WelreLio.Sys.Logging.LogMessage.Create(
                                 Decode("àÌÝ×§\u00ADð£±Å\u008B\u0096\u008E\"l~tqAE]]a",
                                     "\u008FÖ©\u0096\u00ADç³") + characterSet +
                                 Decode("", "Ìê¡\u0005ãÓþ\u0086í«\u0081²W"),
@@ -344,7 +344,7 @@ namespace WelreLio
             public static string __xxx__xx___x_x___x_xx(string url,
                 out string kind)
             {
-                kind = _x___xx_xxx_xxx_xx_x__x._xxx_xx__x__x_xx__xxx_x(url);
+                kind = Sys.StringUtils.GetHost(url);
                 string videoPlaylistId = null;
                 if (kind == Decode("ÎÑ°¸¦ô\u0083\u008D", "c\u0017\u0095§&\"¥}ºe"))
                 {
@@ -368,7 +368,7 @@ namespace WelreLio
 
             private static string ExtractAfterPrefix(string url)
             {
-                string actChannelVideoPart = _x___xx_xxx_xxx_xx_x__x._xxx_xx__x__x_xx__xxx_x(url);
+                string actChannelVideoPart = Sys.StringUtils.GetHost(url);
                 string retValue = null;
                 int startIndex = url
                                      .IndexOf(actChannelVideoPart, StringComparison.InvariantCultureIgnoreCase) + 9;
@@ -413,7 +413,7 @@ namespace WelreLio
                         retValue = url.Substring(startIndex);
                     }
 
-                    if (!_x___xx_xxx_xxx_xx_x__x.___x_xx___xx_____x_xx__(retValue))
+                    if (!Sys.StringUtils.IsAllDigits(retValue))
                     {
                         retValue = null;
                     }

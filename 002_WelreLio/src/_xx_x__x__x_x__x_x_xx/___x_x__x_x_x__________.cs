@@ -107,7 +107,7 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
         private static string GetKnownSiteTitle(string url)
         {
             string title = null;
-            if (__xxxxxxx_lorlerix_lorlerix_xxx._x_x__xx___xx_x_x_xxx_xx(url).Equals(KnownSiteHost, StringComparison.InvariantCultureIgnoreCase))
+            if (Sys.StringUtils.GetHost(url).Equals(KnownSiteHost, StringComparison.InvariantCultureIgnoreCase))
             {
                 try
                 {
@@ -298,7 +298,7 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
 
         public static string _xxxxx___xx___x__x_lorlerix(string url, out string host)
         {
-            host = __xxxxxxx_lorlerix_lorlerix_xxx._x_x__xx___xx_x_x_xxx_xx(url);
+            host = Sys.StringUtils.GetHost(url);
 
             string result = null;
             if (host == Unscramble("úåäìê\u0088ÏÑ", ""))
@@ -330,7 +330,7 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
 
         private static string ParseAfterHost(string url)
         {
-            string host = __xxxxxxx_lorlerix_lorlerix_xxx._x_x__xx___xx_x_x_xxx_xx(url);
+            string host = Sys.StringUtils.GetHost(url);
             string value = null;
             int start = url.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
             int end = url.IndexOf(Unscramble("\"", ""), start, StringComparison.InvariantCultureIgnoreCase);
@@ -370,7 +370,7 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
                     value = url.Substring(start);
                 }
 
-                if (!__xxxxxxx_lorlerix_lorlerix_xxx._xx_____xxx__x_xx____(value))
+                if (!Sys.StringUtils.IsAllDigits(value))
                 {
                     value = null;
                 }
