@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using NLog.Config;
 using NLog.Targets;
 using Xunit;
@@ -76,6 +77,24 @@ public class HtmlTextTests
         Assert.Equal( "a x\n\nc", reduce( "<b>a</b> x\n\n\n\n c " ) );
         Assert.Equal( "aAb", reduce( "a&#65;b" ) );
         Assert.Equal( "a&50;b", reduce( "a&50;b" ) );
+    }
+
+    [Fact]
+    public void PastedHtmlCleanupPathsThatRun()
+    {
+        // EmbedImages rewrites each source inside its match: group 1 in place, a group-less match whole
+        foreach( var replace in new Func<Regex, string, string, string, string>[]
+                     { WelreLio.Converter.TextConverter.ReplaceInMatches,
+                       WelreLio._xxx__xxx__xx__x__x_lorlerix.HtmlTextHelper.ReplaceWithinMatches } )
+        {
+            Assert.Equal( "<img src=\"b.png\"> a.png",
+                replace( new Regex( "src=\"([^\"]*)\"" ), "<img src=\"a.png\"> a.png", "a.png", "b.png" ) );
+            Assert.Equal( "x y", replace( new Regex( "a.png" ), "a.png y", "a.png", "x" ) );
+        }
+
+        // text without exotic white space passes the normaliser unchanged, surrogate pairs included
+        Assert.Equal( "abc😀 d", WelreLio.Converter.TextConverter.NormalizeText( "abc😀 d" ) );
+        Assert.Equal( "abc😀 d", WelreLio._xxx__xxx__xx__x__x_lorlerix.HtmlTextHelper.ConvertAndNormalizeWhitespace( "abc😀 d" ) );
     }
 
     static MemoryTarget CaptureLogs()
