@@ -57,6 +57,8 @@ namespace Topten.RichTextKit
             return (Directionality)(byte)(_bidiTrie.Get(codePoint) >> 24);
         }
 
+        internal static BidiClass GetBidiClass(int codePoint) => (BidiClass)Directionality(codePoint);
+
         public static uint BidiData(int codePoint)
         {
             return _bidiTrie.Get(codePoint);

@@ -12,7 +12,7 @@ namespace WelreLio.SkiaCommon
     /// </summary>
     public class SkiaTextHelper
     {
-        private static readonly ILogger logger = LogManager.GetLogger(typeof(SkiaTextHelper).FullName);
+        private static readonly ILogger logger = LoggerFactory.GetLogger(typeof(SkiaTextHelper).FullName);
 
         public readonly SKFontManager DefaultFontManager;
 

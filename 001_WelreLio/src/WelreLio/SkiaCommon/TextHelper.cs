@@ -6,6 +6,7 @@ using SkiaSharp;
 
 namespace WelreLio.SkiaCommon
 {
+#if false
     public interface ISkiaTestView
     {
         void SetTestColor(SKColor color);
@@ -18,6 +19,7 @@ namespace WelreLio.SkiaCommon
 
         SKTypeface GetTypefaceForCharacter(string familyName, bool isBold, char character);
     }
+#endif
 
 
     public static class TextHelper
@@ -355,18 +357,18 @@ namespace WelreLio.SkiaCommon
         {
             switch (UnicodeClasses.Directionality(ch))
             {
-                case Directionality.EuropeanNumber:
-                case Directionality.EuropeanSeparator:
-                case Directionality.EuropeanTerminator:
-                case Directionality.ArabicNumber:
-                case Directionality.CommonSeparator:
-                case Directionality.NonspacingMark:
-                case Directionality.BoundaryNeutral:
+                case Directionality.EN:
+                case Directionality.ES:
+                case Directionality.ET:
+                case Directionality.AN:
+                case Directionality.CS:
+                case Directionality.NSM:
+                case Directionality.BN:
                     return true;
-                case Directionality.ParagraphSeparator:
-                case Directionality.SegmentSeparator:
-                case Directionality.WhiteSpace:
-                case Directionality.OtherNeutral:
+                case Directionality.B:
+                case Directionality.S:
+                case Directionality.WS:
+                case Directionality.ON:
                     return true;
             }
             return false;
@@ -376,8 +378,8 @@ namespace WelreLio.SkiaCommon
         {
             switch (UnicodeClasses.Directionality(ch))
             {
-                case Directionality.RightToLeft:
-                case Directionality.ArabicLetter:
+                case Directionality.R:
+                case Directionality.AL:
                     return true;
             }
             return false;

@@ -333,19 +333,19 @@ namespace WelreLio.SkiaCommon
 
         public static bool IsStrippedChar(char ch)
         {
-            switch (Topten.RichTextKit.UnicodeClasses.GetUnicodeClass(ch))
+            switch (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch))
             {
-                case Topten.RichTextKit.UnicodeClass.ModifierLetter:
-                case Topten.RichTextKit.UnicodeClass.OtherLetter:
-                case Topten.RichTextKit.UnicodeClass.DecimalNumber:
-                case Topten.RichTextKit.UnicodeClass.LetterNumber:
-                case Topten.RichTextKit.UnicodeClass.DashPunctuation:
-                case Topten.RichTextKit.UnicodeClass.ClosePunctuation:
-                case Topten.RichTextKit.UnicodeClass.FinalPunctuation:
-                case Topten.RichTextKit.UnicodeClass.InitialPunctuation:
-                case Topten.RichTextKit.UnicodeClass.OtherPunctuation:
-                case Topten.RichTextKit.UnicodeClass.OpenPunctuation:
-                case Topten.RichTextKit.UnicodeClass.CurrencySymbol:
+                case System.Globalization.UnicodeCategory.ModifierLetter:
+                case System.Globalization.UnicodeCategory.OtherLetter:
+                case System.Globalization.UnicodeCategory.DecimalDigitNumber:
+                case System.Globalization.UnicodeCategory.LetterNumber:
+                case System.Globalization.UnicodeCategory.DashPunctuation:
+                case System.Globalization.UnicodeCategory.ClosePunctuation:
+                case System.Globalization.UnicodeCategory.FinalQuotePunctuation:
+                case System.Globalization.UnicodeCategory.InitialQuotePunctuation:
+                case System.Globalization.UnicodeCategory.OtherPunctuation:
+                case System.Globalization.UnicodeCategory.OpenPunctuation:
+                case System.Globalization.UnicodeCategory.CurrencySymbol:
                     return true;
             }
 
@@ -354,10 +354,10 @@ namespace WelreLio.SkiaCommon
 
         public static bool IsLowercaseOrTitlecase(char ch)
         {
-            switch (Topten.RichTextKit.UnicodeClasses.GetUnicodeClass(ch))
+            switch (System.Globalization.CharUnicodeInfo.GetUnicodeCategory(ch))
             {
-                case Topten.RichTextKit.UnicodeClass.LowercaseLetter:
-                case Topten.RichTextKit.UnicodeClass.TitlecaseLetter:
+                case System.Globalization.UnicodeCategory.LowercaseLetter:
+                case System.Globalization.UnicodeCategory.TitlecaseLetter:
                     return true;
             }
 

@@ -1,6 +1,7 @@
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Topten.RichTextKit;
 
@@ -403,22 +404,22 @@ namespace WelreLio.SkiaCommon
 
 		public static bool IsMarkSeparatorOrPunctuation(char c)
 		{
-			var category = UnicodeClasses.GetCategory(c);
+			var category = CharUnicodeInfo.GetUnicodeCategory(c);
 
-			if (category == UnicodeCharCategory.MarkNonSpacing ||
-								category == UnicodeCharCategory.MarkSpacingCombining ||
-								category == UnicodeCharCategory.MarkEnclosing ||
-								category == UnicodeCharCategory.SeparatorSpace ||
-								category == UnicodeCharCategory.SeparatorLine ||
-								category == UnicodeCharCategory.SeparatorParagraph ||
-								category == UnicodeCharCategory.PunctuationConnector)
+			if (category == UnicodeCategory.NonSpacingMark ||
+								category == UnicodeCategory.SpacingCombiningMark ||
+								category == UnicodeCategory.EnclosingMark ||
+								category == UnicodeCategory.SpaceSeparator ||
+								category == UnicodeCategory.LineSeparator ||
+								category == UnicodeCategory.ParagraphSeparator ||
+								category == UnicodeCategory.ConnectorPunctuation)
 			{
 				return true;
 			}
-			else if (category == UnicodeCharCategory.PunctuationDash ||
-							   category == UnicodeCharCategory.PunctuationOpen ||
-							   category == UnicodeCharCategory.PunctuationClose ||
-							   category == UnicodeCharCategory.PunctuationOther)
+			else if (category == UnicodeCategory.DashPunctuation ||
+							   category == UnicodeCategory.OpenPunctuation ||
+							   category == UnicodeCategory.ClosePunctuation ||
+							   category == UnicodeCategory.OtherPunctuation)
 			{
 				return true;
 			}
@@ -428,10 +429,10 @@ namespace WelreLio.SkiaCommon
 
 		public static bool IsCasedLetter(char c)
 		{
-			var category = UnicodeClasses.GetCategory(c);
+			var category = CharUnicodeInfo.GetUnicodeCategory(c);
 
 			// LetterUppercase or LetterLowercase
-			return category == UnicodeCharCategory.LetterUppercase || category == UnicodeCharCategory.LetterLowercase;
+			return category == UnicodeCategory.UppercaseLetter || category == UnicodeCategory.LowercaseLetter;
 		}
 
 		public static int CountWords(string text)

@@ -281,21 +281,21 @@ namespace WelreLio.SkiaCommon
 
         public static bool IsWeakOrNeutral(char ch)
         {
-            switch (Topten.RichTextKit.UnicodeData.GetBidiClass(ch))
+            switch (Topten.RichTextKit.UnicodeClasses.Directionality(ch))
             {
-                case Topten.RichTextKit.BidiClass.EN:
-                case Topten.RichTextKit.BidiClass.ES:
-                case Topten.RichTextKit.BidiClass.ET:
-                case Topten.RichTextKit.BidiClass.AN:
-                case Topten.RichTextKit.BidiClass.CS:
-                case Topten.RichTextKit.BidiClass.NSM:
-                case Topten.RichTextKit.BidiClass.BN:
+                case Topten.RichTextKit.Directionality.EN:
+                case Topten.RichTextKit.Directionality.ES:
+                case Topten.RichTextKit.Directionality.ET:
+                case Topten.RichTextKit.Directionality.AN:
+                case Topten.RichTextKit.Directionality.CS:
+                case Topten.RichTextKit.Directionality.NSM:
+                case Topten.RichTextKit.Directionality.BN:
                     return true;
 
-                case Topten.RichTextKit.BidiClass.B:
-                case Topten.RichTextKit.BidiClass.S:
-                case Topten.RichTextKit.BidiClass.WS:
-                case Topten.RichTextKit.BidiClass.ON:
+                case Topten.RichTextKit.Directionality.B:
+                case Topten.RichTextKit.Directionality.S:
+                case Topten.RichTextKit.Directionality.WS:
+                case Topten.RichTextKit.Directionality.ON:
                     return true;
             }
 
@@ -303,10 +303,10 @@ namespace WelreLio.SkiaCommon
         }
         public static bool IsRightToLeft(char ch)
         {
-            switch (Topten.RichTextKit.UnicodeData.GetBidiClass(ch))
+            switch (Topten.RichTextKit.UnicodeClasses.Directionality(ch))
             {
-                case Topten.RichTextKit.BidiClass.R:
-                case Topten.RichTextKit.BidiClass.AL:
+                case Topten.RichTextKit.Directionality.R:
+                case Topten.RichTextKit.Directionality.AL:
                     return true;
             }
 
