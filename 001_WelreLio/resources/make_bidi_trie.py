@@ -2,30 +2,36 @@
 """Builds BidiClasses.trie (issue 7): each code point's bidi class (the Directionality value) in
 bits 31-24, in the format Topten.RichTextKit.UnicodeTrie.Save writes and UnicodeTrie(Stream) reads:
 three big-endian int32 (highStart, errorValue, data length in bytes), then the little-endian int32
-array, raw-deflated twice. Source: Debian unicode-data (DerivedBidiClass.txt).
-Usage: python3 make_bidi_trie.py [/usr/share/unicode/extracted/DerivedBidiClass.txt] [BidiClasses.trie]"""
+array, raw-deflated twice. Bits 23-16 hold the line-break class as the LineBreakClass enum of
+__x_xxx___x______xx__x__.cs numbers it (255 for the classes it lacks). Source: Debian unicode-data
+(DerivedBidiClass.txt, LineBreak.txt). Usage: python3 make_bidi_trie.py [/usr/share/unicode] [BidiClasses.trie]"""
 import re, struct, sys, zlib
 
 CLASSES = 'L R AL EN ES ET AN CS NSM BN B S WS ON LRE LRO RLE RLO PDF LRI RLI FSI PDI'.split()
 LONG = {'Left_To_Right': 'L', 'Right_To_Left': 'R', 'Arabic_Letter': 'AL', 'European_Terminator': 'ET',
         'Boundary_Neutral': 'BN', 'Other_Neutral': 'ON'}
-src = sys.argv[1] if len(sys.argv) > 1 else '/usr/share/unicode/extracted/DerivedBidiClass.txt'
+LB = 'OP CL CP QU GL NS EX SY IS PR PO NU AL HL ID IN BA BB B2 ZW CM WJ H2'.split()
+src = sys.argv[1] if len(sys.argv) > 1 else '/usr/share/unicode'
 out = sys.argv[2] if len(sys.argv) > 2 else 'BidiClasses.trie'
 
 values = [0] * 0x110000
-def put(rng, cls):
-    a, _, b = rng.strip().partition('..')
-    for cp in range(int(a, 16), int(b or a, 16) + 1):
-        values[cp] = CLASSES.index(cls) << 24
+def load(path, classes, shift):
+    def put(rng, cls):
+        a, _, b = rng.strip().partition('..')
+        v = (classes.index(cls) if cls in classes else 255) << shift
+        for cp in range(int(a, 16), int(b or a, 16) + 1):
+            values[cp] = values[cp] & ~(255 << shift) | v
+    lines = open(path, encoding='utf-8').read().splitlines()
+    for m in (re.match(r'# @missing: (\S+); (\w+)', l) for l in lines):
+        if m:
+            put(m.group(1), LONG.get(m.group(2), m.group(2)))  # whole-range default first, then block defaults
+    for l in lines:
+        if l and not l.startswith('#'):
+            rng, cls = l.split('#')[0].split(';')
+            put(rng, cls.strip())
 
-lines = open(src, encoding='utf-8').read().splitlines()
-for m in (re.match(r'# @missing: (\S+); (\w+)', l) for l in lines):
-    if m:
-        put(m.group(1), LONG[m.group(2)])          # whole-range default first, then block defaults
-for l in lines:
-    if l and not l.startswith('#'):
-        rng, cls = l.split('#')[0].split(';')
-        put(rng, cls.strip())
+load(src + '/extracted/DerivedBidiClass.txt', CLASSES, 24)
+load(src + '/LineBreak.txt', LB, 16)
 
 # Index and data share one int array: [0,0x800) BMP index, [0x800,0x820) lead surrogates,
 # [0x820,0xA40) supplementary index-1, then 64-entry index-2 blocks, then 32-value data blocks.

@@ -59,6 +59,8 @@ namespace Topten.RichTextKit
 
         internal static BidiClass GetBidiClass(int codePoint) => (BidiClass)Directionality(codePoint);
 
+        internal static LineBreakClass GetLineBreakClass(int codePoint) => (LineBreakClass)(byte)(_bidiTrie.Get(codePoint) >> 16);
+
         public static uint BidiData(int codePoint)
         {
             return _bidiTrie.Get(codePoint);
