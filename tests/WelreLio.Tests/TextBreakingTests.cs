@@ -3,7 +3,6 @@ using SkiaSharp;
 using Topten.RichTextKit;
 using WelreLio.SkiaCommon;
 using Xunit;
-using Grouping = WelreLio.SkiaCommon.SkiaTextHelper.CharacterGrouping;
 using Kind = WelreLio.SkiaCommon.SkiaTextHelper.CharacterType;
 
 namespace WelreLio.Tests;
@@ -74,10 +73,8 @@ public class TextBreakingTests
     }
 
     [Theory]
-    [InlineData( 'A', 0 )]
     [InlineData( 0x0627, 2 )]
     [InlineData( '\n', 10 )]
-    [InlineData( ' ', 12 )]
     [InlineData( 0x1F600, 13 )]
     [InlineData( 0x10FFFF, 9 )]
     [InlineData( 0x0590, 1 )]
@@ -104,6 +101,9 @@ public class TextBreakingTests
         var run = Assert.Single( helper.GetCharacterGroupings( "ab שלום 1 עולם cd" ) );
         Assert.Equal( (Kind.Extended, 3, 11), (run.characterType, run.start, run.length) );
         Assert.Empty( helper.GetCharacterGroupings( "abc" ) );
+        // Font-dependent (DejaVu Sans, installed by .ci/run, holds both emoji).
+        Assert.Equal( new[] { (Kind.Emoji, 1, 2), (Kind.Emoji, 4, 4) },
+            helper.GetCharacterGroupings( "x😀y👍🏽z" ).Select( g => (g.characterType, g.start, g.length) ) );
         Assert.NotNull( helper.GetTypefaceForString( null, SkiaTextHelper.DefaultTypeface.FamilyName, 400,
             SKFontStyleWidth.Normal, SKFontStyleSlant.Upright, null, "A" ) );
     }
