@@ -72,6 +72,14 @@ public class TextBreakingTests
         Assert.Equal( "abא", WordBreaker.RemoveUndirectedCharacters( "a1 b.א" ) );
     }
 
+    [Fact]
+    public void TextRunUtilsStripsByUnicodeCategory()
+    {
+        Assert.Equal( "abc", TextRunUtils.StripMarksAndPunctuation( "a-b c\u0301." ) );
+        Assert.True( TextRunUtils.IsCasedLetter( 'A' ) );
+        Assert.False( TextRunUtils.IsCasedLetter( '1' ) );
+    }
+
     [Theory]
     [InlineData( 0x0627, 2 )]
     [InlineData( '\n', 10 )]
