@@ -8,9 +8,12 @@ using Ionic.Zip;
 
 namespace WelreLio.BrainCom
 {
+    using Logging = WelreLio.Sys.Logging;
+    using FileNameSanitizer = WelreLio.Sys.PathSanitizer;
+    using PathHelper = WelreLio.Sys.ZipRoutines;
     public static class ZipHelper
     {
-        private static readonly Logging.ILogger Logger = Logging.LogManager.GetLogger(Decrypt("LwCoFZ+'~\u0004'\u0016B?\u001FæéìïÛÍÇ×ì´®¢¼¨\u009A", "ôcÙåñ\u001Dó'}pð»:\u0018"));
+        private static readonly Logging.ILogger Logger = Logging.LoggerFactory.GetLogger(Decrypt("LwCoFZ+'~\u0004'\u0016B?\u001FæéìïÛÍÇ×ì´®¢¼¨\u009A", "ôcÙåñ\u001Dó'}pð»:\u0018"));
 
         private static int nameCounter = 0;
 
@@ -66,7 +69,7 @@ namespace WelreLio.BrainCom
                     if (safePath != entryPath)
                     {
                         renames[PathHelper.GetLastSegment(entryPath)] = PathHelper.GetLastSegment(safePath);
-                        Logger.Log(Logging.LogFormatter.Format(Decrypt("'\u0019óæðûöÈÊ\u0094Ò®¥µ°¿\u0089Ì\u0095\u0093nl~vs@\u000C", "")
+                        Logger.Info(Logging.LogMessage.Create(Decrypt("'\u0019óæðûöÈÊ\u0094Ò®¥µ°¿\u0089Ì\u0095\u0093nl~vs@\u000C", "")
                             + PathHelper.GetLastSegment(entryPath) + Decrypt("L\u0004\u0013õà¯", "®)$pz¦\u008B\u0090")
                             + PathHelper.GetLastSegment(safePath) + Decrypt("/", ""), Array.Empty<object>()), 84);
                     }
@@ -103,7 +106,7 @@ namespace WelreLio.BrainCom
                             continue;
                         if (!renames.ContainsKey(originalParts[i]) || renames[originalParts[i]] != parts[i])
                         {
-                            Logger.Log(Logging.LogFormatter.Format(Decrypt("òÀÀÄÉ¡¥»·\u0087Ç\u0088\u009C\u0090a$tvLCKGR\"'4x", "i<\u0088ssæ6\u0086")
+                            Logger.Info(Logging.LogMessage.Create(Decrypt("òÀÀÄÉ¡¥»·\u0087Ç\u0088\u009C\u0090a$tvLCKGR\"'4x", "i<\u0088ssæ6\u0086")
                                 + originalParts[i] + Decrypt("À\u0093\u0081Õ", "") + parts[i], Array.Empty<object>()), 126);
                             renames[originalParts[i]] = parts[i];
                         }
@@ -143,7 +146,7 @@ namespace WelreLio.BrainCom
                                 conflictFound = true;
                                 string name = head[head.Length - 1];
                                 string newName = MakeUniqueName(renames[name]);
-                                Logger.Log(Logging.LogFormatter.Format(Decrypt("", "\u0016÷yD\u00916Mª") + name
+                                Logger.Info(Logging.LogMessage.Create(Decrypt("", "\u0016÷yD\u00916Mª") + name
                                     + Decrypt("\u009E±£ó", "\u0098¢Ì¶ÏQ\u0089eÌi") + newName, Array.Empty<object>()), 180);
                                 renames[name] = newName;
                             }

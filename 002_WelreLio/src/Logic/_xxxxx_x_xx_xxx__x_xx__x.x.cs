@@ -5,9 +5,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Ionic.Zip;
-using WelreLio.Logic.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Logic {
+  using FileNameSanitizer = WelreLio.Sys.PathSanitizer;
+  using PathHelper = WelreLio.Sys.ZipRoutines;
   public static class LegacyZipExtractor {
     [System.Obsolete("Don't use this method as it relies on DotNetZip which is proven unreliable. Kept only for fallback in case of an error.")]
     public static void ExtractAll(Stream zipStream, Action<string> createDirectory, Func<string, Stream> createFile, Func<string, DateTime, bool> skipFile, Action<string> log) {
@@ -39,7 +41,7 @@ namespace WelreLio.Logic {
           string safeFileName = FileNameSanitizer.Sanitize(fileName, true, false);
           if (safeFileName != fileName) {
             mapDirs[PathHelper.GetLastSegment(fileName)] = PathHelper.GetLastSegment(safeFileName);
-            Log.Info(LogMessage.Format(DecodeString("", "ûmY/z=ã62") + PathHelper.GetLastSegment(fileName) + DecodeString("ì¤³\u0095\u0080Ï", "î©èKÊÒA.Q®") + PathHelper.GetLastSegment(safeFileName) + DecodeString("M", "Ð\u0080¦kT\u0006")));
+            Log.Info(LogMessage.Create(DecodeString("", "ûmY/z=ã62") + PathHelper.GetLastSegment(fileName) + DecodeString("ì¤³\u0095\u0080Ï", "î©èKÊÒA.Q®") + PathHelper.GetLastSegment(safeFileName) + DecodeString("M", "Ð\u0080¦kT\u0006")));
           }
           // only process file paths with > 2 levels to avoid keeping YYYY_MM or YYYY_MM_DD unchanged
           string levelSizedPath = safeFileName.Substring(safeFileName.IndexOf('/', safeFileName.IndexOf('/') + 1) + 1);
@@ -66,7 +68,7 @@ namespace WelreLio.Logic {
             for (int i = 0; i < newPathParts.Length; i++) {
               if (newPathParts[i] != pathParts[i]) {
                 if (!mapDirs.ContainsKey(pathParts[i]) || mapDirs[pathParts[i]] != newPathParts[i]) {
-                  Log.Info(LogMessage.Format(DecodeString("5\u0005\u001B\töìþþðÂ\u008CÕÓ\u00AD\u00ADà°²\u0088\u008F\u0097\u008Boibs=", "\u0093\u001Bµ\u0002>[") + pathParts[i] + DecodeString("ú\u0095\u0087Ï", "Ë\u0088U1³\u000F`ÛX?") + newPathParts[i]));
+                  Log.Info(LogMessage.Create(DecodeString("5\u0005\u001B\töìþþðÂ\u008CÕÓ\u00AD\u00ADà°²\u0088\u008F\u0097\u008Boibs=", "\u0093\u001Bµ\u0002>[") + pathParts[i] + DecodeString("ú\u0095\u0087Ï", "Ë\u0088U1³\u000F`ÛX?") + newPathParts[i]));
                   mapDirs[pathParts[i]] = newPathParts[i];
                 }
               }
@@ -105,7 +107,7 @@ namespace WelreLio.Logic {
                   additional = true;
                   string key = pathArray[pathArray.Length - 1];
                   string value = MakeDistinctName(mapDirs[key]);
-                  Log.Info(LogMessage.Format(DecodeString("\u0010.0\u000F\t\u001D\u0015å©öþòÀ\u0083ÕÕ\u00AD¬ª¤³\u0085\u0086\u0097ÙbgcztWB]W`%7u?\u000B\u000B\u001F\u001F\u0016èê´", "") + key + DecodeString("S\u000Eî¨", "H~#\u0089KmL") + value));
+                  Log.Info(LogMessage.Create(DecodeString("\u0010.0\u000F\t\u001D\u0015å©öþòÀ\u0083ÕÕ\u00AD¬ª¤³\u0085\u0086\u0097ÙbgcztWB]W`%7u?\u000B\u000B\u001F\u001F\u0016èê´", "") + key + DecodeString("S\u000Eî¨", "H~#\u0089KmL") + value));
                   mapDirs[key] = value; // Keep this one in mind, we'll keep checking incase we generate a colliding key and also skip that one.
                 }
                 else if (isFile)
@@ -136,7 +138,7 @@ namespace WelreLio.Logic {
       }
       return mapDirs;
     }
-    private static readonly ILogger Log = LogManager.GetLogger(DecodeString("ÒåñÙÐÈÙÙ\u0090\u0096µ\u00A0ô\u00AD\u008D\u0088\u0097\u009E|JzvD}[_Q-?+", "\u0089ã{\u009D4<ûG"));
+    private static readonly ILogger Log = LoggerFactory.GetLogger(DecodeString("ÒåñÙÐÈÙÙ\u0090\u0096µ\u00A0ô\u00AD\u008D\u0088\u0097\u009E|JzvD}[_Q-?+", "\u0089ã{\u009D4<ûG"));
     private static int distinctNameCounter = 0;
     private static string MakeDistinctName(string name) {
       string ext = System.IO.Path.GetExtension(name);

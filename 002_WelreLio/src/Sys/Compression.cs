@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using WelreLio.Sys.Log;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Sys
 {
@@ -12,7 +12,7 @@ namespace WelreLio.Sys
     {
         #region Member Variables
 
-        private static readonly ILogger Logger = LogManager.GetLogger(Decode("", ""));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decode("", ""));
 
         public const int CompressionLevel = 6;
 
@@ -44,7 +44,7 @@ namespace WelreLio.Sys
             {
                 foreach (ZipEntry entry in zip)
                 {
-                    string name = PathUtility.SanitizeEntryName(entry.Name, true, true);
+                    string name = PathSanitizer.Sanitize(entry.Name, true, true);
                     int length = name.Length + directoryLength;
 
                     if
@@ -191,7 +191,7 @@ namespace WelreLio.Sys
             (
                 archiveName,
                 expansionPath,
-                message => Logger.Info(LogMessage.Format(message), 126),
+                message => Logger.Info(LogMessage.Create(message), 126),
                 overwrite
             );
         }
@@ -313,7 +313,7 @@ namespace WelreLio.Sys
                     // Always return false since we are blindly extracting and overwriting
                     return false;
                 },
-                message => Logger.Debug(LogMessage.Format(message), 213)
+                message => Logger.Debug(LogMessage.Create(message), 213)
             );
         }
 
@@ -341,7 +341,7 @@ namespace WelreLio.Sys
                 return;
             }
 
-            IonicZipCompression.Extract
+            BrainCom.ZipHelper.ExtractZip
             (
                 archive,
                 createDirectory,
@@ -383,7 +383,7 @@ namespace WelreLio.Sys
 
                 foreach (ZipEntry entry in zipFile)
                 {
-                    string name = PathUtility.SanitizeEntryName(entry.Name, true, true);
+                    string name = PathSanitizer.Sanitize(entry.Name, true, true);
 
                     if (name != entry.Name && log != null)
                     {

@@ -8,7 +8,7 @@ namespace WelreLio.Sys;
 
 public static class HttpHelper
 {
-    private static readonly ILogger Logger = LogManager.GetLogger(Decrypt("", "L\u0018á\u001CùûÓzR"));
+    private static readonly ILogger Logger = LoggerFactory.GetLogger(Decrypt("", "L\u0018á\u001CùûÓzR"));
 
     private static string GitHubHost = Decrypt("", "IA5ªÁm+\u009F");
 

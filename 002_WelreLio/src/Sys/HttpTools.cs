@@ -44,7 +44,7 @@ namespace WelreLio.Sys {
 			{
 				HttpWebRequest request = (WebRequest.Create(url) as HttpWebRequest);
 				if(request == null){
-					logger.Info(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("", "«Òw×I["), url), 21);
+					logger.Info(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("", "«Òw×I["), url), 21);
 					return null;
 				}
 
@@ -59,7 +59,7 @@ namespace WelreLio.Sys {
 			}
 			catch (Exception ex)
 			{
-				logger.Info(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("ãÕ×Þ²½¹¸°Å\u009E\u0092\u0093qlt7iMI]\u001A5:6?3\u0003K\u0006\u0016\u00A0ãáâòÏÅÐÜ\u009F³¿¸ÑÂÉ\u008BÇ\u0083\u000C-4`\u0013T", "myZe\u0085¤úíþ]E þÂ"), url, ex.Message), 37);
+				logger.Info(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("ãÕ×Þ²½¹¸°Å\u009E\u0092\u0093qlt7iMI]\u001A5:6?3\u0003K\u0006\u0016\u00A0ãáâòÏÅÐÜ\u009F³¿¸ÑÂÉ\u008BÇ\u0083\u000C-4`\u0013T", "myZe\u0085¤úíþ]E þÂ"), url, ex.Message), 37);
 			}
 			return null;
 		}
@@ -128,7 +128,7 @@ namespace WelreLio.Sys {
 					encoding = Encoding.GetEncoding(charset);
 				}
 				catch {
-					logger.Warn(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("\u0002*;5\u0005\u0003N\u0001\u0013£íôì¿ÃÃ×Ô¦\u00A0¾°þ", "±caÍ×\u0099\u008BÌ{nnqí9ó\u0091") + charset + Unscramble("ÊÍ\u0090\u009EekdtkOCS\u001B6&p\u0002\n#T", "ò\u008EÎ\u0096Æ")), 141);
+					logger.Warn(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("\u0002*;5\u0005\u0003N\u0001\u0013£íôì¿ÃÃ×Ô¦\u00A0¾°þ", "±caÍ×\u0099\u008BÌ{nnqí9ó\u0091") + charset + Unscramble("ÊÍ\u0090\u009EekdtkOCS\u001B6&p\u0002\n#T", "ò\u008EÎ\u0096Æ")), 141);
 					encoding = Encoding.UTF8;
 				}
 				StreamReader reader = new StreamReader(stream, encoding);
@@ -160,7 +160,7 @@ namespace WelreLio.Sys {
 								position++;
 							}
 							metaTitle = WebUtility.HtmlDecode(value);
-							logger.Info(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("6\tâéÿóù\u0084ßÛÍ¬¢îïü\u0098Ú\u008C", ""), metaTitle), 176);
+							logger.Info(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("6\tâéÿóù\u0084ßÛÍ¬¢îïü\u0098Ú\u008C", ""), metaTitle), 176);
 							break;
 						}
 					}else if(window.ToLower().Contains(Unscramble("º¢àòÖÅÕ\u0089", "ÀÜy\t¹éðà"))){
@@ -169,7 +169,7 @@ namespace WelreLio.Sys {
 							RegexOptions.IgnoreCase);
 						if (match.Success){
 							htmlTitle = WebUtility.HtmlDecode(match.Groups[1].Value);
-							logger.Info(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("ãÞ×Ú²¬´÷ª\u008C\u0098\u009F\u009F\"30l.X", "¾s\u0003q\u0017"), htmlTitle), 188);
+							logger.Info(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("ãÞ×Ú²¬´÷ª\u008C\u0098\u009F\u009F\"30l.X", "¾s\u0003q\u0017"), htmlTitle), 188);
 							break;
 						}
 					}
@@ -216,7 +216,7 @@ namespace WelreLio.Sys {
 				}
 				catch
 				{
-					logger.Warn(WelreLio.Sys.Logging.LogFormatter.Format(Unscramble("öÖ×©©·ú\u0095\u0087Ï\u0091\u0098q,vtBGK_S#k", "¯®ÛÞwª,]AhwçB") + charset + Unscramble("Ä»íûðç\u008aÅò»ùÔ,B", ".Á\u000FPß)\u001F")), 239);
+					logger.Warn(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("öÖ×©©·ú\u0095\u0087Ï\u0091\u0098q,vtBGK_S#k", "¯®ÛÞwª,]AhwçB") + charset + Unscramble("Ä»íûðç\u008aÅò»ùÔ,B", ".Á\u000FPß)\u001F")), 239);
 					encoding = Encoding.UTF8;
 				}
 				StreamReader reader = new StreamReader(stream, encoding);

@@ -83,8 +83,8 @@ namespace WelreLio.Sys
                     string text2 = PathSanitizer.Sanitize(text, true, false);
                     if (text2 != text)
                     {
-                        dictionary[PathNames.GetLastPart(text)] = PathNames.GetLastPart(text2);
-                        Logger.Log(LogMessage.Format(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "Ä\u0099Æ\u008DÁiu\u001Cðø'\u007F¶ëî¯/") + PathNames.GetLastPart(text) + Unscramble("2nISF\u0015", "QW\u000E[Y3ð(") + PathNames.GetLastPart(text2) + Unscramble("ë", "\u000B\u0088\u0012 þî©Gz¡f"), Array.Empty<object>()), 84);
+                        dictionary[ZipRoutines.GetLastSegment(text)] = ZipRoutines.GetLastSegment(text2);
+                        Logger.Info(LogMessage.Create(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "Ä\u0099Æ\u008DÁiu\u001Cðø'\u007F¶ëî¯/") + ZipRoutines.GetLastSegment(text) + Unscramble("2nISF\u0015", "QW\u000E[Y3ð(") + ZipRoutines.GetLastSegment(text2) + Unscramble("ë", "\u000B\u0088\u0012 þî©Gz¡f"), Array.Empty<object>()), 84);
                     }
                     string text3 = text2.Substring(text2.IndexOf('/', text2.IndexOf('/') + 1) + 1);
                     if (text3.Length > maxPathLength)
@@ -117,7 +117,7 @@ namespace WelreLio.Sys
                             {
                                 if (!dictionary.ContainsKey(array[j]) || dictionary[array[j]] != array2[j])
                                 {
-                                    Logger.Log(LogMessage.Format(Unscramble("n,$ -\u0005\t\u0007\u001B\u001B£ìøôú\u0089ËÛ×¦¬¢¹¿\u0088\u0089Ó", "") + array[j] + Unscramble("'zz<", "÷A+¢õ».") + array2[j], Array.Empty<object>()), 126);
+                                    Logger.Info(LogMessage.Create(Unscramble("n,$ -\u0005\t\u0007\u001B\u001B£ìøôú\u0089ËÛ×¦¬¢¹¿\u0088\u0089Ó", "") + array[j] + Unscramble("'zz<", "÷A+¢õ».") + array2[j], Array.Empty<object>()), 126);
                                     dictionary[array[j]] = array2[j];
                                 }
                             }
@@ -170,7 +170,7 @@ namespace WelreLio.Sys
                                 flag = true;
                                 string text7 = array4[array4.Length - 1];
                                 string text8 = MakeUniqueName(dictionary[text7]);
-                                Logger.Log(LogMessage.Format(Unscramble("", "Ö÷Ý)ãÂË{") + text7 + Unscramble("\u008BÆÖà", "½¾mÁ-,\"\u009FÉW²{Ì") + text8, Array.Empty<object>()), 180);
+                                Logger.Info(LogMessage.Create(Unscramble("", "Ö÷Ý)ãÂË{") + text7 + Unscramble("\u008BÆÖà", "½¾mÁ-,\"\u009FÉW²{Ì") + text8, Array.Empty<object>()), 180);
                                 dictionary[text7] = text8;
                             }
                             else if (num4)
@@ -245,7 +245,7 @@ namespace WelreLio.Sys
             return Path.Combine(array);
         }
 
-        private static readonly ILogger Logger = LogManager.GetLogger(Unscramble("vAUuL$%=t2\u0011\u001CX1áìóúÙáÇÙÙ\u0096¾¸´¶\u0092\u0094", ""));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Unscramble("vAUuL$%=t2\u0011\u001CX1áìóúÙáÇÙÙ\u0096¾¸´¶\u0092\u0094", ""));
 
         private static int _suffixIndex = 0;
 

@@ -10,7 +10,7 @@ namespace WelreLio.Sys;
 
 public static class LegacyZipExtractor {
 
-  private static readonly Logging.ILogger Logger = Logging.LogManager.GetLogger(Unscramble("", "è©\u009C\u001FWÍÑ4@É\u0089ÓÌ"));
+  private static readonly Logging.ILogger Logger = Logging.LoggerFactory.GetLogger(Unscramble("", "è©\u009C\u001FWÍÑ4@É\u0089ÓÌ"));
 
 #region ExtractZipToStream
   [Obsolete("Don't use this method as it relies on DotNetZip which is proven unreliable. Kept only for fallback in case of an error.")]
@@ -50,8 +50,8 @@ public static class LegacyZipExtractor {
         var entryPath = entry.FileName.Replace('\\', '/');
         var sanitizedPath = PathSanitizer.Sanitize(entryPath, true, false);
         if (sanitizedPath != entryPath) {
-          renames[NameNormalizer.Normalize(entryPath)] = NameNormalizer.Normalize(sanitizedPath);
-          Logger.Info(Logging.LogMessage.Create(Unscramble("i'9<6=\u000C\u0002\u0014ZèäãóúÅÇ\u0092ß©««»½\u008E\u008FÑ", "\u0002]cxH{¸") + NameNormalizer.Normalize(entryPath) + Unscramble("=SBFQ`", "") + NameNormalizer.Normalize(sanitizedPath) + Unscramble("\u009F", "ï\u001AÁå\\ëbôS")));
+          renames[ZipRoutines.GetLastSegment(entryPath)] = ZipRoutines.GetLastSegment(sanitizedPath);
+          Logger.Info(Logging.LogMessage.Create(Unscramble("i'9<6=\u000C\u0002\u0014ZèäãóúÅÇ\u0092ß©««»½\u008E\u008FÑ", "\u0002]cxH{¸") + ZipRoutines.GetLastSegment(entryPath) + Unscramble("=SBFQ`", "") + ZipRoutines.GetLastSegment(sanitizedPath) + Unscramble("\u009F", "ï\u001AÁå\\ëbôS")));
         }
         var relativePath = sanitizedPath.Substring(sanitizedPath.IndexOf('/', sanitizedPath.IndexOf('/') + 1) + 1);
         if (relativePath.Length > maxPathLength) {

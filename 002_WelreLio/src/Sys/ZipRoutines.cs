@@ -44,8 +44,8 @@ namespace WelreLio.Sys {
             using (ZipFile zip = ZipFile.Read(path, readOptions)) {
                 foreach (ZipEntry zipEntry in zip) {
                     string validName =
-                            PathRoutines.
-                            ToValidPath(
+                            PathSanitizer.
+                            Sanitize(
                                 zipEntry.FileName,
                                 true,
                                 true);
@@ -168,8 +168,8 @@ namespace WelreLio.Sys {
                     string entryName =
                             zipEntry.FileName.Replace('\\', '/');
                     string validName =
-                            PathRoutines.
-                                ToValidPath(
+                            PathSanitizer.
+                                Sanitize(
                                     entryName,
                                     true,
                                     false);
@@ -179,7 +179,7 @@ namespace WelreLio.Sys {
                     {
                         renames[GetLastSegment(entryName)] =
                                 GetLastSegment(validName);
-                        Log.Info(LogFormatter.Format(
+                        Log.Info(LogMessage.Create(
                                 Decode(
                                     "[\u000B\f%q;\u0001 <q4,\u007Fv:ht.%t" +
                                         "O5m7",
@@ -236,7 +236,7 @@ namespace WelreLio.Sys {
                                 if (!renames.ContainsKey(parts[index]) ||
                                     renames[parts[index]] != shortParts[index])
                                 {
-                                    Log.Info(LogFormatter.Format(
+                                    Log.Info(LogMessage.Create(
                                             Decode(
                                                 "Ùù÷íÒÈÚÒ¬®ð±·\u0089\u0089Ü\u009CmetrlKM^_a",
                                                 "IBh\u0096M\u0015Ò`") +
@@ -302,7 +302,7 @@ namespace WelreLio.Sys {
                                 changed = true;
                                 string originalName = prefix[prefix.Length - 1];
                                 string uniqueName = MakeUnique(renames[originalName]);
-                                Log.Info(LogFormatter.Format(
+                                Log.Info(LogMessage.Create(
                                         Decode(
                                             "¿pb}\u007FKGW\u0017X, 6u\u0007\u0007\u0003\u0012\u0018öåóôÅ\u0087ÍÚÐ¯£¢±°\u0088Í\u0096\u0082#iyyqADZ\\b",
                                             "iÂéè\u0098yÜûæ") +
@@ -574,7 +574,7 @@ namespace WelreLio.Sys {
                     (string message) =>
                         Log.
                             Info(
-                                    LogFormatter.Format(message)),
+                                    LogMessage.Create(message)),
                     skipUpToDate);
         }
 
@@ -592,8 +592,8 @@ namespace WelreLio.Sys {
             using (ZipFile zip = ZipFile.Read(path, readOptions)) {
                 foreach (ZipEntry e in zip) {
                     string validName =
-                            PathRoutines.
-                                ToValidPath(
+                            PathSanitizer.
+                                Sanitize(
                                     e.FileName,
                                     true,
                                     true);
@@ -653,7 +653,7 @@ namespace WelreLio.Sys {
         }
 
         private static readonly ILogger Log =
-                LogManager.GetLogger(
+                LoggerFactory.GetLogger(
                     Decode("vAUuL$%=t2\u0011\u001CX;íç÷ÌÔÎÂÜÈº", "ü\u0013\u009EsÐ"));
 
         private static int uniqueCounter = 0;

@@ -16,7 +16,7 @@ namespace WelreLio.Sys
 
         static ZipUtility()
         {
-            Logger = LogManager.GetLogger(DecodeString("", "]ìÊµ\u0090\u008C"));
+            Logger = LoggerFactory.GetLogger(DecodeString("", "]ìÊµ\u0090\u008C"));
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
         }
 
@@ -138,7 +138,7 @@ namespace WelreLio.Sys
 
         public static void ExtractToDirectory(string sourceZipPath, string targetDirectory, bool overwriteExisting = false)
         {
-            ExtractToDirectory(sourceZipPath, targetDirectory, msg => Logger.Info(LogFormatter.Format(msg), 0x88), overwriteExisting);
+            ExtractToDirectory(sourceZipPath, targetDirectory, msg => Logger.Info(LogMessage.Create(msg), 0x88), overwriteExisting);
         }
 
         public static void ExtractToDirectory(string sourceZipPath, string targetDirectory, Action<string> log, bool overwriteExisting)
@@ -202,7 +202,7 @@ namespace WelreLio.Sys
                     return File.Create(path);
                 },
                 (s, s1) => false,
-                m => Logger.Debug(LogFormatter.Format(m), 0xd5));
+                m => Logger.Debug(LogMessage.Create(m), 0xd5));
         }
 
         private static void ExtractCore(Stream stream, Action<string> createDirectory, Func<string, Stream> createFile, Func<string, DateTime, bool> shouldSkip, Action<string>? log, bool useFallback)
@@ -210,7 +210,7 @@ namespace WelreLio.Sys
             if (!useFallback)
                 ExtractWithSharpZipLib(stream, createDirectory, createFile, shouldSkip, log);
             else
-                FallbackZipExtractor.Extract(stream, createDirectory, createFile, shouldSkip, log);
+                BrainCom.ZipHelper.ExtractZip(stream, createDirectory, createFile, shouldSkip, log);
         }
 
         private static void ExtractWithSharpZipLib(Stream stream, Action<string> createDirectory, Func<string, Stream> createFile, Func<string, DateTime, bool> shouldSkip, Action<string>? log)

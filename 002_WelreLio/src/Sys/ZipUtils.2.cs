@@ -8,9 +8,9 @@ namespace WelreLio.Sys
     using Ionic.Zip;
     using WelreLio.Sys.Logging;
 
-    public static class ZipUtils
+    public static partial class ZipUtils
     {
-        private static readonly ILogger Log = LoggerFactory.GetLoggerByType(SS("DxTGSZ)))u5\u000F\u0006\u0014\u001F\u001Eê\u00ADòòÎÌÞÖÓ\u00A0ì", "ÃPTqêØÙÇÞÊ³"));
+        private static readonly ILogger Log = LoggerFactory.GetLogger(SS("DxTGSZ)))u5\u000F\u0006\u0014\u001F\u001Eê\u00ADòòÎÌÞÖÓ\u00A0ì", "ÃPTqêØÙÇÞÊ³"));
 
         private static int _replacementCounter = 0;
 
@@ -62,7 +62,7 @@ namespace WelreLio.Sys
             {
                 foreach (var e in zip)
                 {
-                    var safeName = FileNameCodec.Decode(e.FileName, true, true); /** unpack 2byte chars */
+                    var safeName = PathSanitizer.Sanitize(e.FileName, true, true); /** unpack 2byte chars */
                     var clean = Path.Combine(outputFolder, safeName);
                     if (e.IsDirectory && clean.Length > 248 || (!e.IsDirectory && clean.Length > 260))
                     {
@@ -169,11 +169,11 @@ namespace WelreLio.Sys
                 foreach (ZipEntry e in zip)
                 {
                     var sharePointName = e.FileName.Replace('\\', '/');
-                    var safeName = FileNameCodec.Decode(sharePointName, true, false); /** unpack 2byte chars */
+                    var safeName = PathSanitizer.Sanitize(sharePointName, true, false); /** unpack 2byte chars */
                     if (safeName != sharePointName)
                     {
                         translateNames[OnlyFileName(sharePointName)] = OnlyFileName(safeName);
-                        Log.LogInformation(LogMessage.Create(SS("DxTGSZ)))u5\u000F\u0006\u0014\u001F\u001Eê\u00ADòòÎÌÞÖÓ\u00A0ì", "") + OnlyFileName(sharePointName) + SS("°à÷ÑÄ\u0093", "\u000C~\"ãö´\u0097N\u0094") + OnlyFileName(safeName) + SS("c", "")));
+                        Log.Info(LogMessage.Create(SS("DxTGSZ)))u5\u000F\u0006\u0014\u001F\u001Eê\u00ADòòÎÌÞÖÓ\u00A0ì", "") + OnlyFileName(sharePointName) + SS("°à÷ÑÄ\u0093", "\u000C~\"ãö´\u0097N\u0094") + OnlyFileName(safeName) + SS("c", "")));
                     }
                     var clean = safeName.Substring(safeName.IndexOf('/', safeName.IndexOf('/') + 1) + 1);
                     if (clean.Length > maxPathLenght)
@@ -212,7 +212,7 @@ namespace WelreLio.Sys
                             {
                                 if (!(translateNames.ContainsKey(split[i]) && translateNames[split[i]] == result[i]))
                                 {
-                                    Log.LogInformation(LogMessage.Create(SS("", "\u0010\u0083xS\u000B³Nç") + split[i] + SS("Ï\u0082\u0092%", "¢}õÙ'èr") + result[i]));
+                                    Log.Info(LogMessage.Create(SS("", "\u0010\u0083xS\u000B³Nç") + split[i] + SS("Ï\u0082\u0092%", "¢}õÙ'èr") + result[i]));
                                     translateNames[split[i]] = result[i];
                                 }
 
@@ -272,7 +272,7 @@ namespace WelreLio.Sys
                                         isOptimized = true;
                                         var currentName = sub[sub.Length - 1];
                                         var replacementName = GetReplacementName(translateNames[currentName]);
-                                        Log.LogInformation(LogMessage.Create(SS("'\u001B\u001B\u0012æàþð¾ÃÅßßî®\u00A0º¹\u0081\u0099\u009C\u0098lm/urHG[J)( u>\u001AJ\u0012\u0010\u001EèêýõÅ\u0089", "") + currentName + SS("Â\u009D\u009F×", "#P5:3¬\u008AMnJÈ=;") + replacementName));
+                                        Log.Info(LogMessage.Create(SS("'\u001B\u001B\u0012æàþð¾ÃÅßßî®\u00A0º¹\u0081\u0099\u009C\u0098lm/urHG[J)( u>\u001AJ\u0012\u0010\u001EèêýõÅ\u0089", "") + currentName + SS("Â\u009D\u009F×", "#P5:3¬\u008AMnJÈ=;") + replacementName));
                                         translateNames[currentName] = replacementName;
                                     }
                                     else
@@ -423,7 +423,7 @@ namespace WelreLio.Sys
         {
             ExtractZipFile(fileZipPath, outputFolder, (whereProblem) =>
             {
-                Log.LogInformation(LogMessage.Create(whereProblem));
+                Log.Info(LogMessage.Create(whereProblem));
             }, onlyIfNewOrModfied);
         }
 
@@ -435,7 +435,7 @@ namespace WelreLio.Sys
             {
                 foreach (ZipEntry e in zip)
                 {
-                    var safeName = FileNameCodec.Decode(e.FileName, true, true); /** unpack 2byte chars */
+                    var safeName = PathSanitizer.Sanitize(e.FileName, true, true); /** unpack 2byte chars */
                     if (safeName != e.FileName)
                     {
                         problemCallback(SS("", "\u0086µÔç¾Õ") + e.FileName + SS("I\u0007\u001E\ní¬", "b[ÅåÒ") + safeName + SS("=", "dºÑ\"&\u009F\u008BÞû"));

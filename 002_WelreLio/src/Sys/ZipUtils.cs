@@ -7,8 +7,8 @@ using System.Linq;
 using System.Text;
 
 namespace WelreLio.Sys {
-	public static class ZipUtils {
-		private readonly static Logging.ILogger _logger = Logging.LogManager.GetLogger(nameof(ZipUtils));
+	public static partial class ZipUtils {
+		private readonly static Logging.ILogger _logger = Logging.LoggerFactory.GetLogger(nameof(ZipUtils));
 		public const int DefaultCompressionLevel = 6;
 
 		static ZipUtils(){
@@ -23,7 +23,7 @@ namespace WelreLio.Sys {
 			zipStream.Position = 0;
 			using (var zipFile = new ZipFile(zipStream)) {
 				foreach (ZipEntry entry in zipFile) {
-					var localPath = EntryNames.ToLocalPath(entry.Name, true, true);
+					var localPath = PathSanitizer.Sanitize(entry.Name, true, true);
 					var fullLength = localPath.Length + targetPathLength;
 					if (entry.IsDirectory && fullLength > 248 || !entry.IsDirectory && fullLength > 260) {
 						result.Add(localPath);
@@ -196,7 +196,7 @@ namespace WelreLio.Sys {
 
 		private static void ExtractCore(Stream zipStream, Action<string> createDirectory, Func<string, Stream> openFile, Func<string, DateTime, bool> skipFile, Action<string>? log, bool useFallback) {
 			if (!useFallback) ExtractEntries(zipStream, createDirectory, openFile, skipFile, log);
-			else FallbackZipExtractor.Extract(zipStream, createDirectory, openFile, skipFile, log);
+			else BrainCom.ZipHelper.ExtractZip(zipStream, createDirectory, openFile, skipFile, log);
 		}
 
 		private static void ExtractEntries(Stream zipStream, Action<string> createDirectory, Func<string, Stream> openFile, Func<string, DateTime, bool> skipFile, Action<string>? log) {
@@ -212,7 +212,7 @@ namespace WelreLio.Sys {
 				}
 
 				foreach (ZipEntry entry in zipFile) {
-					var localName = EntryNames.ToLocalPath(entry.Name, true, true);
+					var localName = PathSanitizer.Sanitize(entry.Name, true, true);
 					if (localName != entry.Name) log?.Invoke(DecodeString("÷ÉÃÖ\u00A0«¦¸ºÄ\u0082\u009E\u0095donz=BB^\\.&#0|", "¨\u0014\"Æ±¸") + entry.Name + DecodeString("J\u0006\u0011\u000Bî\u00AD", "\"Ã%_¯´£QôÉ\u009Fò") + localName + DecodeString("Ö", ""));
 
 					if (entry.IsDirectory) createDirectory(localName);

@@ -3,14 +3,14 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Linq;
-using WelreLio.WebSite.Logging;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.WebSite
 {
 
     public static class Link
     {
-        static readonly ILogger Log = Logger.GetLogger(toOrigin("ÅðúäßÕÒ¬ç\u0083®\u00ADË»\u0096\u0098W}y{wQEVI", "\u007F¹Zý8Q\u0095«sc"));
+        static readonly ILogger Log = LoggerFactory.GetLogger(toOrigin("ÅðúäßÕÒ¬ç\u0083®\u00ADË»\u0096\u0098W}y{wQEVI", "\u007F¹Zý8Q\u0095«sc"));
 
         public static System.Net.HttpWebResponse toGetResponse(string url, int timeout)
         {
@@ -20,7 +20,7 @@ namespace WelreLio.WebSite
                 var hRequest = req as HttpWebRequest;
                 if (hRequest == null)
                 {
-                    Log.e(LogMessage.Create(toOrigin("h\\M/$ 791\u0019\u001E+åôþúòÐÏ\u008B\u0098Ï´¢¶·\u0087\u0084Ð\u0093\u0091qcxtCMYYYe9!6kHO\rMù", "Õïgþ°\u000B-\r@"), new object[] { url }));
+                    Log.Info(LogMessage.Create(toOrigin("h\\M/$ 791\u0019\u001E+åôþúòÐÏ\u008B\u0098Ï´¢¶·\u0087\u0084Ð\u0093\u0091qcxtCMYYYe9!6kHO\rMù", "Õïgþ°\u000B-\r@"), new object[] { url }));
                     return null;
                 }
                 hRequest.MaximumAutomaticRedirections = 10;
@@ -38,7 +38,7 @@ namespace WelreLio.WebSite
             }
             catch (Exception ex)
             {
-                Log.e(LogMessage.Create(toOrigin("<++; w$=w$-,*0#Tg Mkbcbopwzwm\u007f\u007fivMwkxvwUZ\u007c`fifipl5:;@|Ro~ {'),&?/.c!1:9, * t#,/*4$:Counable:=`j;i ! ,(g;,3 2=rz=>('#`\"\"7*),68\u007bl\r 6w'/7r$4$21$=  ..76 \"r<$ -3  &?/$.g ", "3W\u0098»O\u0001\u001B)^æ"), new object[] { url, ex.Message }));
+                Log.Info(LogMessage.Create(toOrigin("<++; w$=w$-,*0#Tg Mkbcbopwzwm\u007f\u007fivMwkxvwUZ\u007c`fifipl5:;@|Ro~ {'),&?/.c!1:9, * t#,/*4$:Counable:=`j;i ! ,(g;,3 2=rz=>('#`\"\"7*),68\u007bl\r 6w'/7r$4$21$=  ..76 \"r<$ -3  &?/$.g ", "3W\u0098»O\u0001\u001B)^æ"), new object[] { url, ex.Message }));
                 return null;
             }
         }
@@ -151,7 +151,7 @@ namespace WelreLio.WebSite
                 }
                 catch
                 {
-                    Log.w(LogMessage.Create(toOrigin("×ùöÊÈÐ\u009B¶¦ð°»\u0091Ì\u0096\u0094aft~pB\u000C", "") + charSet + toOrigin("),w\u007FGIZZI-%5y\u0014\u0008N (Å²", ""), Array.Empty<object>()));
+                    Log.Warn(LogMessage.Create(toOrigin("×ùöÊÈÐ\u009B¶¦ð°»\u0091Ì\u0096\u0094aft~pB\u000C", "") + charSet + toOrigin("),w\u007FGIZZI-%5y\u0014\u0008N (Å²", ""), Array.Empty<object>()));
                     ecdg = Encoding.UTF8;
                 }
                 #pragma warning restore CA1031
@@ -199,7 +199,7 @@ namespace WelreLio.WebSite
                                 nl += l[index];
                             }
                             tempLine = WebUtility.HtmlDecode(nl);
-                            Log.e(LogMessage.Create(toOrigin("Je~E[W]`3'!0\u0006JKX\u0004¶ð", "Úï\u00104\u0002hôðRL`\u0094UÇ"), new object[] { tempLine }));
+                            Log.Info(LogMessage.Create(toOrigin("Je~E[W]`3'!0\u0006JKX\u0004¶ð", "Úï\u00104\u0002hôðRL`\u0094UÇ"), new object[] { tempLine }));
                             break;
                         }
 
@@ -217,7 +217,7 @@ namespace WelreLio.WebSite
                             if (match.Success)
                             {
                                 line = WebUtility.HtmlDecode(match.Groups[1].Value);
-                                Log.e(LogMessage.Create(toOrigin("`?>>9!\u00e2\u00ca\u00ec\u00de\u00e3\u00f9>>c>7'0=c*!07$\"'# \u00e0$ *\"\u00de\u0093\u009b\u00b9\u00aa", "å] }npé`\u0084"), new object[] { line }));
+                                Log.Info(LogMessage.Create(toOrigin("`?>>9!\u00e2\u00ca\u00ec\u00de\u00e3\u00f9>>c>7'0=c*!07$\"'# \u00e0$ *\"\u00de\u0093\u009b\u00b9\u00aa", "å] }npé`\u0084"), new object[] { line }));
                                 break;
                             }
                         }
@@ -272,7 +272,7 @@ namespace WelreLio.WebSite
                 }
                 catch
                 {
-                    Log.w(LogMessage.Create(toOrigin("/*6<5.<5,>{>3\u00fc\u00f8\u00e7\u0010\u0014\u0088\u008a\u0084\u0084\u0091\u0001dga~|fKI\u0007O\u0017\r\r!? 6774=< p2:=-,\"j*&9563  8-46'r*/<905) #!<\u00a7\u009f#.7`gg ** } s|plw~ k{~|Xn\u007fTirtjlcmgow9q#={", "") + charSet + toOrigin("Z]àîôøÕËÚÜÒ¤ê¥·ÿ³¹²Ã", ""), Array.Empty<object>()));
+                    Log.Warn(LogMessage.Create(toOrigin("/*6<5.<5,>{>3\u00fc\u00f8\u00e7\u0010\u0014\u0088\u008a\u0084\u0084\u0091\u0001dga~|fKI\u0007O\u0017\r\r!? 6774=< p2:=-,\"j*&9563  8-46'r*/<905) #!<\u00a7\u009f#.7`gg ** } s|plw~ k{~|Xn\u007fTirtjlcmgow9q#={", "") + charSet + toOrigin("Z]àîôøÕËÚÜÒ¤ê¥·ÿ³¹²Ã", ""), Array.Empty<object>()));
                     ecdg = System.Text.Encoding.UTF8;
                 }
                 #pragma warning restore CA1031
