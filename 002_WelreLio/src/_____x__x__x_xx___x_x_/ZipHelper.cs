@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using WelreLio._____x__x__x_xx___x_x_._xx_xx_xx_x__xxx__x_x_xx;
-using ILogger = WelreLio._____x__x__x_xx___x_x_._xx_xx_xx_x__xxx__x_x_xx.ILogger;
-using TbLog = WelreLio._____x__x__x_xx___x_x_._xx_xx_xx_x__xxx__x_x_xx.__x__xx_x_lorlerix__x_x_x__x;
+using WelreLio.Sys.Logging;
+using ILogger = WelreLio.Sys.Logging.ILogger;
+using TbLog = WelreLio.Sys.Logging.LoggerFactory;
 namespace WelreLio._____x__x__x_xx___x_x_
 {
     public static class ZipHelper
     {
-        private static readonly ILogger Logger = TbLog.__xxxxxx__x_x_x__x_x___x(Decode("ûÞØ\u0086¹³°\u008EÉ½\u008C\u008F*M{uErZ\\P*>(", ""));
+        private static readonly ILogger Logger = TbLog.GetLogger(Decode("ûÞØ\u0086¹³°\u008EÉ½\u008C\u008F*M{uErZ\\P*>(", ""));
 
         public static int CountCharacter(char character, string filePath)
         {
@@ -46,7 +46,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
             {
                 foreach (var entry in zip)
                 {
-                    string cleanedName = lorlerix_xxxxxxxx______x___.___x_xx__x_x_x_x______
+                    string cleanedName = WelreLio.Sys.PathSanitizer.Sanitize
                     (
                         entry.FileName,
                         true,
@@ -195,7 +195,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                 foreach (ZipEntry entry in zip)
                 {
                     string entryName = entry.FileName.Replace('\\', '/');
-                    string cleanedName = (lorlerix_xxxxxxxx______x___.___x_xx__x_x_x_x______
+                    string cleanedName = (WelreLio.Sys.PathSanitizer.Sanitize
                     (
                         entryName,
                         true,
@@ -206,7 +206,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                     {
                         renames[GetLastSegment(entryName)] = GetLastSegment(cleanedName);
 
-                        Logger.__xx_xx_xx_x_lorlerix__x(__x__x____x__x___x___x.__x_xx_xx_xxx_x_lorlerix_x_x(Decode("ÓíÿúüÇÂÜÞà®¢¹¹\u0084\u008B\u009DØfnbprBGT\u0018", "_\u0080|%WKP") + GetLastSegment(entryName) + Decode("\u0002^YCVe", "V'bB]úq\u001D") + GetLastSegment(cleanedName) + Decode("î", "Ü,\u008A-²÷\u0086þø")));
+                        Logger.Info(LogMessage.Create(Decode("ÓíÿúüÇÂÜÞà®¢¹¹\u0084\u008B\u009DØfnbprBGT\u0018", "_\u0080|%WKP") + GetLastSegment(entryName) + Decode("\u0002^YCVe", "V'bB]úq\u001D") + GetLastSegment(cleanedName) + Decode("î", "Ü,\u008A-²÷\u0086þø")));
                     }
 
                     string relativePath = cleanedName.Substring(cleanedName.IndexOf('/', cleanedName.IndexOf('/') + 1) + 1);
@@ -266,7 +266,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                                     renames[originalParts[i]] != parts[i]
                                 )
                                 {
-                                    Logger.__xx_xx_xx_x_lorlerix__x(__x__x____x__x___x___x.__x_xx_xx_xxx_x_lorlerix_x_x(Decode("èª¦¢£»\u008B\u0085\u009D\u009D\"oy{{\nJ\\V%-=8<\t\u000ER", "\u001Czl¸") + originalParts[i] + Decode("¥øüº", "´Sq\u000C2M<\u001B") + parts[i]));
+                                    Logger.Info(LogMessage.Create(Decode("èª¦¢£»\u008B\u0085\u009D\u009D\"oy{{\nJ\\V%-=8<\t\u000ER", "\u001Czl¸") + originalParts[i] + Decode("¥øüº", "´Sq\u000C2M<\u001B") + parts[i]));
 
                                     renames[originalParts[i]] = parts[i];
                                 }
@@ -326,7 +326,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                                         string originalName = leadingSegments[leadingSegments.Length - 1];
                                         string distinctName = MakeDistinctName(renames[originalName]);
 
-                                        Logger.__xx_xx_xx_x_lorlerix__x(__x__x____x__x___x___x.__x_xx_xx_xxx_x_lorlerix_x_x(Decode("&\u0018\u001A\u0015çãÿÿ¿ÀÄØÞí¯¿»º\u0080\u009E\u009D\u009Bol0tqI@ZI('!v?\u001DK\u0011\u0011áééüòÄ\u008A", "?Î¿\u0099ù¿¦É>ÚË") + originalName + Decode("ó®\u008EÈ", "\u0099,°]>Ì\u008D") + distinctName));
+                                        Logger.Info(LogMessage.Create(Decode("&\u0018\u001A\u0015çãÿÿ¿ÀÄØÞí¯¿»º\u0080\u009E\u009D\u009Bol0tqI@ZI('!v?\u001DK\u0011\u0011áééüòÄ\u008A", "?Î¿\u0099ù¿¦É>ÚË") + originalName + Decode("ó®\u008EÈ", "\u0099,°]>Ì\u008D") + distinctName));
 
                                         renames[originalName] = distinctName;
                                     }
@@ -576,7 +576,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
 
         public static void Extract(string zipPath, string targetDirectory, bool skipUnchanged = false)
         {
-            Extract(zipPath, targetDirectory, ((string message) => Logger.__xx_xx_xx_x_lorlerix__x(__x__x____x__x___x___x.__x_xx_xx_xxx_x_lorlerix_x_x(message))), skipUnchanged);
+            Extract(zipPath, targetDirectory, ((string message) => Logger.Info(LogMessage.Create(message))), skipUnchanged);
         }
 
         public static void Extract(string zipPath, string targetDirectory
@@ -594,7 +594,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
             {
                 foreach (var entry in zip)
                 {
-                    string cleanedName = lorlerix_xxxxxxxx______x___.___x_xx__x_x_x_x______
+                    string cleanedName = WelreLio.Sys.PathSanitizer.Sanitize
                     (
                         entry.FileName,
                         true,

@@ -5,14 +5,14 @@ using System.Linq;
 using System.Text;
 using Ionic.Zip;
 using NLog;
-using WelreLio.___x_xxx_x__x_x_____xxx._x_x_xxxxx____xx_x_xxx_x;
+using WelreLio.Sys.Logging;
 using System.Globalization;
 
 namespace WelreLio.___x_xxx_x__x_x_____xxx
 {
     public static class ZipUtility
     {
-        private static readonly WelreLio.___x_xxx_x__x_x_____xxx._x_x_xxxxx____xx_x_xxx_x.ILogger Log = WelreLio.___x_xxx_x__x_x_____xxx._x_x_xxxxx____xx_x_xxx_x._xx_x_x__xxx____x_x__._x_x_x_x_x_xx__lorlerix_x_x(DecodeString("", "ØÖÆyÜÐ%@ÎH\u0085®"));
+        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger(DecodeString("", "ØÖÆyÜÐ%@ÎH\u0085®"));
         public static int CountChar(char target, string filePath)
         {
             using (var sr = new StreamReader(filePath))
@@ -40,7 +40,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
             {
                 foreach (var entry in zip)
                 {
-                    var entryFileName = __x_x_xx__x_x_xxxxx___x_._x_lorlerix_x_xx___lorlerix_x_(entry.FileName, true, true);
+                    var entryFileName = WelreLio.Sys.PathSanitizer.Sanitize(entry.FileName, true, true);
                     var fullpath = Path.Combine(destinationFolder, entryFileName);
 
                     // pathTooLong判定エラーか？
@@ -139,11 +139,11 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                 foreach (var entry in zip)
                 {
                     var entryFileName1 = entry.FileName.Replace('\\', '/');
-                    var entryFileName = __x_x_xx__x_x_xxxxx___x_._x_lorlerix_x_xx___lorlerix_x_(entryFileName1, true, false);
+                    var entryFileName = WelreLio.Sys.PathSanitizer.Sanitize(entryFileName1, true, false);
                     if (entryFileName != entryFileName1)
                     {
                         fileRenames[GetLastSegment(entryFileName1)] = GetLastSegment(entryFileName);
-                        Log.__x_xx____xx__xx____x_xx(____x_x_xx_x_x_____x_x_x._____x__xxx_xx_lorlerix_xx__(DecodeString("bRN)-03\u000F\u000FO\u001F\u0011èîõøÌ\u0087ÈÜÐ¦¤°µºÆ", "") + GetLastSegment(entryFileName1) + DecodeString("E\u001B\u001A\u000Eé¨", "\u008D?¸ßÓC") + GetLastSegment(entryFileName) + DecodeString("½", "óøÈÝÈöO"), Array.Empty<object>()), 151);
+                        Log.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("bRN)-03\u000F\u000FO\u001F\u0011èîõøÌ\u0087ÈÜÐ¦¤°µºÆ", "") + GetLastSegment(entryFileName1) + DecodeString("E\u001B\u001A\u000Eé¨", "\u008D?¸ßÓC") + GetLastSegment(entryFileName) + DecodeString("½", "óøÈÝÈöO"), Array.Empty<object>()), 151);
                     }
                     var entryFileName2  = entryFileName.Substring(entryFileName.IndexOf('/', entryFileName.IndexOf('/') + 1) + 1);
                     if (entryFileName2.Length > maxLength)
@@ -182,7 +182,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                             {
                                 if (!fileRenames.ContainsKey(splits[i]) || fileRenames[splits[i]] != newSplits[i])
                                 {
-                                    Log.__x_xx____xx__xx____x_xx(____x_x_xx_x_x_____x_x_x._____x__xxx_xx_lorlerix_xx__(DecodeString("", " Ì\u0080WUØª") + splits[i] + DecodeString("\u0017J*l", "9¢oë½U´«\"ê£\u0091") + newSplits[i], Array.Empty<object>()), 193);
+                                    Log.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("", " Ì\u0080WUØª") + splits[i] + DecodeString("\u0017J*l", "9¢oë½U´«\"ê£\u0091") + newSplits[i], Array.Empty<object>()), 193);
                                     fileRenames[splits[i]] = newSplits[i];
                                 }
                             }
@@ -239,7 +239,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                                 taskRunning = true;
                                 var ff = p[p.Length - 1];
                                 var changedName = MakeAlternativeName(fileRenames[ff]);
-                                Log.__x_xx____xx__xx____x_xx(____x_x_xx_x_x_____x_x_x._____x__xxx_xx_lorlerix_xx__(DecodeString("", "ÔÀWnh\u0007E·\u001F") + ff + DecodeString("\u0082Ýß\u0097", "¼3hJ\u0084Lr") + changedName, Array.Empty<object>()), 247);
+                                Log.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("", "ÔÀWnh\u0007E·\u001F") + ff + DecodeString("\u0082Ýß\u0097", "¼3hJ\u0084Lr") + changedName, Array.Empty<object>()), 247);
                                 fileRenames[ff] = changedName; // 文字を遷移させて重複を回避させる
                             }
                             else
@@ -409,7 +409,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
         {
             ExtractZip(zipPath, destinationFolder, 
                 message => {
-                    Log.__x_xx____xx__xx____x_xx(____x_x_xx_x_x_____x_x_x._____x__xxx_xx_lorlerix_xx__(message, Array.Empty<object>()), 372); }
+                    Log.Info(WelreLio.Sys.Logging.LogMessage.Create(message, Array.Empty<object>()), 372); }
                 , onlyNewer);
         }
 
@@ -421,7 +421,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
             {
                 foreach (var entry in zip)
                 {
-                    var entryFileName = __x_x_xx__x_x_xxxxx___x_._x_lorlerix_x_xx___lorlerix_x_(entry.FileName, true, true);
+                    var entryFileName = WelreLio.Sys.PathSanitizer.Sanitize(entry.FileName, true, true);
                     if(entryFileName != entry.FileName)
                     {
                         renameLogger(DecodeString("", "ÑË¹\u0088kß") + entry.FileName + DecodeString("", "<;*A\u0091") + entryFileName + DecodeString("å", ""));

@@ -7,7 +7,7 @@ using System.IO;
 using System.Text;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
-using WelreLio.__x__x_xx_xx_xx___x__x_.__xxxxxx__xxx___xx_x_x__;
+using WelreLio.Sys.Logging;
 
 
 public static class ZipTools
@@ -18,7 +18,7 @@ public static class ZipTools
 
 	static ZipTools()
 	{
-		Log = _x__xx_xx_x_xx___x_x_x_._x__x__xx_xxx_x_x______(Decode("", "\u0096×Ü\" ½Ð"));
+		Log = LoggerFactory.GetLogger(Decode("", "\u0096×Ü\" ½Ð"));
 
 		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 	}
@@ -45,7 +45,7 @@ public static class ZipTools
 		{
 			foreach(ZipEntry entry in zip)
 			{
-				string name = _x__xxxxxx__xxxxxx__x_x.___x_xxxxx___x_x_lorlerix__(entry.Name, true, true);
+				string name = WelreLio.Sys.PathSanitizer.Sanitize(entry.Name, true, true);
 
 				int length = name.Length + targetPathLength;
 
@@ -178,7 +178,7 @@ public static class ZipTools
 
 		message =>
 		{
-			Log._x_______xx_____x___xx(lorlerix_____xx_xx___.___xx_xx_xx__x_xxxxxx_x_(message), 127);
+			Log.Info(LogMessage.Create(message), 127);
 		},
 
 		skipNewer);
@@ -289,7 +289,7 @@ public static class ZipTools
 
 		message => // OnError
 		{
-			Log.__xx_xx_x___xxxxxx____x(lorlerix_____xx_xx___.___xx_xx_xx__x_xxxxxx_x_(message), 204);
+			Log.Debug(LogMessage.Create(message), 204);
 		});
 	}
 
@@ -316,7 +316,7 @@ public static class ZipTools
 
 		else
 		{
-			_xx_____x_xx_____x__x_.___x_xxx___x__x_xx_____(zipStream, createDirectory, createFile, shouldSkip, onMessage);
+			WelreLio.BrainCom.ZipHelper.ExtractZip(zipStream, createDirectory, createFile, shouldSkip, onMessage);
 		}
 	}
 
@@ -346,7 +346,7 @@ public static class ZipTools
 
 			foreach(ZipEntry entry in zip)
 			{
-				string name = _x__xxxxxx__xxxxxx__x_x.___x_xxxxx___x_x_lorlerix__(entry.Name, true, true);
+				string name = WelreLio.Sys.PathSanitizer.Sanitize(entry.Name, true, true);
 
 				if(name != entry.Name && onMessage != null)
 				{

@@ -35,7 +35,7 @@ public static class LegacyZipHelper
         }
 
     }
-    private static readonly WelreLio._x_______xxx_xxx__x_x_._xx__x_xxx________x_x___.ILogger Logger = WelreLio._x_______xxx_xxx__x_x_._xx__x_xxx________x_x___._xx___x_xx__x___x_x_x_x._xx_x___x_x__x_____xxx_(DecodeString("ÓæðÞÑËØÖ\u0091\u0095´§õ®\u008C\u0097\u0096\u009D\u007FK}wG|D^R,8*", ""));
+    private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(DecodeString("ÓæðÞÑËØÖ\u0091\u0095´§õ®\u008C\u0097\u0096\u009D\u007FK}wG|D^R,8*", ""));
     private static int suffixCounter;
     private static readonly string RemovableChars = DecodeString("ôùÊÅÄ", "");
     private static readonly string WordSeparators = DecodeString("¢øâäêÐÚÄÂ;9=*Exp\b\u001Dmf`(|$HV\\Þ¡¤½µü\u0081ÊÅÃüïèåÝÉ", "MrÅ=oÂ");
@@ -53,7 +53,7 @@ public static class LegacyZipHelper
         {
             foreach (ZipEntry entry in zipFile)
             {
-                string sanitizedName = _xx___x__x___x__x_x___xx.___xx_xxxxx_xxxxx_xx_x(entry.FileName, skipDotLeadingReplacement: true, isFile: true);
+                string sanitizedName = WelreLio.Sys.PathSanitizer.Sanitize(entry.FileName, skipDotLeadingReplacement: true, isFile: true);
                 if (sanitizedName != entry.FileName)
                 {
                     logWarning(DecodeString("(äøã÷þÍÅÕ\u0099©«¢°»\u0082\u0086Ñ\u009Eikk{}NO\u0011", "R\u008CXC¢i") + entry.FileName + DecodeString("Ô\u008Cj~y8", "") + sanitizedName + DecodeString(".", "¶2$òp"));
@@ -89,11 +89,11 @@ public static class LegacyZipHelper
             foreach (ZipEntry entry in zipFile)
             {
                 string entryName = entry.FileName.Replace('\\', '/');
-                string sanitizedName = _xx___x__x___x__x_x___xx.___xx_xxxxx_xxxxx_xx_x(entryName, skipDotLeadingReplacement: true, isFile: false);
+                string sanitizedName = WelreLio.Sys.PathSanitizer.Sanitize(entryName, skipDotLeadingReplacement: true, isFile: false);
                 if (sanitizedName != entryName)
                 {
-                    renames[__xx__x_x_x_xxx_xxx__x_._x__x_lorlerix______x___x___(entryName)] = __xx__x_x_x_xxx_xxx__x_._x__x_lorlerix______x___x___(sanitizedName);
-                    Logger.___x_____xx_x__x____xx__(WelreLio._x_______xxx_xxx__x_x_._xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("", "\"¤f¤\u000BÐ\u0096d<") + __xx__x_x_x_xxx_xxx__x_._x__x_lorlerix______x___x___(entryName) + DecodeString("¥ûúîÉ\u0088", "5¦Fc\u0018Ø×ºBQâ\u0081") + __xx__x_x_x_xxx_xxx__x_._x__x_lorlerix______x___x___(sanitizedName) + DecodeString("\u0017", "æ\u008AèÞÕVT\u0094g/")));
+                    renames[WelreLio.Sys.ZipRoutines.GetLastSegment(entryName)] = WelreLio.Sys.ZipRoutines.GetLastSegment(sanitizedName);
+                    Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("", "\"¤f¤\u000BÐ\u0096d<") + WelreLio.Sys.ZipRoutines.GetLastSegment(entryName) + DecodeString("¥ûúîÉ\u0088", "5¦Fc\u0018Ø×ºBQâ\u0081") + WelreLio.Sys.ZipRoutines.GetLastSegment(sanitizedName) + DecodeString("\u0017", "æ\u008AèÞÕVT\u0094g/")));
                 }
 
                 string relativePath = sanitizedName.Substring(sanitizedName.IndexOf('/', sanitizedName.IndexOf('/') + 1) + 1);
@@ -130,7 +130,7 @@ public static class LegacyZipHelper
                 {
                     if (renamedParts[i] != originalParts[i] && (!renames.ContainsKey(originalParts[i]) || renames[originalParts[i]] != renamedParts[i]))
                     {
-                        Logger.___x_____xx_x__x____xx__(WelreLio._x_______xxx_xxx__x_x_._xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("ÜþòÖß××©©©õº\u008A\u0086\u0094×fhbqyQDPUZf", "") + originalParts[i] + DecodeString("S\u000Eî¨", "") + renamedParts[i]));
+                        Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("ÜþòÖß××©©©õº\u008A\u0086\u0094×fhbqyQDPUZf", "") + originalParts[i] + DecodeString("S\u000Eî¨", "") + renamedParts[i]));
                         renames[originalParts[i]] = renamedParts[i];
                     }
                 }
@@ -186,7 +186,7 @@ public static class LegacyZipHelper
                             conflictFound = true;
                             string name = prefix[prefix.Length - 1];
                             string uniqueName = MakeUniqueName(renames[name]);
-                            Logger.___x_____xx_x__x____xx__(WelreLio._x_______xxx_xxx__x_x_._xx__x_xxx________x_x___._x_xx_x______xxx_x___x_.___x__x_xxxxxx__xxx_xx_x(DecodeString("²\u008Cm`t~pB\u000CUS--`02\b\u000F\u0017\u000Bîæãð¼ÀÅÝÔÖµ¤»µÂ\u008B\u0089×\u009Dnlz|KGW\u0017", "LJ&7\u0088\u008B") + name + DecodeString("\u0017J*l", "vû\u000E¶\u0081_½") + uniqueName));
+                            Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("²\u008Cm`t~pB\u000CUS--`02\b\u000F\u0017\u000Bîæãð¼ÀÅÝÔÖµ¤»µÂ\u008B\u0089×\u009Dnlz|KGW\u0017", "LJ&7\u0088\u008B") + name + DecodeString("\u0017J*l", "vû\u000E¶\u0081_½") + uniqueName));
                             renames[name] = uniqueName;
                         }
                         else if (isDirectory)

@@ -9,7 +9,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
 {
     public static class ZipArchiveHelper
     {
-        private static readonly _xx_xx____lorlerix_xx_x_x.ILogger Log = _xx_xx____lorlerix_xx_x_x.___x__xxxxxx_x_x_xx_xx.___xx__x_xx__xx_xx__x_x_
+        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger
             (Decode("", "\u0098\u000BÙWrE±Ö\n1"));
         public const Int32 DefaultCompressionLevel = 6;
 
@@ -35,7 +35,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
             foreach (ZipEntry entry in zipFile)
             {
                 // Check for long paths
-                string path = _xx_xx__x___x__xx___x_x._xx____x_____x_xx_xx(entry.Name, true, true);
+                string path = WelreLio.Sys.PathSanitizer.Sanitize(entry.Name, true, true);
                 var length = path.Length + basePathLength;
                 var isDirectory = entry.IsDirectory;
 
@@ -184,8 +184,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
         public static void Extract(string archivePath, string targetDirectory, bool skipUnchanged = false)
         {
             Extract(archivePath, targetDirectory,
-                message => Log.___xx__xx__xx__xx_x_x___(
-                    _xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                message => Log.Info(
+                    WelreLio.Sys.Logging.LogMessage.Create(
                         message), LOG_NLOG.DEBUG), skipUnchanged);
         }
 
@@ -267,8 +267,8 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                     System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fullPath));
                     return System.IO.File.Create(fullPath);
                 }, (file, lastWriteTime) => false,
-                message => Log.__x_x_x___x_x____x__x___
-                (_xx_xx____lorlerix_xx_x_x.____x_x__x___xx_x_____._x_x_x_____xx_lorlerix_x_xxx(
+                message => Log.Debug
+                (WelreLio.Sys.Logging.LogMessage.Create(
                     message), LOG_NLOG.WARN));
 
         private static string GetTargetPath(string targetDirectory, string entryName)
@@ -297,7 +297,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
             }
             else
             {
-                __xx_x__x_xx___xxxxxx_xx.__xx__xx_lorlerix_x__xxx(stream, createDirectory, createFile,
+                WelreLio.BrainCom.ZipHelper.ExtractZip(stream, createDirectory, createFile,
                     skipFile, log);
             }
         } // ฟังก์ชั่นจบ
@@ -324,7 +324,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
             foreach (ZipEntry entry in zipFile)
             {
                 //Fix class and path names
-                string name = _xx_xx__x___x__xx___x_x._xx____x_____x_xx_xx(entry.Name, true, true);
+                string name = WelreLio.Sys.PathSanitizer.Sanitize(entry.Name, true, true);
 
                 //log
                 if (name != entry.Name)
