@@ -140,7 +140,7 @@ namespace WelreLio.Sys {
 							, (fileName) => {
 								var outPath = Path.Combine(targetDir, fileName);
 								Directory.CreateDirectory(Directory.GetParent(outPath).FullName);
-								return new FileStream(outPath, FileMode.OpenOrCreate);
+								return new FileStream(outPath, FileMode.Create);
 							}
 							, (fileName, entryTime) => {
 								bool skip = false;

@@ -210,7 +210,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                         {
                             var fullPath = GetTargetPath(targetDirectory, file);
                             System.IO.Directory.CreateDirectory(System.IO.Directory.GetParent(fullPath).FullName);
-                            return new System.IO.FileStream(fullPath, System.IO.FileMode.OpenOrCreate);
+                            return new System.IO.FileStream(fullPath, System.IO.FileMode.Create);
                         },
                         (file, lastWriteTime) =>
                         {
