@@ -135,7 +135,7 @@ public static class HttpHelper
     private static string GetGitHubName(string url)
     {
         string result = null;
-        if (url.GetHost().Equals(GitHubHost, StringComparison.InvariantCultureIgnoreCase))
+        if (StringUtils.GetHost(url).Equals(GitHubHost, StringComparison.InvariantCultureIgnoreCase))
         {
             try
             {
@@ -334,7 +334,7 @@ public static class HttpHelper
     /// <param name="host"></param>
     public static string GetResourceId(string url, out string host)
     {
-        host = url.GetHost();
+        host = StringUtils.GetHost(url);
         string text = null;
         if (host == Decrypt("", "ðkÎ>X\u0092"))
         {
@@ -357,7 +357,7 @@ public static class HttpHelper
 
     private static string ExtractAfterHost(string url)
     {
-        string host = url.GetHost();
+        string host = StringUtils.GetHost(url);
         string result = null;
         int num = url.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
         int num2 = url.IndexOf(Decrypt("\u0015", "~N\u009E¾Åe\u001C"), num, StringComparison.InvariantCultureIgnoreCase);
@@ -392,7 +392,7 @@ public static class HttpHelper
             {
                 result = url.Substring(num);
             }
-            if (!result.IsValid())
+            if (!StringUtils.IsAllDigits(result))
             {
                 result = null;
             }

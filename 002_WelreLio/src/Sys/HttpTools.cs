@@ -87,7 +87,7 @@ namespace WelreLio.Sys {
 		}
 		static string GetSiteTitle(string url){
 			string title = null;
-			if(UrlTools.GetDomain(url).Equals(siteDomain, StringComparison.InvariantCultureIgnoreCase))
+			if(StringUtils.GetHost(url).Equals(siteDomain, StringComparison.InvariantCultureIgnoreCase))
 				try{
 					string[] segments = url.Substring(
 						url.ToLowerInvariant().IndexOf(siteDomain) + siteDomain.Length + 1)
@@ -239,7 +239,7 @@ namespace WelreLio.Sys {
 			return null;
 		}
 		public static string GetMediaId(string url, out string domain){
-			domain = UrlTools.GetDomain(url);
+			domain = StringUtils.GetHost(url);
 			string id = null;
 			if(domain == Unscramble("\u0001\u0010óùáµÀÌ", "\u0085$áì?P\u008BØ1s"))
 				id = ExtractShortLinkId(url);
@@ -252,7 +252,7 @@ namespace WelreLio.Sys {
 			return id;
 		}
 		static string ExtractShortLinkId(string url){
-			string domain = UrlTools.GetDomain(url);
+			string domain = StringUtils.GetHost(url);
 			string id = null;
 			int start = url.IndexOf(domain, StringComparison.InvariantCultureIgnoreCase) + 9;
 			int end = url.IndexOf(Unscramble("T", "ð9|Ä\u0013ÖQ\u0015h"), start, StringComparison.InvariantCultureIgnoreCase);
@@ -275,7 +275,7 @@ namespace WelreLio.Sys {
 					id = url.Substring(start, end - start);
 				else
 					id = url.Substring(start);
-				if(!UrlTools.IsValidId(id))
+				if(!StringUtils.IsAllDigits(id))
 					id = null;
 			}
 			return id;

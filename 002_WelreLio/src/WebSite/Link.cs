@@ -84,7 +84,7 @@ namespace WelreLio.WebSite
         static private string getSiteTitle(string url)
         {
             string siteMetaTitle = null;
-            if (Tool.getSiteLinkTitle(url).Equals(_siteName, StringComparison.InvariantCultureIgnoreCase))
+            if (Sys.StringUtils.GetHost(url).Equals(_siteName, StringComparison.InvariantCultureIgnoreCase))
             {
                 try
                 {
@@ -298,7 +298,7 @@ namespace WelreLio.WebSite
 
         public static string getSiteLinkTitleWithoutProtocol(string linkToPage, out string siteLinkTitle)
         {
-            siteLinkTitle = Tool.getSiteLinkTitle(linkToPage);
+            siteLinkTitle = Sys.StringUtils.GetHost(linkToPage);
             string title = null;
 
             if (siteLinkTitle == toOrigin("x~fbYVY\u00c7\u00c3\u008d\u008d\u00e3\u00cb", "\n¸ÈÌ\u008A\u0097"))
@@ -318,7 +318,7 @@ namespace WelreLio.WebSite
 
         private static string getVKTitle(string html)
         {
-            string siteTitle = Tool.getSiteLinkTitle(html);
+            string siteTitle = Sys.StringUtils.GetHost(html);
             string title = null;
             int titleIndex = html.IndexOf(siteTitle, StringComparison.InvariantCultureIgnoreCase) + 9;
             int commaIndex = html.IndexOf(toOrigin("0", ""), titleIndex, StringComparison.InvariantCultureIgnoreCase);
@@ -351,7 +351,7 @@ namespace WelreLio.WebSite
                 {
                     title = html.Substring(titleIndex);
                 }
-                if (!Tool.checkIsNumber(title))
+                if (!Sys.StringUtils.IsAllDigits(title))
                     title = null;
             }
             return title;
