@@ -16,7 +16,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using WelreLio.__xxx_xxxxx_lorlerix__xxx_.____x_xx_xxx__xx__x_xxx;
+using WelreLio.Sys.Logging;
 
 
 using Encoding = System.Text.Encoding;
@@ -26,7 +26,7 @@ public static class StringUtils
     public static readonly NaturalStringComparer NaturalComparer = new();
 
     private static readonly ILogger Logger =
-        _xx_x_xxxxxxxx__x__x.__x__xxxxx_xxx____x__x__(Decode("_z|bUO\\Rm\u0019(+q3\u0019\u001D\u0017ñ", "¯´ñ´D@2"));
+        LoggerFactory.GetLogger(Decode("_z|bUO\\Rm\u0019(+q3\u0019\u001D\u0017ñ", "¯´ñ´D@2"));
 
     #region Files
 
@@ -110,7 +110,7 @@ public static class StringUtils
 
         if (text.IndexOfAny(new[] { '\x0020', '\n', '\r' }) < 0) return text;
 
-        var words = text.Split(new[] { '\x0020' }, StringSplitOptions.RemoveEmptyEntries);
+        var words = text.Split(new[] { '\x0020', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
         if (words.Length < 1) return "";
 
@@ -526,7 +526,7 @@ public static class StringUtils
 
     private static void InitSeparatorLookup()
     {
-        separatorLookup = new bool[65535];
+        separatorLookup = new bool[char.MaxValue + 1];
         for (var index = 0; index < NumberSeparators.Length; index++)
             separatorLookup[NumberSeparators[index]] = true;
     }
@@ -593,7 +593,7 @@ public static class StringUtils
 
     private static void InitFoldMap()
     {
-        foldMap = new char[65535];
+        foldMap = new char[char.MaxValue + 1];
         for (var index = 0; index < foldMap.Length; index++)
             foldMap[index] = (char)index;
 
