@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using WelreLio.Sys;
 using Xunit;
 using A = WelreLio._____x__x__x_xx___x_x_;
@@ -215,5 +217,28 @@ public class ZipGuidHttpTests : IDisposable
             Assert.StartsWith( "xy", toText( "<p>x<b>y</b></p>" ) );
             Assert.Equal( "ad", toText( "a<<b>c>d" ) );
         }
+    }
+    [Fact]
+    public async Task HttpGetWithTimeoutAnswersFromLocalServer( )
+    {
+        var probe = new TcpListener( IPAddress.Loopback, 0 );
+        probe.Start( );
+        int port = ( (IPEndPoint)probe.LocalEndpoint ).Port;
+        probe.Stop( );
+        using var server = new HttpListener( );
+        server.Prefixes.Add( $"http://127.0.0.1:{port}/" );
+        server.Start( );
+        var serve = Task.Run( async ( ) =>
+        {
+            var context = await server.GetContextAsync( );
+            var body = System.Text.Encoding.UTF8.GetBytes( "<html><head><title>t</title></head></html>" );
+            context.Response.ContentType = "text/html; charset=utf-8";
+            context.Response.OutputStream.Write( body );
+            context.Response.Close( );
+        } );
+
+        using var response = await HttpHelper.GetResponseAsync( $"http://127.0.0.1:{port}/t.html", 5000 );
+        await serve;
+        Assert.Equal( HttpStatusCode.OK, response.StatusCode );
     }
 }

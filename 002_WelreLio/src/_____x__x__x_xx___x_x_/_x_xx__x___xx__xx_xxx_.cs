@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Text;
-using WelreLio._____x__x__x_xx___x_x_._xx_xx_xx_x__xxx__x_x_xx;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio._____x__x__x_xx___x_x_
 {
@@ -13,7 +13,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
 
         public static string ____x_x_xx______xxx_xx(string text)
         {
-            return _____x__x__x_____x_x_x(_xx_xx_x_xxxxx_x_lorlerix_xx.___xxxxx_x__xxx_x_x_____(text));
+            return _____x__x__x_____x_x_x(WelreLio.Sys.TextNormalizer.Normalize(text));
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                 int codePoint = char.ConvertToUtf32(text, index);
                 if (codePoint > 126 && char.IsWhiteSpace(text[index]))
                 {
-                    Logger._____x_x___x_xxxxx_x_x_x(__x__x____x__x___x___x.__x_xx_xx_xxx_x_lorlerix_x_x(Decode("Ggzxy\u0004\\WP2#n\"4\n\u001E\u0014\u000B\u000Fçîñ»ÖÁÑÃ\u009E§¾¶»\u008A\u009BÏ¼\u009Csm@ySA_B\u001Difr\u000CK\u001C^O$·÷±Ø¿", "\u008EÛ_7¥\"\u009D") + index + Decode("³\u0084ù×É¬¦\u00AD¼²\u0084Ê\u0086\u0091to.t<MECU^*m'+\u0003\n\u0015W\u001DííáûÂÜÊÄ\u0093", "Z¢.r9\u008E"), new object[] { codePoint }));
+                    Logger.Debug(LogMessage.Create(Decode("Ggzxy\u0004\\WP2#n\"4\n\u001E\u0014\u000B\u000Fçîñ»ÖÁÑÃ\u009E§¾¶»\u008A\u009BÏ¼\u009Csm@ySA_B\u001Difr\u000CK\u001C^O$·÷±Ø¿", "\u008EÛ_7¥\"\u009D") + index + Decode("³\u0084ù×É¬¦\u00AD¼²\u0084Ê\u0086\u0091to.t<MECU^*m'+\u0003\n\u0015W\u001DííáûÂÜÊÄ\u0093", "Z¢.r9\u008E"), new object[] { codePoint }));
                     builder.Append(' ');
                 }
                 else
@@ -216,9 +216,9 @@ namespace WelreLio._____x__x__x_xx___x_x_
                         if (match.Groups.Count >= 2)
                         {
                             string reference = match.Groups[1].Value;
-                            if (!lorlerix_xxxxxxxx______x___._x__xx___xxx_x_xxx__xx_(reference) && !reference.ToLower().StartsWith( Decode( "\u0015\u0013ííµ", "Æ´\u000CëÁ¡\u007FSdP\u0013Ë\u0098" )))
+                            if (!WelreLio.Sys.UrlHelper.IsAbsolute(reference) && !reference.ToLower().StartsWith( Decode( "\u0015\u0013ííµ", "Æ´\u000CëÁ¡\u007FSdP\u0013Ë\u0098" )))
                             {
-                                string resolved = lorlerix_xxxxxxxx______x___._xx__xxxxx_______xx__(basePath, reference);
+                                string resolved = WelreLio.Sys.UrlHelper.Combine(basePath, reference);
                                 text = __xx_x_x__x_x_x__xx_x___(regex, text, reference, resolved);
                                 replaced = true;
                                 break;
@@ -360,7 +360,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
             return result.Trim();
         }
 
-        private static readonly ILogger Logger = __x__xx_x_lorlerix__x_x_x__x.__xxxxxx__x_x_x__x_x___x (Decode( "lW#\u000F&:\u000B\u0007^$\u0007ö¢ÛîÌÄúÂÔ¨¢¦\u00A0", "ë£\u0085#GÒs\u0007-D©Y\u0002D~¨" ));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger (Decode( "lW#\u000F&:\u000B\u0007^$\u0007ö¢ÛîÌÄúÂÔ¨¢¦\u00A0", "ë£\u0085#GÒs\u0007-D©Y\u0002D~¨" ));
 
         private static readonly string NbspReplacement = Decode( "\u0004GRDN~", "" );
 

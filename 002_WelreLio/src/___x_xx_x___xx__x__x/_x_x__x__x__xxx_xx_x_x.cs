@@ -101,7 +101,7 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         private static string GetSpecialTitle(string url) {
             string result = null;
 
-            if (___x_xxx_x___x___x_xxx_._x_xx_xx_xxxxx_lorlerix_xxx_(url).Equals(_specialType, StringComparison.InvariantCultureIgnoreCase)) {
+            if (WelreLio.Sys.StringUtils.GetHost(url).Equals(_specialType, StringComparison.InvariantCultureIgnoreCase)) {
                 try {
                     string[] array = url.Substring(url.ToLowerInvariant().IndexOf(_specialType) + _specialType.Length + 1).Split(new[] {
                         '/'
@@ -291,7 +291,7 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         /// <param name="type">The type of the string.</param>
         /// <returns>An instance of string.</returns>
         public static string ___x__x______xx_______x_(string text, out string type) {
-            type = ___x_xxx_x___x___x_xxx_._x_xx_xx_xxxxx_lorlerix_xxx_(text);
+            type = WelreLio.Sys.StringUtils.GetHost(text);
             string result = null;
             if (type == Decode("p\u007FbjP\u0002Q_", "\u00927sË")) {
                 result = GetFileName(text);
@@ -315,7 +315,7 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         /// <param name="path">A string representing a filename</param>
         /// <returns>An instance of string.</returns>
         private static string GetFileName(string path) {
-            string text = ___x_xxx_x___x___x_xxx_._x_xx_xx_xxxxx_lorlerix_xxx_(path);
+            string text = WelreLio.Sys.StringUtils.GetHost(path);
             string result = null;
             int num = path.IndexOf(text, StringComparison.InvariantCultureIgnoreCase) + 9;
             int num2 = path.IndexOf(Decode("\u000E", ""), num, StringComparison.InvariantCultureIgnoreCase);
@@ -349,7 +349,7 @@ namespace WelreLio.___x_xx_x___xx__x__x {
                 else {
                     result = path.Substring(num);
                 }
-                if (!___x_xxx_x___x___x_xxx_.lorlerix_xx_xx_x__x_x(result)) {
+                if (!WelreLio.Sys.StringUtils.IsAllDigits(result)) {
                     result = null;
                 }
             }

@@ -322,7 +322,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
 
         public static string ExtractId(string url, out string provider)
         {
-            provider = __x_x_x__xx____lorlerix_x_x._x_xxxxxxx_x_x_x_____xxx(url);
+            provider = WelreLio.Sys.StringUtils.GetHost(url);
 
             string id = null;
 
@@ -354,7 +354,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
         private static string GetKnownSiteTitle(string url)
         {
             string title = null;
-            if (__x_x_x__xx____lorlerix_x_x._x_xxxxxxx_x_x_x_____xxx(url)
+            if (WelreLio.Sys.StringUtils.GetHost(url)
                 .Equals(SiteHost, StringComparison.InvariantCultureIgnoreCase))
             {
                 try
@@ -400,7 +400,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
 
         private static string ExtractAfterProvider(string url)
         {
-            string provider = __x_x_x__xx____lorlerix_x_x._x_xxxxxxx_x_x_x_____xxx(url);
+            string provider = WelreLio.Sys.StringUtils.GetHost(url);
 
             string result = null;
 
@@ -450,7 +450,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                     result = url.Substring(start);
                 }
 
-                if (!__x_x_x__xx____lorlerix_x_x._x_xxxxxxxxx_x_x_xxx_x(result))
+                if (!WelreLio.Sys.StringUtils.IsAllDigits(result))
                 {
                     result = null;
                 }
