@@ -64,18 +64,18 @@ namespace WelreLio.SkiaCommon
                 {
                     try
                     {
-                        Logger.Warn(LogMessage.Format(DecodeString("8ôóëøì×Ãßß\u009F²¢ô®\u0091\u008CÐ±\u009FjavzAByZ_\")\u001F5\0\u000C\n\u0004]àþ÷¹ÔÈ\u008EÐÄ\u00A0¯¡¬¶\u0089\u0083Ô\u009Fvxxvx\u0006~_R#i<8?\u0001VS",
+                        Logger.Warn(LogMessage.Create(DecodeString("8ôóëøì×Ãßß\u009F²¢ô®\u0091\u008CÐ±\u009FjavzAByZ_\")\u001F5\0\u000C\n\u0004]àþ÷¹ÔÈ\u008EÐÄ\u00A0¯¡¬¶\u0089\u0083Ô\u009Fvxxvx\u0006~_R#i<8?\u0001VS",
                             "\u001FsýèT¤¦") + ex.Message, Array.Empty<object>()), 66);
                         return FallbackImageLoader.Invoke(stream);
                     }
                     catch (Exception ex2)
                     {
-                        Logger.Error(LogMessage.Format(string.Concat(DecodeString("ØÄÀßØ\u00A0«¤\u009F°\u0085\u008C\u0097µnikso\u0004_ZK%0n0$\0\u000F\u0001\u000C\u0016éã´",
+                        Logger.Error(LogMessage.Create(string.Concat(DecodeString("ØÄÀßØ\u00A0«¤\u009F°\u0085\u008C\u0097µnikso\u0004_ZK%0n0$\0\u000F\u0001\u000C\u0016éã´",
                             "\u0002w§}n*b\u0080õòU&2X\r"), $"{ex2}"), Array.Empty<object>()), 69);
                         return null;
                     }
                 }
-                Logger.Error(LogMessage.Format(DecodeString("FwJK\u0011TP')t4\u0004I\u0019\u001A\u001Fâé³üÀÁÃÓÙêë\u0094¸\u008C\u008B\u008C\u0094\u009FoB\u007FxGBbZ]'/#x7\u0007\u001ET\u0015íý°õûÀÂ\u0093É¤¼º¦óÄ®\u008A\u009Adx{\u007FrJ\u000B",
+                Logger.Error(LogMessage.Create(DecodeString("FwJK\u0011TP')t4\u0004I\u0019\u001A\u001Fâé³üÀÁÃÓÙêë\u0094¸\u008C\u008B\u008C\u0094\u009FoB\u007FxGBbZ]'/#x7\u0007\u001ET\u0015íý°õûÀÂ\u0093É¤¼º¦óÄ®\u008A\u009Adx{\u007FrJ\u000B",
                     "PÀÈ;\u0003") + ex.Message, Array.Empty<object>()), 73);
                 return null;
             }
@@ -156,7 +156,7 @@ namespace WelreLio.SkiaCommon
         }
 
         private static readonly ILogger Logger =
-            LogManager.GetLogger(DecodeString("§\u0092gKbvwK\u0002`Q()\u000C90\t\u0004\u001CWÓìçôÉ×ÃÝÑË¯¨§",
+            LoggerFactory.GetLogger(DecodeString("§\u0092gKbvwK\u0002`Q()\u000C90\t\u0004\u001CWÓìçôÉ×ÃÝÑË¯¨§",
             "âúÞ7\u001D\u008Eùê"));
 
         public static FallbackImageLoaderDelegate FallbackImageLoader = null;

@@ -12,7 +12,7 @@ namespace WelreLio.SkiaCommon;
 public static class ImageExtensions
 {
     ///  The logger.
-    private static readonly ILogger Logger = LogManager.GetLogger(DecodeString("ØûÿãÚÎßÓê\u0098¹°\u0081¤\u0081\u0098\u0091ke<JKNO`H*&8,6\u0003\u001E", "±Rã¤h¯\u008E\u0081Î"));
+    private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("ØûÿãÚÎßÓê\u0098¹°\u0081¤\u0081\u0098\u0091ke<JKNO`H*&8,6\u0003\u001E", "±Rã¤h¯\u008E\u0081Î"));
 
     /// <summary>
     /// A fallback image decoder for platforms that require it (e.g. iOS)
@@ -112,17 +112,17 @@ public static class ImageExtensions
             {
                 try
                 {
-                    Logger.Warn(StringUtil.Format(DecodeString("\"\u001E\u0005\u001D\u0012öùýõÅ\u0089ÄØ\u009E°¿¶ú§\u0089\u0083\u009A\u009FdoxSLIHSq+*6<\u0012G\n\0\u0019£þþ¸úÞÎÑË¶\u00A0¿¹þ\u0081\u0099\u0081\u0093ln0DuLM\u0013V.)+l}", "Ҵ瓺ن\uf0c1") + ex.Message), 70);
+                    Logger.Warn(LogMessage.Create(DecodeString("\"\u001E\u0005\u001D\u0012öùýõÅ\u0089ÄØ\u009E°¿¶ú§\u0089\u0083\u009A\u009FdoxSLIHSq+*6<\u0012G\n\0\u0019£þþ¸úÞÎÑË¶\u00A0¿¹þ\u0081\u0099\u0081\u0093ln0DuLM\u0013V.)+l}", "Ҵ瓺ن\uf0c1") + ex.Message), 70);
                     return FallbackImageLoader(stream);
                 }
                 catch (Exception fallbackException) // Fallback failed
                 {
-                    Logger.Error(StringUtil.Format(string.Concat(DecodeString("s]/&39<\r$\u0019\u001AåìÜøÿÁÉÁ\u009Aµ\u00A0½³ªÄ\u008E\u008A\u009Adx{\u007FrJ\u000B", ")Ä&!îvtê~\u0017"), $"{fallbackException}")), 73);
+                    Logger.Error(LogMessage.Create(string.Concat(DecodeString("s]/&39<\r$\u0019\u001AåìÜøÿÁÉÁ\u009Aµ\u00A0½³ªÄ\u008E\u008A\u009Adx{\u007FrJ\u000B", ")Ä&!îvtê~\u0017"), $"{fallbackException}")), 73);
                     return null;
                 }
             }
 
-            Logger.Error(StringUtil.Format(DecodeString("ËôÏÌ\u0094×\u00AD¨´÷±\u0083Ì\u009A\u0097cnu7xDE__%fo\u0010<\u0008\u0007\u0010\u0018ãìÇøýÄÏý×Þ¢¨¦û\u008A\u0088\u0083×\u0090iy4yGL^\u0017M 8&*OH*\u000E\u001EáûæðÏÉ\u008E", "혼\ue1c9아錾") + ex.Message), 77);
+            Logger.Error(LogMessage.Create(DecodeString("ËôÏÌ\u0094×\u00AD¨´÷±\u0083Ì\u009A\u0097cnu7xDE__%fo\u0010<\u0008\u0007\u0010\u0018ãìÇøýÄÏý×Þ¢¨¦û\u008A\u0088\u0083×\u0090iy4yGL^\u0017M 8&*OH*\u000E\u001EáûæðÏÉ\u008E", "혼\ue1c9아錾") + ex.Message), 77);
             return null;
         }
         finally

@@ -7,7 +7,7 @@ namespace WelreLio.SkiaCommon
 {
     public static class SkiaUtilities
     {
-        private static readonly ILogger logger = LogManager.GetLogger(typeof(SkiaUtilities).FullName);
+        private static readonly ILogger logger = LoggerFactory.GetLogger(typeof(SkiaUtilities).FullName);
 
         public static SKBitmap LoadImageFromStream(Stream stream)
         {

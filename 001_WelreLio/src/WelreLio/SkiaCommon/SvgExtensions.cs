@@ -12,7 +12,7 @@ namespace WelreLio.SkiaCommon;
 public static class SvgExtensions
 {
     /// The logger.
-    private static readonly ILogger Logger = LogManager.GetLogger(DecodeString("\x0013\0E\0\u009b簿鿬麛܌骽یۧൖ覯ᡫ俒改顽攣缗ׄᥣ鉢戂麽櫴馦롒ฎ뺄ᕅസ䢱\u2afeᨿ꾖雗긇叀跢祵", "¼\u0094¨M\">Ë"));
+    private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("\x0013\0E\0\u009b簿鿬麛܌骽یۧൖ覯ᡫ俒改顽攣缗ׄᥣ鉢戂麽櫴馦롒ฎ뺄ᕅസ䢱\u2afeᨿ꾖雗긇叀跢祵", "¼\u0094¨M\">Ë"));
 
     /// <summary>
     /// Draws an SVG to a <see cref="SKBitmap" />.
@@ -88,7 +88,7 @@ public static class SvgExtensions
 
             if (bitmap == null)
             {
-                Logger.Error(StringUtil.Format(string.Concat(DecodeString("", "ÀÀÂÇ¾ÅÊÁÆÆÌ½Â¿½¾Ë"), filename, DecodeString("úÍ", ";9¥¦ß\u000C"), $"{exception}")), 39);
+                Logger.Error(LogMessage.Create(string.Concat(DecodeString("", "ÀÀÂÇ¾ÅÊÁÆÆÌ½Â¿½¾Ë"), filename, DecodeString("úÍ", ";9¥¦ß\u000C"), $"{exception}")), 39);
                 return null;
             }
 

@@ -51,7 +51,7 @@ namespace WelreLio.SkiaCommon
                 var bmp = LoadSvg(stream, maxWidth, maxHeight, out Exception ex);
                 if (bmp == null)
                 {
-                    Logger.Error(LogMessage.Format(string.Concat(DecodeString("ÚÞÎÑË¶\u00A0¿¹þ\u0089\u0083\u0092\u009Ekgw7",
+                    Logger.Error(LogMessage.Create(string.Concat(DecodeString("ÚÞÎÑË¶\u00A0¿¹þ\u0089\u0083\u0092\u009Ekgw7",
                         "_-ef./-b.bc|"), filename, DecodeString("ëÒ", "0\u0006§óÏÂ{ÈÝÆ"), $"{ex}"), Array.Empty<object>()), 39);
                     return null;
                 }
@@ -88,6 +88,6 @@ namespace WelreLio.SkiaCommon
         }
 
         private static readonly ILogger Logger =
-            LogManager.GetLogger(DecodeString("¼\u0087\u0093¿wmzt\u000F{D_\\\u0007$?4\u000F\t@&\näÆþùûÃß", "\u0095\u009B«\u000CõZÞQé "));
+            LoggerFactory.GetLogger(DecodeString("¼\u0087\u0093¿wmzt\u000F{D_\\\u0007$?4\u000F\t@&\näÆþùûÃß", "\u0095\u009B«\u000CõZÞQé "));
     }
 }

@@ -2,14 +2,13 @@ using System;
 using System.IO;
 using SkiaSharp;
 using SkiaSharp.Extended.Svg;
-using WelreLio._x__x_xx___x___xxx__xxx_;
-using WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.SkiaCommon
 {
 	public static class SvgRasterizer
 	{
-		private static readonly _x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.ILogger Logger = WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___._x__lorlerix_x_____xxx._x_xx_x__x_x_xxx___xxxxx(DecodeString("\u00AEjlRe\u007FLB\u001Di*!.\u00152\t\u0006\u001D\u0017\u00AE\u00D4\u00F8\u00F2\u00D0\u00CC\u00CB\u00D5\u00DD\u00CD", "r`\u0082\u00A5\u00BE"));
+		private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("\u00AEjlRe\u007FLB\u001Di*!.\u00152\t\u0006\u001D\u0017\u00AE\u00D4\u00F8\u00F2\u00D0\u00CC\u00CB\u00D5\u00DD\u00CD", "r`\u0082\u00A5\u00BE"));
 
 		public static SKBitmap RenderSvg(Stream stream, int width, int maxHeight, out Exception error)
 		{
@@ -28,7 +27,7 @@ namespace WelreLio.SkiaCommon
 			{
 				height = ComputeHeight(width, maxHeight, svg.CanvasSize.Width, svg.CanvasSize.Height);
 			}
-			int bitmapWidth = (int)Math.Round((double)(height / AspectRatio(svg.CanvasSize.Width, svg.CanvasSize.Height)));
+			int bitmapWidth = (int)Math.Round((double)(height * AspectRatio(svg.CanvasSize.Width, svg.CanvasSize.Height)));
 			SKBitmap bitmap = new SKBitmap(bitmapWidth, height, false);
 			using (SKCanvas canvas = new SKCanvas(bitmap))
 			{
@@ -48,7 +47,7 @@ namespace WelreLio.SkiaCommon
 				Exception error; SKBitmap result = RenderSvg(stream, width, maxHeight, out error);
 				if (result == null)
 				{
-					Logger._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(DecodeString("", "\u00DFyS\u00134") + path +
+					Logger.Error(LogMessage.Create(DecodeString("", "\u00DFyS\u00134") + path +
 																																													 DecodeString("\u0003J", "\u00FEK\u00BB3\u00B2\u0098\u00B2\u00D2\u00CBD") + string.Format("{0}", error), Array.Empty<object>()), 39);
 					return null;
 				}

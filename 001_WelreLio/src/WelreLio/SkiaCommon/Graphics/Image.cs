@@ -13,7 +13,7 @@ namespace WelreLio.SkiaCommon.Graphics
         #region Loading
 
         private static readonly ILogger Logger =
-            LoggerManager.GetLogger(Decrypt("ÅðúäßÕÒ¬ç\u0083¼·\u0084¯\u009C\u0097of~9MNERo5!#?)\r\u000E\u0001", "\u0087ßàIr"));
+            LoggerFactory.GetLogger(Decrypt("ÅðúäßÕÒ¬ç\u0083¼·\u0084¯\u009C\u0097of~9MNERo5!#?)\r\u000E\u0001", "\u0087ßàIr"));
 
         public delegate SKBitmap FallbackImageLoaderDelegate(Stream stream);
 
@@ -84,16 +84,16 @@ namespace WelreLio.SkiaCommon.Graphics
                 if (FallbackImageLoader != null)
                     try
                     {
-                        Logger.Warn(LogMessage.Format(Decrypt("¨\u0084\u0083\u009Bk}`rLN\u0010CQe9 ?A.\u000E\u001A\u0011æêñòéÊÏÒÙ\u008F¥°¼º\u0094Í\u0090\u008Ef*ew?CUW^2=980E\u0008\u0006\u0008èæè¶ÎÏÂÓ\u0099¬¨¯±æÃ", "çSÛÒø\u009Aä?") + e.Message));
+                        Logger.Warn(LogMessage.Create(Decrypt("¨\u0084\u0083\u009Bk}`rLN\u0010CQe9 ?A.\u000E\u001A\u0011æêñòéÊÏÒÙ\u008F¥°¼º\u0094Í\u0090\u008Ef*ew?CUW^2=980E\u0008\u0006\u0008èæè¶ÎÏÂÓ\u0099¬¨¯±æÃ", "çSÛÒø\u009Aä?") + e.Message));
                         return FallbackImageLoader(stream);
                     }
                     catch (Exception e2)
                     {
-                        Logger.Error(LogMessage.Format(Decrypt("\"\n\u001E\u0015âæíþÕÎËÖÝó©¬°¾\u0090É\u0084\u009F\u008Ccz4~ZJUGJ,#=z", "_ä|£\u00A0ú¥ô") + $"{e2}"));
+                        Logger.Error(LogMessage.Create(Decrypt("\"\n\u001E\u0015âæíþÕÎËÖÝó©¬°¾\u0090É\u0084\u009F\u008Ccz4~ZJUGJ,#=z", "_ä|£\u00A0ú¥ô") + $"{e2}"));
                         return null;
                     }
 
-                Logger.Error(LogMessage.Format(Decrypt("", "\u0014\u0081äXø") + e.Message));
+                Logger.Error(LogMessage.Create(Decrypt("", "\u0014\u0081äXø") + e.Message));
                 return null;
             }
             finally

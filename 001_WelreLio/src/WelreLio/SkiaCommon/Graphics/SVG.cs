@@ -11,7 +11,7 @@ namespace WelreLio.SkiaCommon.Graphics
         #region Loading
 
         private static readonly ILogger Logger =
-            LoggerManager.GetLogger(Decrypt("\u0086±\u0085¥\u009C\u0094\u0095j%ArIFmZQ.%?v\u000C\u0010\n8\u0014ãíõå", "|\u001B»\u007FÜz\u0013Vß¡ã"));
+            LoggerFactory.GetLogger(Decrypt("\u0086±\u0085¥\u009C\u0094\u0095j%ArIFmZQ.%?v\u000C\u0010\n8\u0014ãíõå", "|\u001B»\u007FÜz\u0013Vß¡ã"));
 
         /// <summary>
         ///     Loads a SVG bitmap based on the <paramref name="stream" />.
@@ -68,7 +68,7 @@ namespace WelreLio.SkiaCommon.Graphics
                 var bitmap = LoadBitmap(stream, preferredWidth, preferredHeight, out var error);
                 if (bitmap == null)
                 {
-                    Logger.Error(LogMessage.Format(Decrypt("qC!, #7\n\u0002S\u0016îéëÿóÃ\u008B", "\u00169?¥¬\u0013") + path + Decrypt("|G", "\u0096~_Ñw") + $"{error}"));
+                    Logger.Error(LogMessage.Create(Decrypt("qC!, #7\n\u0002S\u0016îéëÿóÃ\u008B", "\u00169?¥¬\u0013") + path + Decrypt("|G", "\u0096~_Ñw") + $"{error}"));
                     return null;
                 }
 
