@@ -1,10 +1,8 @@
 using SkiaSharp;
 using System;
 using System.IO;
-using WelreLio._x_x_xxx__x____x_xx_xx;
-using WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__;
-using static WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx;
-using static WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__.lorlerix__x____x____xxx_x_;
+using WelreLio.Sys;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Imaging
 {
@@ -23,7 +21,7 @@ namespace WelreLio.Imaging
         /// Reference to the image Logger
         /// </summary>
         private static readonly ILogger _logger =
-           ____xxxxx_x__x_x_xx__xx(Unscramble("ØûÿãÚÎßÓê\u0098¹°\u0081¤\u0081\u0098\u0091ke<JKNO`H*&8,6\u0003\u001E", "]s?|\\ý\u0095Cá\u001AÚÀ<ì9"));
+           LoggerFactory.GetLogger(Unscramble("ØûÿãÚÎßÓê\u0098¹°\u0081¤\u0081\u0098\u0091ke<JKNO`H*&8,6\u0003\u001E", "]s?|\\ý\u0095Cá\u001AÚÀ<ì9"));
 
         /// <summary>
         /// When populated, if a call to LoadFromStream fails, we fallback to this method
@@ -101,18 +99,18 @@ namespace WelreLio.Imaging
                 {
                     try
                     {
-                        _logger._xx_x_x_lorlerix_x_x__x__xxx(____x_______xx___lorlerix_x(Unscramble("ÜÐß×Ô°³§»»Ã\u009E\u009EØutk5ZBF]Z^%&\u001D6\u0003\u000E\u0015;\u0011äèöè\u0081ÌÚÓ\u009D°¤ò¼\u0098\u0084\u008B\u0085\u0088md|9DR\\\\R$j\u000236\u0007M\u0018\u0014ãíª·", "") + ex.Message));
+                        _logger.Warn(LogMessage.Create(Unscramble("ÜÐß×Ô°³§»»Ã\u009E\u009EØutk5ZBF]Z^%&\u001D6\u0003\u000E\u0015;\u0011äèöè\u0081ÌÚÓ\u009D°¤ò¼\u0098\u0084\u008B\u0085\u0088md|9DR\\\\R$j\u000236\u0007M\u0018\u0014ãíª·", "") + ex.Message));
                         return FallbackImageLoader(stream);
                     }
                     catch (Exception er)
                     {
-                        _logger._xx___x__x_x__x___x_x__(____x_______xx___lorlerix_x(Unscramble("@lxw@HS\\w(-4?-\u0007\u000E\u0012\u0018ö«æñÒÂÙ\u0095Ù»©´¨«\u008F\u0082\u009AÛ", ")~\u0094ÉðËðr") + $"{er}"));
+                        _logger.Error(LogMessage.Create(Unscramble("@lxw@HS\\w(-4?-\u0007\u000E\u0012\u0018ö«æñÒÂÙ\u0095Ù»©´¨«\u008F\u0082\u009AÛ", ")~\u0094ÉðËðr") + $"{er}"));
                         return null;
                     }
                 }
                 else
                 {
-                    _logger._xx___x__x_x__x___x_x__(____x_______xx___lorlerix_x(Unscramble("rCFW\u001D($3=@\u0008\u0008U\u0015îëöý¿ÀÌÝ×§\u00ADþ÷\u0098\u0084\u0080\u009F\u0098cj{^sDKVv.)+3/D\u0003\u0013\n\u00A0éáá¼ÁÏÔÖ\u009Fµ¨\u00A0®\u0092ÇÐ²\u0086ehdoKF^\u0017", "Ó\u0004Sõòª\u001E") + ex.Message));
+                    _logger.Error(LogMessage.Create(Unscramble("rCFW\u001D($3=@\u0008\u0008U\u0015îëöý¿ÀÌÝ×§\u00ADþ÷\u0098\u0084\u0080\u009F\u0098cj{^sDKVv.)+3/D\u0003\u0013\n\u00A0éáá¼ÁÏÔÖ\u009Fµ¨\u00A0®\u0092ÇÐ²\u0086ehdoKF^\u0017", "Ó\u0004Sõòª\u001E") + ex.Message));
                     return null;
                 }
             }

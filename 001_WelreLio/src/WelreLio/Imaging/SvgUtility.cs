@@ -3,9 +3,7 @@ using SkiaSharp.Extended.Svg;
 
 using System;
 using System.IO;
-using WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__;
-using static WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__._xx_lorlerix_xxx_xx_xxxxx_xx;
-using static WelreLio._x_x_xxx__x____x_xx_xx.___x__xxx_____x__xxxxx__.lorlerix__x____x____xxx_x_;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.Imaging
 {
@@ -80,7 +78,7 @@ namespace WelreLio.Imaging
 
                 if (bitmap is null)
                 {
-                    _logger._xx___x__x_x__x___x_x__(____x_______xx___lorlerix_x(Unscramble("Cv@nA[(&a\u00056\r\n1\u0016íêáû²ðÜÖôÐ§©±©", "sIå9Ú\u0089A4") + path + Unscramble("1\u0018", "") + error));
+                    _logger.Error(LogMessage.Create(Unscramble("Cv@nA[(&a\u00056\r\n1\u0016íêáû²ðÜÖôÐ§©±©", "sIå9Ú\u0089A4") + path + Unscramble("1\u0018", "") + error));
                     return null;
                 }
 
@@ -116,7 +114,7 @@ namespace WelreLio.Imaging
             return height;
         }
 
-        private static readonly ILogger _logger = ____xxxxx_x__x_x_xx__xx(Unscramble("Cv@nA[(&a\u00056\r\n1\u0016íêáû²ðÜÖôÐ§©±©", ""));
+        private static readonly ILogger _logger = LoggerFactory.GetLogger(Unscramble("Cv@nA[(&a\u00056\r\n1\u0016íêáû²ðÜÖôÐ§©±©", ""));
 
         private static string Unscramble(string text, string key)
         {

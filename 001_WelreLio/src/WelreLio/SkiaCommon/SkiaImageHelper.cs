@@ -1,14 +1,13 @@
 using System;
 using System.IO;
 using SkiaSharp;
-using WelreLio._x__x_xx___x___xxx__xxx_;
-using WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___;
+using WelreLio.Sys.Logging;
 
 namespace WelreLio.SkiaCommon
 {
 	public static class SkiaImageHelper
 	{
-		private static readonly _x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.ILogger Logger = WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___._x__lorlerix_x_____xxx._x_xx_x__x_x_xxx___xxxxx(DecodeString("/\u00EA\u00EC\u00D2\u00E5\u00FF\u00CC\u00C2\u009D\u00E9\u00AA\u00A1\u00AE\u0095\u00B2\u0089\u0086\u009D\u0097/[d\u007F|q_[U)3'0/", ""));
+		private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("/\u00EA\u00EC\u00D2\u00E5\u00FF\u00CC\u00C2\u009D\u00E9\u00AA\u00A1\u00AE\u0095\u00B2\u0089\u0086\u009D\u0097/[d\u007F|q_[U)3'0/", ""));
 		public static FallbackImageLoaderDelegate FallbackImageLoader = null;
 
 		public delegate SKBitmap FallbackImageLoaderDelegate(Stream stream);
@@ -72,16 +71,16 @@ namespace WelreLio.SkiaCommon
 				{
 					try
 					{
-						Logger.__x_x_____xx_xx__x__xxx_(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(DecodeString("", "") + ex.Message, Array.Empty<object>()), 66);
+						Logger.Info(LogMessage.Create(DecodeString("", "") + ex.Message, Array.Empty<object>()), 66);
 						return FallbackImageLoader(stream);
 					}
 					catch (Exception fallbackEx)
 					{
-						Logger._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(DecodeString("", "\u00FE\u00F2\u00961'n0\u00E8XdR\u0095") + string.Format("{0}", fallbackEx), Array.Empty<object>()), 69);
+						Logger.Error(LogMessage.Create(DecodeString("", "\u00FE\u00F2\u00961'n0\u00E8XdR\u0095") + string.Format("{0}", fallbackEx), Array.Empty<object>()), 69);
 						return null;
 					}
 				}
-				Logger._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(DecodeString("NOBS\u0019,(/1|\u000C\u000CQ\u0011\u0012\u00E7\u00EA\u00F1\u00BB\u00C4\u00C8\u00D9\u00DB\u00DB\u00A1\u00E2\u00F3\u009C\u0080\u0084\u0083\u0094\u009CfgZw@OJzR%/7+@\u000F\u000F\u0006\\\u00ED\u00E5\u00E5\u00B8\u00FD\u00C3\u00C8\u00DA\u009B\u00B1\u00AC\u00A4\u00A2\u00AE\u00CB\u00CC\u00B6\u0082al`cwJB\u0013", "p\u00E4eb\u00E9\u008F\u00FC\u00E0\u00E5")
+				Logger.Error(LogMessage.Create(DecodeString("NOBS\u0019,(/1|\u000C\u000CQ\u0011\u0012\u00E7\u00EA\u00F1\u00BB\u00C4\u00C8\u00D9\u00DB\u00DB\u00A1\u00E2\u00F3\u009C\u0080\u0084\u0083\u0094\u009CfgZw@OJzR%/7+@\u000F\u000F\u0006\\\u00ED\u00E5\u00E5\u00B8\u00FD\u00C3\u00C8\u00DA\u009B\u00B1\u00AC\u00A4\u00A2\u00AE\u00CB\u00CC\u00B6\u0082al`cwJB\u0013", "p\u00E4eb\u00E9\u008F\u00FC\u00E0\u00E5")
 																																										 + ex.Message, Array.Empty<object>()), 73);
 				return null;
 			}
