@@ -7,10 +7,9 @@ using Microsoft.Extensions.Options;
 using SkiaSharp.HarfBuzz;
 
 using System.Text;
-using WelreLio._x_x_x_xx____xx__x_xx___;
 namespace WelreLio.SkiaCommon
 {
-    public static class SkiaExtensions
+    public static partial class SkiaExtensions
     {
         public static void SetTag(this SKCanvas canvas, string key, object value)
         {
@@ -86,11 +85,13 @@ namespace WelreLio.SkiaCommon
             paint.TextSize /= 3f;
         }
 
+#if false
         [UmbraPreserve]
         public static SKRect Scale(this SKRect rect, float scale)
         {
             return new SKRect(rect.Left * scale, rect.Top * scale, rect.Right * scale, rect.Bottom * scale);
         }
+#endif
 
         static Dictionary<int, Dictionary<string, object>> _canvasTags = new Dictionary<int, Dictionary<string, object>>();
 
@@ -104,7 +105,7 @@ namespace WelreLio.SkiaCommon
                 var shaper = GetShaper(paint.Typeface);
 
                 string marginChar;
-                if (__x_xxxxx__x_________xx_._xxxxx__x_x__x_x__x__xxx(text[0]))
+                if (WordBreaker.IsRTL(text[0]))
                 {
                     marginChar = Decode("\u009A", "èZ\u0006q\u0099¥'") + text;
                 }
@@ -161,7 +162,7 @@ namespace WelreLio.SkiaCommon
                         positions[i] = result.Points[i];
                     }
 
-                    builder.AddPositionedRun(paint, glyphs, positions);
+                    builder.AddPositionedRun(glyphs, font, positions);
 
                     using (var textBlob = builder.Build())
                     {

@@ -11,7 +11,7 @@ namespace WelreLio.SkiaCommon
     /// <summary>
     /// Most of the functions here are just extensions
     /// </summary>
-    public static class SkiaExtensions
+    public static partial class SkiaExtensions
     {
         /// <summary>
         /// Allow to set metadata on canvas
@@ -156,7 +156,7 @@ namespace WelreLio.SkiaCommon
                         points[i] = result.Points[i];
                     }
 
-                    builder.AddPositionedRun(paint, codepoints, points);
+                    builder.AddPositionedRun(codepoints, font, points);
 
                     using (var blob = builder.Build())
                     {

@@ -5,18 +5,18 @@ using System.Text;
 using SkiaSharp;
 using SkiaSharp.Extended.Svg;
 using System.IO.Compression;
-using WelreLio.__x__x_xx_xx_xx___x__x_;
+using WelreLio.Sys;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using SkiaSharp.HarfBuzz;
-using WelreLio.__x__x_xx_xx_xx___x__x_.__xxxxxx__xxx___xx_x_x__;
+using WelreLio.Sys.Logging;
 
 
 namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 {
 	public static class SkiaExtensions
 	{
-		private static readonly WelreLio.__x__x_xx_xx_xx___x__x_.__xxxxxx__xxx___xx_x_x__.ILogger Logger = WelreLio.__x__x_xx_xx_xx___x__x_.__xxxxxx__xxx___xx_x_x__._x__xx_xx_x_xx___x_x_x_._x__x__xx_xxx_x_x______(DecodeString("MHBlG]*$\u007F\u000B4\u000F\u000C7\u0014ïäÿù°öÇÚÛ\u0084°»³³\u0097\u0082\u009D\u0097r", ""));
+		private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("MHBlG]*$\u007F\u000B4\u000F\u000C7\u0014ïäÿù°öÇÚÛ\u0084°»³³\u0097\u0082\u009D\u0097r", ""));
 		private static Dictionary<int, Dictionary<string, object>> CanvasValues = new Dictionary<int, Dictionary<string, object>>();
 		private static int shapeFailureCount;
 		private static MemoryCache ShaperCache = new MemoryCache(new MemoryCacheOptions { SizeLimit = 256 });
@@ -68,7 +68,7 @@ namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 			}
 			catch (Exception ex)
 			{
-				Logger._x_______xx_____x___xx(lorlerix_____xx_xx___.___xx_xx_xx__x_xxxxxx_x_(DecodeString("", "") + text + DecodeString("", "F+\u009B\u0094ýø") + $"{ex}"), 75);
+				Logger.Info(LogMessage.Create(DecodeString("", "") + text + DecodeString("", "F+\u009B\u0094ýø") + $"{ex}"), 75);
 			}
 			finally
 			{
@@ -112,7 +112,7 @@ namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 				return 0;
 			var shaper = GetShaper(paint.Typeface);
 			string text;
-			if (lorlerix_xx____x___x___x_x_.__x___x__xxx___xxx_x(value[0]))
+			if (WelreLio.SkiaCommon.WordBreaker.IsRTL(value[0]))
 			{
 				text = DecodeString("È", "òÛt¥Ï¶é") + value;
 			}
@@ -150,11 +150,11 @@ namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 			{
 				shapeFailureCount++;
 				if (shapeFailureCount % 100 == 0)
-					Logger._x_______xx_____x___xx(lorlerix_____xx_xx___.___xx_xx_xx__x_xxxxxx_x_(DecodeString("ÊçýÔÃßß\u009Fµ¥µ«\u0087\u008DÐ\u0096\u008Caxy~L]~BR)\t+9\u0004\u0018\u001B\u001F\u0012êÈýìÎÓËÇ\u0086ã", "") + $"{shapeFailureCount}"), 156);
+					Logger.Info(LogMessage.Create(DecodeString("ÊçýÔÃßß\u009Fµ¥µ«\u0087\u008DÐ\u0096\u008Caxy~L]~BR)\t+9\u0004\u0018\u001B\u001F\u0012êÈýìÎÓËÇ\u0086ã", "") + $"{shapeFailureCount}"), 156);
 			}
 			catch (Exception mexcep)
 			{
-				Logger._x_______xx_____x___xx(lorlerix_____xx_xx___.___xx_xx_xx__x_xxxxxx_x_(DecodeString("", "¿Þff³\u00819") + mexcep), 160);
+				Logger.Info(LogMessage.Create(DecodeString("", "¿Þff³\u00819") + mexcep), 160);
 			}
 		}
 	}
