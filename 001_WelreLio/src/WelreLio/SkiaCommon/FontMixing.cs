@@ -59,7 +59,7 @@ namespace WelreLio.SkiaCommon
 
         public delegate void TargetCharacterTypeFound(int _CharacterIndex, int _CharacterLength);
 
-        private static readonly ILogger Log = LogManager.GetLogger(nameof(FontMixing));
+        private static readonly ILogger Log = LoggerFactory.GetLogger(nameof(FontMixing));
 
         public static readonly FontMixing Instance = new FontMixing();
 
@@ -377,7 +377,7 @@ namespace WelreLio.SkiaCommon
 
             if (FontDefault == null)
             {
-                Log.Error(LogMessage.Format(DecodeText(") ;25\u000C\rqV-#9w*\u001C\u001C\u0016\u001Càëê¶þËÞÞÝà©¡¡ü\u0081\u008FÑ\u0094ofjpx\r\ntUP,$'{\u0015\0\u001C\u001B^ëãçºÃÍ\u008FÒÔ·»¾¸\u0099\u0082\u008AÕ\u009Djo2nIKB\u0015R,>q::F\u0008\u0010\u0012öèòûû\u008B\u008CçÒ¨»ï¿®Ä\u008AÒ\u0092ogxx=HB_P4&:<3\rJ\u001E\u0016_ÑäúÿÍÞÃ\u0097\u0089ëìùðËÂÅÜ", "æ²zî¯L£\u000FÀ\u001CÃ½Ö\u0083"), Array.Empty<object>()), 52);
+                Log.Error(LogMessage.Create(DecodeText(") ;25\u000C\rqV-#9w*\u001C\u001C\u0016\u001Càëê¶þËÞÞÝà©¡¡ü\u0081\u008FÑ\u0094ofjpx\r\ntUP,$'{\u0015\0\u001C\u001B^ëãçºÃÍ\u008FÒÔ·»¾¸\u0099\u0082\u008AÕ\u009Djo2nIKB\u0015R,>q::F\u0008\u0010\u0012öèòûû\u008B\u008CçÒ¨»ï¿®Ä\u008AÒ\u0092ogxx=HB_P4&:<3\rJ\u001E\u0016_ÑäúÿÍÞÃ\u0097\u0089ëìùðËÂÅÜ", "æ²zî¯L£\u000FÀ\u001CÃ½Ö\u0083"), Array.Empty<object>()), 52);
             }
         }
 
@@ -443,7 +443,7 @@ namespace WelreLio.SkiaCommon
             }
             else
             {
-                Log.Warn(LogMessage.Format(DecodeText("ñÖµ«ªõ²\u008C\u009EÑ\u009Eiij5FFX^oV\"9<\u0011\r\0\u001E\u0012\u000C¥ëÿãÑÀ", "fe0ed"), Array.Empty<object>()), 132);
+                Log.Warn(LogMessage.Create(DecodeText("ñÖµ«ªõ²\u008C\u009EÑ\u009Eiij5FFX^oV\"9<\u0011\r\0\u001E\u0012\u000C¥ëÿãÑÀ", "fe0ed"), Array.Empty<object>()), 132);
             }
 
             _isInitialized = true;
@@ -558,8 +558,8 @@ namespace WelreLio.SkiaCommon
                     sFontDefault = SKFontManager.Default.MatchFamily(_FontName);
                 }
 
-                Log.Info(LogMessage.Format(DecodeText(";\u0004\u001F\u001CÐîêíèÂÂÅÙ±ä\u0095½¹\u0087\u0098\u0098\u008FWsa}yGNQ\u001B1,$w", "h÷>Éh<²o\nÜ¦\u0085ÁÇ") + string.Format("{0}", sFontDefault != null), Array.Empty<object>()), 223);
-                Log.Info(LogMessage.Format(DecodeText("ÈÉÀÑãÛ½¸\u009B¿\u008D\u0098\u008A\u0084ÓAiu{TD[bD4.48\u0003\u0002NDF£", "¬ÃäF²\u0015^Æ\r÷") + sFontDefault.FamilyName + DecodeText("", "ÒÎ\u0082\u0083W¢TÈ¤°¨¥3Ë") + string.Format("{0}", sFontDefault.FontWeight), Array.Empty<object>()), 224);
+                Log.Info(LogMessage.Create(DecodeText(";\u0004\u001F\u001CÐîêíèÂÂÅÙ±ä\u0095½¹\u0087\u0098\u0098\u008FWsa}yGNQ\u001B1,$w", "h÷>Éh<²o\nÜ¦\u0085ÁÇ") + string.Format("{0}", sFontDefault != null), Array.Empty<object>()), 223);
+                Log.Info(LogMessage.Create(DecodeText("ÈÉÀÑãÛ½¸\u009B¿\u008D\u0098\u008A\u0084ÓAiu{TD[bD4.48\u0003\u0002NDF£", "¬ÃäF²\u0015^Æ\r÷") + sFontDefault.FamilyName + DecodeText("", "ÒÎ\u0082\u0083W¢TÈ¤°¨¥3Ë") + string.Format("{0}", sFontDefault.FontWeight), Array.Empty<object>()), 224);
 
                 return sFontDefault;
             }
@@ -759,7 +759,7 @@ namespace WelreLio.SkiaCommon
         {
             for (int i = 0; i < _Text.Length; i++)
             {
-                if (!CharacterHelper.IsWhiteSpaceOrDigitOrPunctuation(_Text[i]))
+                if (!WordBreaker.IsUndirected(_Text[i]))
                 {
                     return true;
                 }
