@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Extensions.Caching.Memory;
 using SkiaSharp;
 using WelreLio;
-using static WelreLio._xxxxxx__xx__xx_xxxxxx._x_x_x_x___x_______xxx__;
+using WelreLio._xxxxxx__xx__xx_xxxxxx._x_x_x_x___x_______xxx__;
 
 namespace WelreLio.SkiaCommon
 {
@@ -760,7 +760,7 @@ namespace WelreLio.SkiaCommon
             string value = text;
             for (int i = 0; i < value.Length; i++)
             {
-                if (!_xx__xxx__xxx_xxx_xxx__x.lorlerix_x_x__x__xxx__x_x(value[i]))
+                if (!WordBreaker.IsUndirected(value[i]))
                     return true;
             }
             return false;

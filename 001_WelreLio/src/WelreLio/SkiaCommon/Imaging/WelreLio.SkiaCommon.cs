@@ -14,7 +14,7 @@ public static class SkiaImageUtils
 
 	private static readonly WelreLio._xx_x__x__x_x__x_x_xx._x_xxx__x_x_x_xx__x_x___.ILogger Logger = WelreLio._xx_x__x__x_x__x_x_xx._x_xxx__x_x_x_xx__x_x___.__x__x__x_xxx_lorlerix_x_x__.__x_x__xxx___x_xx_xx_xx(DecodeString("°\u0083\u0097»sifx3w@[X\u0003(#83\rD\"\u0013\u0016çØàòÎÀÄÞÛ¶", "pX\\¿#LH\u0099\n"));
 
-	[WelreLio._xx_x__x__x_x__x_x_xx.UmbraPreserveAttribute]
+	[WelreLio.Sys.UmbraPreserveAttribute]
 	public static FallbackImageLoaderDelegate FallbackImageLoader = null;
 
 	public static SkiaSharp.SKBitmap LoadBitmap(System.IO.Stream stream)
