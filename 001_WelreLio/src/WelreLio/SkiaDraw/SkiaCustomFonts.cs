@@ -3,18 +3,12 @@ using SkiaSharp.HarfBuzz;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelreLio.Sys.ui;
-using WelreLio.Core;
-using WelreLio.Sys.ser;
-using WelreLio.Repo;
-using WelreLio.utils;
 using WelreLio.Sys;
-using WelreLio.utils.zs;
-using WelreLio.Sys.api;
-using WelreLio.Sys.mapp;
 
 namespace WelreLio.SkiaDraw
 {
+    using Logging = WelreLio.Sys.Logging;
+
     public class SkiaCustomFonts
     {
         public enum CharacterType
@@ -33,7 +27,7 @@ namespace WelreLio.SkiaDraw
             public int Length;
         }
 
-        private static readonly Logging.ILogger Log = Logging.LogManager.GetLogger(DecodeString("»\u009E\u0098G~rsO\u0006|]T%\u0008=4\r\u0008\0[/èãðÌúÞÙüÞ®¹µ¥", ""));
+        private static readonly Logging.ILogger Log = Logging.LoggerFactory.GetLogger(DecodeString("»\u009E\u0098G~rsO\u0006|]T%\u0008=4\r\u0008\0[/èãðÌúÞÙüÞ®¹µ¥", ""));
 
         public readonly SKFontManager FontManager;
 
@@ -117,7 +111,7 @@ namespace WelreLio.SkiaDraw
             EmojiTypeface = FontManager.MatchCharacter(emojiProbeCodepoint);
             if (EmojiTypeface == null)
             {
-                Log.Error(Logging.LogFormatter.Format(DecodeString("4\u000F\u0006\u0019\u0010kh\n;2\u000E\u0002R\rù÷ëóýÀÏ\u0091ÛÐ³¡°û\u008C\u0086\u0084×\u009Cc-xtCMUS\u0010e\t>5\u000B\u0001\u001CV\níçþ¹ÎÈÚ\u0095Þ¦êµ±¬\u0096\u0081\u0095\u0082fn1yqB\rCR.%p91\u0011L\u0011\u001F¡íëÿéÅÉÞÜîç\u009A½µ\u0090Ê\u0098\u008B f.~rL]_\u0018S/ =/\u0003\u001D\u0019\u0018\u0010¥ãýºöÁÁÒÒ³¸òîÎÇÄßÖ.!8", "O~¯\u00A0®e\u0085/BÉ"), Array.Empty<object>()), 42);
+                Log.Error(Logging.LogMessage.Create(DecodeString("4\u000F\u0006\u0019\u0010kh\n;2\u000E\u0002R\rù÷ëóýÀÏ\u0091ÛÐ³¡°û\u008C\u0086\u0084×\u009Cc-xtCMUS\u0010e\t>5\u000B\u0001\u001CV\níçþ¹ÎÈÚ\u0095Þ¦êµ±¬\u0096\u0081\u0095\u0082fn1yqB\rCR.%p91\u0011L\u0011\u001F¡íëÿéÅÉÞÜîç\u009A½µ\u0090Ê\u0098\u008B f.~rL]_\u0018S/ =/\u0003\u001D\u0019\u0018\u0010¥ãýºöÁÁÒÒ³¸òîÎÇÄßÖ.!8", "O~¯\u00A0®e\u0085/BÉ"), Array.Empty<object>()), 42);
             }
         }
 
@@ -187,7 +181,7 @@ namespace WelreLio.SkiaDraw
                 }
                 else
                 {
-                    Log.Warning(Logging.LogFormatter.Format(DecodeString("\u0096³\u0096\u0086\u0095Ønhz5zJDU\u0018e#?;\u000C\u000B\r\u0004\u001F4êåýÿÓ\u0088ÈÚÄ´£", "\u0089\u0005É}©CR5"), Array.Empty<object>()), 122);
+                    Log.Warn(Logging.LogMessage.Create(DecodeString("\u0096³\u0096\u0086\u0095Ønhz5zJDU\u0018e#?;\u000C\u000B\r\u0004\u001F4êåýÿÓ\u0088ÈÚÄ´£", "\u0089\u0005É}©CR5"), Array.Empty<object>()), 122);
                 }
                 joinerGlyphLoaded = true;
             }
@@ -295,8 +289,8 @@ namespace WelreLio.SkiaDraw
                     }
                     defaultTypeface = SKFontManager.Default.MatchFamily(text);
                 }
-                Log.Info(Logging.LogFormatter.Format(string.Concat(DecodeString("SlgtHFREpZ*=1)L-\u0015\u0011\u001FðàçÎØØÊÐÜ§®òª\u0085\u0093Î", "\t\u008C=-Þµ¶¤\u008E"), $"{defaultTypeface != null}"), Array.Empty<object>()), 214);
-                Log.Info(Logging.LogFormatter.Format(string.Concat(DecodeString("$\u0015ìíÇÿÙÜçÓÑ´®\u00A0÷¤\u0082\u0088\u0094\u0089h\u007FF`PBHT_&j`b\u007F", "6.LÆ\u0088Z\u000B\u0003"), defaultTypeface.FamilyName, DecodeString("", "%\u009E\u0099CÇlAÓÝ1"), $"{defaultTypeface.FontWeight}"), Array.Empty<object>()), 215);
+                Log.Info(Logging.LogMessage.Create(string.Concat(DecodeString("SlgtHFREpZ*=1)L-\u0015\u0011\u001FðàçÎØØÊÐÜ§®òª\u0085\u0093Î", "\t\u008C=-Þµ¶¤\u008E"), $"{defaultTypeface != null}"), Array.Empty<object>()), 214);
+                Log.Info(Logging.LogMessage.Create(string.Concat(DecodeString("$\u0015ìíÇÿÙÜçÓÑ´®\u00A0÷¤\u0082\u0088\u0094\u0089h\u007FF`PBHT_&j`b\u007F", "6.LÆ\u0088Z\u000B\u0003"), defaultTypeface.FamilyName, DecodeString("", "%\u009E\u0099CÇlAÓÝ1"), $"{defaultTypeface.FontWeight}"), Array.Empty<object>()), 215);
                 return defaultTypeface;
             }
         }
@@ -467,7 +461,7 @@ namespace WelreLio.SkiaDraw
             var stringToCheck = value;
             for (int i = 0; i < stringToCheck.Length; i++)
             {
-                if (!CharacterClass.IsSeparator(stringToCheck[i]))
+                if (!WelreLio.SkiaCommon.WordBreaker.IsUndirected(stringToCheck[i]))
                 {
                     return true;
                 }

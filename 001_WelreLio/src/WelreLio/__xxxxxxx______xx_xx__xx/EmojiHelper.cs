@@ -2,7 +2,7 @@ using SkiaSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x;
+using WelreLio.Sys.Logging;
 
 /*
  * This script manage the emoji/unicode symbols glyph between sentences
@@ -12,7 +12,7 @@ namespace WelreLio.__xxxxxxx______xx_xx__xx
 {
     public class EmojiHelper
     {
-        private static readonly ILogger Logger = WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x._xxxxxxxxxx_xx_x___xxx_x.__x__xx_xx__x_x__x_xx__(Decode("", "N#²\u008C8¾ê"));
+        private static readonly ILogger Logger = LoggerFactory.GetLogger(Decode("", "N#²\u008C8¾ê"));
         public static readonly EmojiHelper Instance = new();
 
         public delegate void TargetCharacterTypeFound(int start, int length);
@@ -42,7 +42,7 @@ namespace WelreLio.__xxxxxxx______xx_xx__xx
 
             if (EmojiTypeface == null)
             {
-                Logger._xx_x___xx__xxx____x(WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x._x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(Decode("õÌÇÞÑ)*TupLD\u0014O;951?\u0006\tS\u0019îýãò½ÊÄÆ\u0099¢¢î¹³\u0082\u008E\u0094\u009C.'KxsICB\u0018H/!8{\u000C\u0006\u0004W\u001Cà¬÷óÒØÃ×Ä¡¯ò¸\u008E\u0083Î\u0082\u0095hg2wOS\u000EWYc/51+\u0007\u000F\u0018\u001E¬©Äÿ÷Ö\u008CÚÉá©ï½³\u008B\u009C\u009CÙmab\u007FiE_[V.g!;|4\u0003\u001F\u001C\u0010ñþ´¬\u008C\u0089\u009A\u009D\u0094ïæù", "@Á#º\u0090õ\tUuíËJ")));
+                Logger.Error(LogMessage.Create(Decode("õÌÇÞÑ)*TupLD\u0014O;951?\u0006\tS\u0019îýãò½ÊÄÆ\u0099¢¢î¹³\u0082\u008E\u0094\u009C.'KxsICB\u0018H/!8{\u000C\u0006\u0004W\u001Cà¬÷óÒØÃ×Ä¡¯ò¸\u008E\u0083Î\u0082\u0095hg2wOS\u000EWYc/51+\u0007\u000F\u0018\u001E¬©Äÿ÷Ö\u008CÚÉá©ï½³\u008B\u009C\u009CÙmab\u007FiE_[V.g!;|4\u0003\u001F\u001C\u0010ñþ´¬\u008C\u0089\u009A\u009D\u0094ïæù", "@Á#º\u0090õ\tUuíËJ")));
             }
         }
 
@@ -128,7 +128,7 @@ namespace WelreLio.__xxxxxxx______xx_xx__xx
                 }
                 else
                 {
-                    Logger.lorlerix________x_x_xxxxxx_(WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x._x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(Decode("?ìÿýü¿ÈÂÀ\u009B¤\u00A0¾³þ¿\u0089\u0081\u0095U`tcvoCZT$:o11\u001D\u001B\u001A", "87_\u00AD«\u0093ñø2@")));
+                    Logger.Warn(LogMessage.Create(Decode("?ìÿýü¿ÈÂÀ\u009B¤\u00A0¾³þ¿\u0089\u0081\u0095U`tcvoCZT$:o11\u001D\u001B\u001A", "87_\u00AD«\u0093ñø2@")));
                 }
 
                 zeroGlyphLoaded = true;
@@ -254,8 +254,8 @@ namespace WelreLio.__xxxxxxx______xx_xx__xx
                     defaultTypeface = SKFontManager.Default.MatchFamily(familyName);
                 }
 
-                Logger._xx_xxx_xxx__x__xx____x(WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x._x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(Decode("¶\u0087\u009A\u009BVlhcV@@C_3f\u000B3;\u0005\u001E\u001E\rÔþþðúÂÉÔ\u0098Ì£¹ô", "Ô\u000B\u0018íÓ¡¸/\"óL*\u009D") + $"{defaultTypeface != null}"));
-                Logger._xx_xxx_xxx__x__xx____x(WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xx_xxxxxxx__x_x_xx_x_x._x____xx__x_xx_x_xx___xx.__xxx__xxx_xx______xx__(Decode("", "") + defaultTypeface.FamilyName + Decode("ýÖÑÒ", "") + $"{defaultTypeface.FontWeight}"));
+                Logger.Info(LogMessage.Create(Decode("¶\u0087\u009A\u009BVlhcV@@C_3f\u000B3;\u0005\u001E\u001E\rÔþþðúÂÉÔ\u0098Ì£¹ô", "Ô\u000B\u0018íÓ¡¸/\"óL*\u009D") + $"{defaultTypeface != null}"));
+                Logger.Info(LogMessage.Create(Decode("", "") + defaultTypeface.FamilyName + Decode("ýÖÑÒ", "") + $"{defaultTypeface.FontWeight}"));
 
                 return defaultTypeface;
             }
@@ -455,7 +455,7 @@ namespace WelreLio.__xxxxxxx______xx_xx__xx
             {
                 char c = value[i];
 
-                if (!_xx_xx_x_xx_x_x_xxxxx_x.__xxx___xxx__xxx__x_x_(c))
+                if (!WelreLio.SkiaCommon.WordBreaker.IsUndirected(c))
                 {
                     return true;
                 }

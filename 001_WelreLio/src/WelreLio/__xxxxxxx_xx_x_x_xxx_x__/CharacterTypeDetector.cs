@@ -6,7 +6,7 @@ using SkiaSharp;
 namespace WelreLio.__xxxxxxx_xx_x_x_xxx_x__ {
     public class CharacterTypeDetector {
         public delegate void TargetCharacterTypeFound(int start,int length);
-        private static readonly WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.ILogger Log = WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___._x__lorlerix_x_____xxx._x_xx_x__x_x_xxx___xxxxx(Decode("\u0098»¿£\u009A\u008E\u009F\u0093+_xs@k@[P+%|\n\u000B\u000E\u000F!\u0019ûþÙýóÖÈÆ", "Ë©5\"E¦ü\u007F-æ^\u00A0"));
+        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Decode("\u0098»¿£\u009A\u008E\u009F\u0093+_xs@k@[P+%|\n\u000B\u000E\u000F!\u0019ûþÙýóÖÈÆ", "Ë©5\"E¦ü\u007F-æ^\u00A0"));
         public readonly SkiaSharp.SKFontManager FontManager;
         private SkiaSharp.SKTypeface EmojiTypeface { get; set; }
         public static readonly CharacterTypeDetector Instance = new CharacterTypeDetector();
@@ -32,7 +32,7 @@ namespace WelreLio.__xxxxxxx_xx_x_x_xxx_x__ {
             FontManager = SkiaSharp.SKFontManager.CreateDefault();
             EmojiTypeface = FontManager.MatchCharacter(_emojiCodePoint );
             if(EmojiTypeface == null) {
-                Log.__x__xx__xx__lorlerix_lorlerix(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(Decode("`{ruLGT>ïæúþ¾ÑÕÃß§©¬³ý\u0087\u0084\u0087\u0095e(ayi\u0004IW\u0019,(/19\u0007DQ=\u0012éçýè\u0082ÞÙÛÒå¢¼®Á\u008A\u008AÖ\u0099l\u007Fcv@QJR\u001D%%6y\u0017\u000E\u0002\u0019\\íåå¸ýÃ\u008DÑß«½±µ²\u0080ÂÓ®j`c7wV\u000CR\u001A*& !3D\u0007\u001B\u0014éóïáõÌÄ\u0091×Ñæ\u009A½µ\u0086\u0086\u0087\u0084Þ1#41\u0008\u0003\u001A\u001D\u0014", ""),new object[0]),52);
+                Log.Error(WelreLio.Sys.Logging.LogMessage.Create(Decode("`{ruLGT>ïæúþ¾ÑÕÃß§©¬³ý\u0087\u0084\u0087\u0095e(ayi\u0004IW\u0019,(/19\u0007DQ=\u0012éçýè\u0082ÞÙÛÒå¢¼®Á\u008A\u008AÖ\u0099l\u007Fcv@QJR\u001D%%6y\u0017\u000E\u0002\u0019\\íåå¸ýÃ\u008DÑß«½±µ²\u0080ÂÓ®j`c7wV\u000CR\u001A*& !3D\u0007\u001B\u0014éóïáõÌÄ\u0091×Ñæ\u009A½µ\u0086\u0086\u0087\u0084Þ1#41\u0008\u0003\u001A\u001D\u0014", ""),new object[0]),52);
             }
         }
         
@@ -93,7 +93,7 @@ namespace WelreLio.__xxxxxxx_xx_x_x_xxx_x__ {
                 if(glyphs.Length > 0) {
                     _joinerGlyph = glyphs[0];
                 } else {
-                    Log._xx_x___xx_lorlerix_xx_x__x(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(Decode("Š`<8ĩ","KYv\u0087\t:b"),new object[0]),132);
+                    Log.Warn(WelreLio.Sys.Logging.LogMessage.Create(Decode("Š`<8ĩ","KYv\u0087\t:b"),new object[0]),132);
                 }
                 _joinerGlyphLoaded = true;
             }
@@ -156,8 +156,8 @@ namespace WelreLio.__xxxxxxx_xx_x_x_xxx_x__ {
                     }
                     _defaultTypeface = SkiaSharp.SKFontManager.Default.MatchFamily(familyName);
                 }
-                Log.__x_x_____xx_xx__x__xxx_(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(Decode("RcfwIASFq%+>0.M.\u0014\u001E\u001EóáàÏÛÙÕÑß¦©ó©\u0084\u009CÏ", "\n¼\u0092§Hà+H\u0084@") + string.Format("{0}",(_defaultTypeface != null)),new object[0]),223);
-                Log.__x_x_____xx_xx__x__xxx_(WelreLio._x__x_xx___x___xxx__xxx_.__x___xx__xx___xx__xx___.___x__x__xx___x_xx__xx_.__xxx__x____x_xxx_xx_x__(Decode("XypAsKMH\u000B/=(:\u0014C0\u001EäèåûêñÕÃß§©¬³ýÕÑÒ", "¢Ò&oE«") + _defaultTypeface.FamilyName +Decode("¨½¬½","\u0099^\u009Có") + string.Format("{0}",_defaultTypeface.FontWeight),new object[0]),224);
+                Log.Info(WelreLio.Sys.Logging.LogMessage.Create(Decode("RcfwIASFq%+>0.M.\u0014\u001E\u001EóáàÏÛÙÕÑß¦©ó©\u0084\u009CÏ", "\n¼\u0092§Hà+H\u0084@") + string.Format("{0}",(_defaultTypeface != null)),new object[0]),223);
+                Log.Info(WelreLio.Sys.Logging.LogMessage.Create(Decode("XypAsKMH\u000B/=(:\u0014C0\u001EäèåûêñÕÃß§©¬³ýÕÑÒ", "¢Ò&oE«") + _defaultTypeface.FamilyName +Decode("¨½¬½","\u0099^\u009Có") + string.Format("{0}",_defaultTypeface.FontWeight),new object[0]),224);
                 return _defaultTypeface;
             } }
         private static readonly UInt32[] BlockStarts = new UInt32[] { 128, 256, 384, 592, 688, 768, 880, 1024, 1280, 1328, 1424, 1536, 1792, 1872, 1920, 1984, 2048, 2112, 2144, 2208, 2304, 2432, 2560, 2688, 2816, 2944, 3072, 3200, 3328, 3456, 3584, 3712, 3840, 4096, 4256, 4352, 4608, 4992, 5024, 5120, 5760, 5792, 5888, 5920, 5952, 5984, 6016, 6144, 6320, 6400, 6480, 6528, 6624, 6656, 6688, 6832, 6912, 7040, 7104, 7168, 7248, 7296, 7312, 7360, 7376, 7424, 7552, 7616, 7680, 7936, 8192, 8304, 8352, 8400, 8448, 8528, 8592, 8704, 8960, 9216, 9280, 9312, 9472, 9600, 9632, 9728, 9984, 10176, 10224, 10240, 10496, 10624, 10752, 11008, 11264, 11360, 11392, 11520, 11568, 11648, 11744, 11776, 11904, 12032, 12272, 12288, 12352, 12448, 12544, 12592, 12688, 12704, 12736, 12784, 12800, 13056, 13312, 19904, 19968, 40960, 42128, 42192, 42240, 42560, 42656, 42752, 42784, 43008, 43056, 43072, 43136, 43232, 43264, 43312, 43360, 43392, 43488, 43520, 43616, 43648, 43744, 43776, 43824, 43888, 43968, 44032, 55216, 55296, 57344, 63744, 64256, 64336, 65024, 65040, 65056, 65072, 65104, 65136, 65280, 65520, 65536, 65664, 65792, 65856, 65936, 66000, 66176, 66208, 66272, 66304, 66352, 66384, 66432, 66464, 66560, 66640, 66688, 66736, 66816, 66864, 67072, 67584, 67648, 67680, 67712, 67808, 67840, 67872, 67968, 68000, 68096, 68192, 68224, 68288, 68352, 68416, 68448, 68480, 68608, 68736, 68864, 69216, 69376, 69424, 69632, 69760, 69840, 69888, 69968, 70016, 70112, 70144, 70272, 70320, 70400, 70656, 70784, 71040, 71168, 71264, 71296, 71424, 71680, 71840, 72192, 72272, 72384, 72704, 72816, 72960, 73056, 73440, 73728, 74752, 74880, 77824, 82944, 92160, 92736, 92880, 92928, 93760, 93952, 94176, 94208, 100352, 110592, 110848, 110960, 113664, 113824, 118784, 119040, 119296, 119520, 119552, 119648, 119808, 120832, 122880, 124928, 125184, 126064, 126464, 126976, 127024, 127136, 127232, 127488, 127744, 128512, 128592, 128640, 128768, 128896, 129024, 129280, 129536, 131072, 173824, 177984, 178208, 183984, 194560, 917504, 917760, 983040, 1048576 };
@@ -170,7 +170,7 @@ namespace WelreLio.__xxxxxxx_xx_x_x_xxx_x__ {
         {
             var chars =text;
             for(int i = 0; i<chars.Length; i++) {
-                if(!____xx_x_xxx_xxxxxxxx_x_.__xx______x_xxx_x_lorlerix_(chars[i])) {
+                if(!WelreLio.SkiaCommon.WordBreaker.IsUndirected(chars[i])) {
                     return true;
                 }
             }
