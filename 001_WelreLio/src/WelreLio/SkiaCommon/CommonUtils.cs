@@ -368,7 +368,7 @@ namespace WelreLio.SkiaCommon
 
         public static bool IsWeakOrNeutral(char c)
         {
-            switch (Topten.RichTextKit.UnicodeClasses.GetDirectionality(c))
+            switch (Topten.RichTextKit.UnicodeClasses.Directionality(c))
             {
                 case Directionality.EN:
                 case Directionality.ES:
@@ -389,7 +389,7 @@ namespace WelreLio.SkiaCommon
 
         public static bool IsRightToLeft(char c)
         {
-            switch (Topten.RichTextKit.UnicodeClasses.GetDirectionality(c))
+            switch (Topten.RichTextKit.UnicodeClasses.Directionality(c))
             {
                 case Directionality.R:
                 case Directionality.AL:
@@ -452,13 +452,16 @@ namespace WelreLio.SkiaCommon
 
 
 
+#if false
     public interface ISkiaTestView
     {
         void SetColor(SkiaSharp.SKColor color);
         bool IsActive();
     }
+#endif
 }
 
+#if false
 namespace Topten.RichTextKit
 {
     internal enum Directionality : byte
@@ -492,3 +495,4 @@ namespace Topten.RichTextKit
     }
 
 }
+#endif
