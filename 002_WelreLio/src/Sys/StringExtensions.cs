@@ -59,7 +59,7 @@ namespace WelreLio.Sys
             if (text.IndexOfAny(new char[] { ' ', '\n', '\r' }) < 0)
                 return text;
 
-            string[] words = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] words = text.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length < 1)
                 return "";
 
@@ -331,7 +331,7 @@ namespace WelreLio.Sys
 
         private static void BuildSeparatorTable()
         {
-            numberSeparatorTable = new bool[ushort.MaxValue];
+            numberSeparatorTable = new bool[ushort.MaxValue + 1];
             for (int index = 0; index < NumberSeparatorChars.Length; index++)
             {
                 numberSeparatorTable[NumberSeparatorChars[index]] = true;
@@ -357,7 +357,7 @@ namespace WelreLio.Sys
 
         private static void BuildFoldTable()
         {
-            foldTable = new char[ushort.MaxValue];
+            foldTable = new char[ushort.MaxValue + 1];
             for (int index = 0; index < foldTable.Length; index++)
             {
                 foldTable[index] = (char)index;
@@ -757,7 +757,7 @@ namespace WelreLio.Sys
                 host = uri.Host;
 
             if (host == "")
-                Logger.Error(WelreLio.Sys.Logging.LogFormat.SafeFormat(Unscramble("\n?\"2\u0001\u0002T\u000E¡ìêâøÖÆÛ×¥çªº±\u0082\u0083\u009FØfh|5iQF\u0011\u001ADv0v", "\u008EvhÛ/V\u00142¢"), new object[] { url }), 903);
+                Logger.Error(WelreLio.Sys.Logging.LogMessage.Create(Unscramble("\n?\"2\u0001\u0002T\u000E¡ìêâøÖÆÛ×¥çªº±\u0082\u0083\u009FØfh|5iQF\u0011\u001ADv0v", "\u008EvhÛ/V\u00142¢"), new object[] { url }), 903);
 
             return host;
         }
@@ -905,7 +905,7 @@ namespace WelreLio.Sys
             return Convert.ToBase64String(md5.ComputeHash(bytes));
         }
 
-        public static int ParseHex(string hex) { int value = -1; int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value); return value; }
+        public static int ParseHex(string hex) { int value = -1; if (!int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value)) return -1; return value; }
 
         // Characters
 
@@ -1027,7 +1027,7 @@ namespace WelreLio.Sys
             return format;
         }
 
-        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LogFactory.GetLogger(Unscramble("fQ%\u0005<45\rD\"\u0001\u000C¨ØàòÎÚ", "á6v£\u0095gí"));
+        private static readonly WelreLio.Sys.Logging.ILogger Logger = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Unscramble("fQ%\u0005<45\rD\"\u0001\u000C¨ØàòÎÚ", "á6v£\u0095gí"));
 
         public static readonly DateTime UnixEpoch = DateTimeOffset.FromUnixTimeSeconds(0L).UtcDateTime;
 

@@ -407,7 +407,7 @@ namespace WelreLio.Sys
 
         static void BuildFoldTable()
         {
-            foldTable = new char[65535];
+            foldTable = new char[char.MaxValue + 1];
             for (int i = 0; i < foldTable.Length; i++)
             {
                 foldTable[i] = (char)i;
@@ -1241,13 +1241,13 @@ namespace WelreLio.Sys
 
         static char[] foldTable = null;
 
-        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LogManager.GetLogger(Unscramble("", "#»,É\u0080^?ÑÅ"));
+        private static readonly WelreLio.Sys.Logging.ILogger Log = WelreLio.Sys.Logging.LoggerFactory.GetLogger(Unscramble("", "#»,É\u0080^?ÑÅ"));
 
         public static readonly System.DateTime UnixEpoch = System.DateTimeOffset.FromUnixTimeSeconds(0L).UtcDateTime;
 
         static void BuildSeparatorTable()
         {
-            separatorTable = new bool[65535];
+            separatorTable = new bool[char.MaxValue + 1];
             for (int i = 0; i<DigitSeparators.Length; i++)
             {
                 separatorTable[DigitSeparators[i]] = true;
