@@ -30,10 +30,11 @@ public class CommonStructuresTests
         Assert.Same(c3, root.Find(3));
         Assert.False(root.Contains(9));
 
-        var bfs = new BreadthFirstTraversal<int>(n => n < 4 ? new[] { 2 * n, 2 * n + 1 } : new int[0]);
-        Assert.Equal(Enumerable.Range(1, 7), bfs.Traverse(1));
-        Assert.Equal(Enumerable.Range(1, 7), new Lor.BreadthFirstTraversal<int>(n => n < 4 ? new[] { 2 * n, 2 * n + 1 } : new int[0]).Enumerate(1));
-        Assert.Equal(Enumerable.Range(1, 7), new Sys.BreadthFirstWalker<int>(n => n < 4 ? new[] { 2 * n, 2 * n + 1 } : new int[0]).Walk(1));
+        Func<int, IEnumerable<int>> children = n => n < 4 ? new[] { 2 * n, 2 * n + 1 } : new int[0];
+        Assert.Equal(Enumerable.Range(1, 7), new BreadthFirstTraversal<int>(children).Traverse(1));
+        Assert.Equal(Enumerable.Range(1, 7), new Lor.BreadthFirstTraversal<int>(children).Enumerate(1));
+        Assert.Equal(Enumerable.Range(1, 7), new Sys.BreadthFirstWalker<int>(children).Walk(1));
+        Assert.Equal(new[] { 9 }, new BreadthFirstTraversal<int>(children).Traverse(9));
     }
 
     // The rules the lookups rest on, for every built keyed tree: the root is never compared,
