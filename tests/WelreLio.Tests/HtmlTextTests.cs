@@ -6,10 +6,10 @@ using Xunit;
 namespace WelreLio.Tests;
 
 // The profilers log through NLog's global configuration: run them apart from other tests.
-[CollectionDefinition( "HtmlText NLog", DisableParallelization = true )]
-public class HtmlTextNLogCollection { }
+[CollectionDefinition( "NLog configuration", DisableParallelization = true )]
+public class NLogConfigurationCollection { }
 
-[Collection( "HtmlText NLog" )]
+[Collection( "NLog configuration" )]
 public class HtmlTextTests
 {
     static readonly Func<string, int>[] WordCounters =

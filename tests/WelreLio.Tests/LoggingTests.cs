@@ -11,7 +11,8 @@ using LoggerFactory = WelreLio.Sys.Logging.LoggerFactory;
 
 namespace WelreLio.Tests;
 
-// NLog's configuration is global: every test that sets it stays in this one class, so they run one at a time.
+// NLog's configuration and the console are global: these tests run apart from the others.
+[Collection( "NLog configuration" )]
 public class LoggingTests
 {
     static MemoryTarget Configure( string loggerName, NLog.LogLevel minLevel )
