@@ -159,6 +159,7 @@ public class StringUtilitiesTests
     public void PastedHtmlCleanupPathsThatRun()
     {
         Assert.Equal( "abc😀", Helper.CleanText( "abc😀" ) );
+        Assert.Equal( "caf\u00E9", Helper.CleanText( "cafe\u0301" ) );
         Assert.Throws<ArgumentException>( () => Helper.ReplaceExoticWhitespace( "a\uD800b" ) );
         Assert.Equal( "xb cb", Helper.ReplaceInMatches( new Regex( "(a)b" ), "ab cb", "a", "x" ) );
         Assert.Equal( "ax", Helper.ReplaceInMatches( new Regex( "b" ), "ab", "a", "x" ) );

@@ -2,11 +2,11 @@ namespace WelreLio.Sys
 {
     public static class TextNormalizer
     {
-        // Normaliser run before the whitespace pass (Helper.CleanText, S, StringHighlighter, TextConverter);
-        // no rule of it can be read from the code, so the text comes back as it is.
+        // Normaliser run before the whitespace pass (Helper.CleanText, S, StringHighlighter, TextConverter):
+        // Unicode normalization form C.
         public static string Normalize(string text)
         {
-            return text;
+            return text.Normalize();
         }
     }
 }
