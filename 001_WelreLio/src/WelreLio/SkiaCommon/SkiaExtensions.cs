@@ -73,6 +73,7 @@ namespace WelreLio.SkiaCommon
             var destRect = new SKRect(x + bounds.Left, y + bounds.Top, x + bounds.Right, y + bounds.Bottom);
             var sourceRect = new SKRect(0, 0, bounds2.Width, bounds2.Height);
             canvas.DrawBitmap(bitmap, sourceRect, destRect);
+            bitmap.Dispose();
             // Division restores the caller's paint size, which stays tripled while the bitmap is
             // drawn.
             paint.TextSize /= 3.0f;
