@@ -54,13 +54,19 @@ public class GraphicsTests
 
         var fromHook = new SKBitmap( 3, 3 );
         BitmapLoader.FallbackImageLoader = stream => fromHook;
+        // Skia opens this 1x1 GIF but cannot decode it (LZW code size 12): the fallback reads it from the start.
+        byte[] gif = { ( byte ) 'G', ( byte ) 'I', ( byte ) 'F', ( byte ) '8', ( byte ) '9', ( byte ) 'a', 1, 0, 1, 0, 0x80, 0, 0,
+            0, 0, 0, 255, 255, 255, 0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 12, 4, 2, 0x44, 1, 0, 0, 0x3B };
+        SkiaUtilities.FallbackImageLoader = stream => stream.ReadByte( ) == 'G' ? fromHook : null;
         try
         {
             Assert.Same( fromHook, BitmapLoader.LoadBitmap( new MemoryStream( new byte[] { 1, 2, 3 } ) ) );
+            Assert.Same( fromHook, SkiaUtilities.LoadImageFromStream( new MemoryStream( gif ) ) );
         }
         finally
         {
             BitmapLoader.FallbackImageLoader = null;
+            SkiaUtilities.FallbackImageLoader = null;
         }
     }
 

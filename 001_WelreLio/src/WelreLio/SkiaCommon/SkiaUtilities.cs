@@ -12,9 +12,12 @@ namespace WelreLio.SkiaCommon
         public static SKBitmap LoadImageFromStream(Stream stream)
         {
             SKCodec codec = null;
+            long startPosition = -1;
 
             try
             {
+                if (stream.CanSeek)
+                    startPosition = stream.Position;
                 // SKCodec is used instead of decoding the stream directly so the stored
                 // EncodedOrigin can be read and applied.
                 codec = SKCodec.Create(stream);
@@ -77,8 +80,10 @@ namespace WelreLio.SkiaCommon
                     try
                     {
                         logger.Info(LogMessage.Create("Attempting to use FallbackImageLoader due to exception during Skia load: " + ex.Message));
-                        // The stream may already be partly read by the failed Skia attempt; the
-                        // fallback gets it in whatever position it was left.
+                        // The stream may already be partly read by the failed Skia attempt; a
+                        // seekable stream that Skia left open is rewound to where it started.
+                        if (startPosition >= 0 && stream.CanSeek)
+                            stream.Position = startPosition;
                         return FallbackImageLoader(stream);
                     }
                     catch (Exception ex2)
