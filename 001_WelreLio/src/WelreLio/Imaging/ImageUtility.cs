@@ -38,8 +38,11 @@ namespace WelreLio.Imaging
         public static SKBitmap LoadFromStream(Stream stream)
         {
             SKCodec codec = null;
+            long startPosition = -1;
             try
             {
+                if (stream.CanSeek)
+                    startPosition = stream.Position;
                 codec = SKCodec.Create(stream);
 
                 if (codec is null)
@@ -100,6 +103,8 @@ namespace WelreLio.Imaging
                     try
                     {
                         _logger.Warn(LogMessage.Create(Unscramble("ÜÐß×Ô°³§»»Ã\u009E\u009EØutk5ZBF]Z^%&\u001D6\u0003\u000E\u0015;\u0011äèöè\u0081ÌÚÓ\u009D°¤ò¼\u0098\u0084\u008B\u0085\u0088md|9DR\\\\R$j\u000236\u0007M\u0018\u0014ãíª·", "") + ex.Message));
+                        if (startPosition >= 0 && stream.CanSeek)
+                            stream.Position = startPosition;
                         return FallbackImageLoader(stream);
                     }
                     catch (Exception er)

@@ -10,8 +10,11 @@ namespace WelreLio.SkiaCommon
         public static SKBitmap LoadBitmap(Stream stream)
         {
             SKCodec skcodec = null;
+            long startPosition = -1;
             try
             {
+                if (stream.CanSeek)
+                    startPosition = stream.Position;
                 skcodec = (SKCodec.Create(stream));
                 if (skcodec == null)
                     throw new Exception(DecodeString(".;?\u0007\nP\u001E\r¥âæöÍ",
@@ -66,6 +69,8 @@ namespace WelreLio.SkiaCommon
                     {
                         Logger.Warn(LogMessage.Create(DecodeString("8ôóëøì×Ãßß\u009F²¢ô®\u0091\u008CÐ±\u009FjavzAByZ_\")\u001F5\0\u000C\n\u0004]àþ÷¹ÔÈ\u008EÐÄ\u00A0¯¡¬¶\u0089\u0083Ô\u009Fvxxvx\u0006~_R#i<8?\u0001VS",
                             "\u001FsýèT¤¦") + ex.Message, Array.Empty<object>()), 66);
+                        if (startPosition >= 0 && stream.CanSeek)
+                            stream.Position = startPosition;
                         return FallbackImageLoader.Invoke(stream);
                     }
                     catch (Exception ex2)

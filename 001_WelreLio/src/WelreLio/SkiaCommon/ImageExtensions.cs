@@ -49,8 +49,11 @@ public static class ImageExtensions
     public static SKBitmap DecodeFromStreamToSkBitmap(Stream stream)
     {
         SKCodec codec = null;
+        long startPosition = -1;
         try
         {
+            if (stream.CanSeek)
+                startPosition = stream.Position;
             codec = SKCodec.Create(stream);
             if (codec == null)
             {
@@ -113,6 +116,8 @@ public static class ImageExtensions
                 try
                 {
                     Logger.Warn(LogMessage.Create(DecodeString("\"\u001E\u0005\u001D\u0012öùýõÅ\u0089ÄØ\u009E°¿¶ú§\u0089\u0083\u009A\u009FdoxSLIHSq+*6<\u0012G\n\0\u0019£þþ¸úÞÎÑË¶\u00A0¿¹þ\u0081\u0099\u0081\u0093ln0DuLM\u0013V.)+l}", "Ҵ瓺ن\uf0c1") + ex.Message), 70);
+                    if (startPosition >= 0 && stream.CanSeek)
+                        stream.Position = startPosition;
                     return FallbackImageLoader(stream);
                 }
                 catch (Exception fallbackException) // Fallback failed

@@ -15,8 +15,11 @@ namespace WelreLio.SkiaCommon
 		public static SKBitmap LoadOrientedBitmap(Stream stream)
 		{
 			SKCodec codec = null;
+			long startPosition = -1;
 			try
 			{
+				if (stream.CanSeek)
+					startPosition = stream.Position;
 				codec = SKCodec.Create(stream);
 				if (codec == null)
 				{
@@ -72,6 +75,8 @@ namespace WelreLio.SkiaCommon
 					try
 					{
 						Logger.Info(LogMessage.Create(DecodeString("", "") + ex.Message, Array.Empty<object>()), 66);
+						if (startPosition >= 0 && stream.CanSeek)
+							stream.Position = startPosition;
 						return FallbackImageLoader(stream);
 					}
 					catch (Exception fallbackEx)

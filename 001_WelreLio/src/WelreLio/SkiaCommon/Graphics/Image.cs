@@ -26,9 +26,12 @@ namespace WelreLio.SkiaCommon.Graphics
         public static SKBitmap LoadBitmap(Stream stream)
         {
             SKCodec codec = null;
+            long startPosition = -1;
 
             try
             {
+                if (stream.CanSeek)
+                    startPosition = stream.Position;
                 codec = SKCodec.Create(stream);
                 if (codec == null) //It's seemingly not a proper image.
                     throw new Exception(Decrypt("MZX&)q1,F\u0003\u0001\u0017î", "¦@\u000C;ëè\u009EPB"));
@@ -85,6 +88,8 @@ namespace WelreLio.SkiaCommon.Graphics
                     try
                     {
                         Logger.Warn(LogMessage.Create(Decrypt("¨\u0084\u0083\u009Bk}`rLN\u0010CQe9 ?A.\u000E\u001A\u0011æêñòéÊÏÒÙ\u008F¥°¼º\u0094Í\u0090\u008Ef*ew?CUW^2=980E\u0008\u0006\u0008èæè¶ÎÏÂÓ\u0099¬¨¯±æÃ", "çSÛÒø\u009Aä?") + e.Message));
+                        if (startPosition >= 0 && stream.CanSeek)
+                            stream.Position = startPosition;
                         return FallbackImageLoader(stream);
                     }
                     catch (Exception e2)

@@ -20,8 +20,11 @@ public static class SkiaImageUtils
 	public static SkiaSharp.SKBitmap LoadBitmap(System.IO.Stream stream)
 	{
 		SkiaSharp.SKCodec codec = null;
+		long startPosition = -1;
 		try
 		{
+			if (stream.CanSeek)
+				startPosition = stream.Position;
 			codec = SkiaSharp.SKCodec.Create(stream);
 			if (codec == null)
 			{
@@ -92,6 +95,8 @@ public static class SkiaImageUtils
 				try
 				{
 					Logger._xxxxx_lorlerix___x__xxx__(WelreLio._xx_x__x__x_x__x_x_xx._x_xxx__x_x_x_xx__x_x___.__xxxxxxxx_____x_x_x__xx.__xxxxxx_xx__x_xx_lorlerix_(DecodeString(">òùñöÒÝÙÙÙå¸¼ú\u0094\u009B\u008AÖ»d`\u007Fx@KD\u007FP%,7\u0015\u000F\u0006\n\u0010\u000E£îäý¿ÒÂ\u0094Þºªµ§ª\u008C\u0083\u009DÚf|b~pB\u000C`Q()o:2\u0005\u000FHY", "") + error.Message), 70);
+					if (startPosition >= 0 && stream.CanSeek)
+						stream.Position = startPosition;
 					return FallbackImageLoader(stream);
 				}
 				catch (System.Exception fallbackError)
