@@ -82,6 +82,7 @@ namespace WelreLio.SkiaCommon
 
             // Scale & composite image
             canvas.DrawBitmap(bitmap, sourceRect, finalBounds);
+            bitmap.Dispose();
             paint.TextSize /= 3f;
         }
 

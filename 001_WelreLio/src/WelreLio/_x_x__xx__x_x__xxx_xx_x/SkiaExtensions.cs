@@ -65,6 +65,7 @@ namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 				var destination = new SKRect(x + bounds.Left, y + bounds.Top, x + bounds.Right, y + bounds.Bottom);
 				var source = new SKRect(0, 0, largeBounds.Width, largeBounds.Height);
 				canvas.DrawBitmap(bitmap, source, destination, null);
+				bitmap.Dispose();
 			}
 			catch (Exception ex)
 			{
