@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Builds BidiClasses.trie (issue 7): each code point's bidi class (the Directionality value) in
+"""Builds BidiClasses.trie: each code point's bidi class (the Directionality value) in
 bits 31-24, in the format Topten.RichTextKit.UnicodeTrie.Save writes and UnicodeTrie(Stream) reads:
 three big-endian int32 (highStart, errorValue, data length in bytes), then the little-endian int32
 array, raw-deflated twice. Bits 23-16 hold the line-break class as the LineBreakClass enum of

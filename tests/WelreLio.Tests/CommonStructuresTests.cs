@@ -13,7 +13,7 @@ public class CommonStructuresTests
         public int Key { get; set; }
     }
 
-    // Job 1: parent links, keyed lookup of a descendant, breadth-first enumeration.
+    // Parent links, keyed lookup of a descendant, breadth-first enumeration.
     [Fact]
     public void TreeAncestorsKeyedFindAndBreadthFirstOrder()
     {
@@ -75,7 +75,7 @@ public class CommonStructuresTests
         Assert.Throws<InvalidCastException>(() => lor.FindDescendant(5));
     }
 
-    // Job 2: object pool gives a new object when empty and the returned one back.
+    // Object pool gives a new object when empty and the returned one back.
     [Fact]
     public void ObjectPoolsReuseReturnedInstances()
     {
@@ -98,7 +98,7 @@ public class CommonStructuresTests
         Assert.Same(b, sys.Get());
     }
 
-    // Job 3a: usage-tracking caches drop what was not used since the last reset.
+    // Usage-tracking caches drop what was not used since the last reset.
     [Fact]
     public void UsageCachesDropEntriesUnusedSinceReset()
     {
@@ -126,7 +126,7 @@ public class CommonStructuresTests
         Assert.Equal(3, sysCalls);
     }
 
-    // Job 3b: the ref-counted LRU cache evicts the least recent unreferenced entry and raises Evicted.
+    // The ref-counted LRU cache evicts the least recent unreferenced entry and raises Evicted.
     [Fact]
     public void RefCountedLruCacheEvictsUnreferencedEntries()
     {
@@ -192,7 +192,7 @@ public class CommonStructuresTests
         return (max, ran);
     }
 
-    // Job 4: the throttled work queues run every item, at most 2 at once, and call onIdle.
+    // The throttled work queues run every item, at most 2 at once, and call onIdle.
     [Fact]
     public void WorkQueuesRunAllItemsWithinTheirLimit()
     {
@@ -260,7 +260,7 @@ public class CommonStructuresTests
         Assert.Equal(2, lorRan.Count);
     }
 
-    // Job 5: cosine easing, min/max of four, hash combine.
+    // Cosine easing, min/max of four, hash combine.
     [Fact]
     public void EasingMinMaxAndHashCombine()
     {
@@ -283,7 +283,7 @@ public class CommonStructuresTests
         Assert.Equal(35, new PixelPoint(1, 2).GetHashCode());
     }
 
-    // Job 6: size and point structs.
+    // Size and point structs.
     [Fact]
     public void SizeAndPointStructs()
     {
@@ -303,7 +303,7 @@ public class CommonStructuresTests
         Assert.NotNull(new Size(1, 2).ToString());
     }
 
-    // Job 7: static signals call their subscriber once per raise; with none, raising does not throw.
+    // Static signals call their subscriber once per raise; with none, raising does not throw.
     [Fact]
     public void StaticSignalsCallSubscribersAndIgnoreNone()
     {

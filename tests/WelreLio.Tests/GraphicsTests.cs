@@ -6,7 +6,7 @@ using Xunit;
 
 namespace WelreLio.Tests;
 
-// Graphics, fonts and SVG of WelreLio.SkiaCommon (issue 8). The font tests need fontconfig and DejaVu.
+// Graphics, fonts and SVG of WelreLio.SkiaCommon. The font tests need fontconfig and DejaVu.
 public class GraphicsTests
 {
     const string RedSvg = "<svg xmlns='http://www.w3.org/2000/svg' width='200' height='100'><rect width='200' height='100' fill='#ff0000'/></svg>";
@@ -30,7 +30,7 @@ public class GraphicsTests
 
     static int Inked( SKBitmap bitmap ) => bitmap.Pixels.Count( p => p.Alpha > 0 );
 
-    // Job 1: load an image from a stream into a bitmap, applying its EXIF orientation.
+    // Load an image from a stream into a bitmap, applying its EXIF orientation.
     [Theory]
     [InlineData( 1, 40, 20, 2, 2 )]
     [InlineData( 3, 40, 20, 37, 17 )]
@@ -70,7 +70,7 @@ public class GraphicsTests
         }
     }
 
-    // Job 2: the speech-bubble path, its pointer on one side, the centre clamped to the edge.
+    // The speech-bubble path, its pointer on one side, the centre clamped to the edge.
     [Theory]
     [InlineData( BitmapLoader.ArrowPosition.Bottom, 50, 0, 0, 100, 60, 50, 60 )]
     [InlineData( BitmapLoader.ArrowPosition.Left, 25, -10, 0, 100, 50, -10, 25 )]
@@ -85,7 +85,7 @@ public class GraphicsTests
         Assert.Contains( new SKPoint( tipX, tipY ), path.Points );
     }
 
-    // Job 3: render an SVG to a bitmap at a requested size, keeping the aspect ratio.
+    // Render an SVG to a bitmap at a requested size, keeping the aspect ratio.
     [Theory]
     [InlineData( RedSvg, -1, -1, 200, 100 )]
     [InlineData( RedSvg, 100, 100, 100, 50 )]
@@ -130,7 +130,7 @@ public class GraphicsTests
         Assert.Equal( ( 100, 50 ), ( bitmap.Width, bitmap.Height ) );
     }
 
-    // Job 4: per-canvas metadata, shaped text, supersampled text, rect scale, colour to hex.
+    // Per-canvas metadata, shaped text, supersampled text, rect scale, colour to hex.
     [Fact]
     public void CanvasMetadataIsKeptPerCanvasAndKeyInItsOwnStore()
     {
@@ -185,7 +185,7 @@ public class GraphicsTests
         Assert.EndsWith( "11223344", new SKColor( 0x11, 0x22, 0x33, 0x44 ).ToRgbaHex( ) );
     }
 
-    // Job 5: emoji/script runs and font fallback.
+    // Emoji/script runs and font fallback.
     [Fact]
     public void FontMatcherFindsScriptRunsJoinedOverSpacesAndMatchesFamilies()
     {

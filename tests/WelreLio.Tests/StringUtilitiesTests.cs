@@ -11,7 +11,7 @@ namespace WelreLio.Tests;
 
 using Helper = WelreLio.Sys.Helper; // inside the namespace, so that it wins over namespace WelreLio.Helper
 
-// Only paths that meet no damaged hidden string are tested (see README, issue 4).
+// Only paths that meet no damaged hidden string are tested (see the README).
 public class StringUtilitiesTests
 {
     [Fact]

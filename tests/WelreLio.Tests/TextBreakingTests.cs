@@ -9,7 +9,7 @@ namespace WelreLio.Tests;
 
 public class TextBreakingTests
 {
-    // Job 1: cut at the last or next allowed break, with the mid-word flag (WordBreaker and the copies that run).
+    // Cut at the last or next allowed break, with the mid-word flag (WordBreaker and the copies that run).
     [Fact]
     public void BreakTextCutsAtAllowedBreakAndFlagsMidWord()
     {
@@ -38,7 +38,7 @@ public class TextBreakingTests
         Assert.Equal( "a ", WordBreaker.BreakText( "a b", 99, true, out _ ) );
     }
 
-    // Job 2: the break rule for a pair, and counting words.
+    // The break rule for a pair, and counting words.
     [Fact]
     public void AllowBreakAndCountWords()
     {
@@ -62,7 +62,7 @@ public class TextBreakingTests
         Assert.False( WordBreaker.IsCJK( 'あ' ) );
     }
 
-    // Job 3: bidi class of a code point through the trie.
+    // Bidi class of a code point through the trie.
     [Fact]
     public void BidiClassesComeFromTheEmbeddedTrie()
     {
@@ -101,7 +101,7 @@ public class TextBreakingTests
         Assert.Equal( "  (", TextBreakHelper.RemoveNoBreakClassCharacters( "a 1 (b" ) );
     }
 
-    // Job 4: emoji and script runs, and the typeface that covers a string.
+    // Emoji and script runs, and the typeface that covers a string.
     [Fact]
     public void GroupingsFindScriptRunsAndTypefaceCoversText()
     {
@@ -116,7 +116,7 @@ public class TextBreakingTests
             SKFontStyleWidth.Normal, SKFontStyleSlant.Upright, null, "A" ) );
     }
 
-    // Job 5: the Unicode trie saves and loads back the same values.
+    // The Unicode trie saves and loads back the same values.
     [Fact]
     public void TrieSavesAndLoadsBackTheSameValues()
     {
