@@ -8,7 +8,7 @@ namespace WelreLio.Common
 
     public static float CosineEase(double progress)
     {
-        return (float)(-Math.Cos(progress * 3.1415926535897931) * 0.5 + 0.5);
+        return (float)(-Math.Cos(progress * Math.PI) * 0.5 + 0.5);
     }
 
     public static float Min(float first, float second, float third, float fourth)
