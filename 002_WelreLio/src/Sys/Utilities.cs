@@ -24,7 +24,7 @@ namespace WelreLio.Sys
 			{
 				language = fallback;
 			}
-			string text = null;
+			string closeMatch = null;
 			for (int i = 1; i < available.Count; i++)
 			{
 				if (available[i] == language)
@@ -33,14 +33,14 @@ namespace WelreLio.Sys
 				}
 				if (available[i].Substring(0, 2) == language.Substring(0, 2))
 				{
-					text = available[i];
+					closeMatch = available[i];
 				}
 			}
-			if (text == null)
+			if (closeMatch == null)
 			{
 				return fallback;
 			}
-			return text;
+			return closeMatch;
 		}
 
 		public static bool IsBlank(string value)
@@ -60,12 +60,12 @@ namespace WelreLio.Sys
 			{
 				return value;
 			}
-			string[] array = value.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-			if (array.Length < 1)
+			string[] words = value.Split(new char[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length < 1)
 			{
 				return string.Empty;
 			}
-			return array[0];
+			return words[0];
 		}
 
 		public static string FormatCountLabel(int? count)
@@ -119,10 +119,10 @@ namespace WelreLio.Sys
 			}
 			text = text.Trim();
 			int length = text.Length;
-			char[] array = text.ToCharArray();
+			char[] chars = text.ToCharArray();
 			for (int i = 0; i < length; i++)
 			{
-				char c = array[i];
+				char c = chars[i];
 				if (((c != ' ') && (c != '\n') && (c != '\r') && (c != '\t') && (c != '\u00a0')))
 				{
 					return true;
@@ -212,47 +212,47 @@ namespace WelreLio.Sys
 
 		private static int CompareTokens(string first, string second)
 		{
-			bool flag = IsAllDigits(first);
-			bool flag2 = IsAllDigits(second);
+			bool firstIsNumber = IsAllDigits(first);
+			bool secondIsNumber = IsAllDigits(second);
 			if (StrictNumericOrder)
 			{
-				if (!flag && !flag2)
+				if (!firstIsNumber && !secondIsNumber)
 				{
 					return first.CompareTo(second);
 				}
-				if (!flag)
+				if (!firstIsNumber)
 				{
 					return 1;
 				}
-				if (!flag2)
+				if (!secondIsNumber)
 				{
 					return -1;
 				}
 			}
 			else
 			{
-				if (!flag && !flag2)
+				if (!firstIsNumber && !secondIsNumber)
 				{
 					return first.CompareTo(second);
 				}
-				if (((!flag && !char.IsDigit(first[0])) || (!flag2 && !char.IsDigit(second[0]))))
+				if (((!firstIsNumber && !char.IsDigit(first[0])) || (!secondIsNumber && !char.IsDigit(second[0]))))
 				{
 					return first.CompareTo(second);
 				}
-				if (!flag)
+				if (!firstIsNumber)
 				{
 					return 1;
 				}
-				if (!flag2)
+				if (!secondIsNumber)
 				{
 					return -1;
 				}
 			}
-			BigInteger bigInteger = new BigInteger(0);
-			BigInteger.TryParse(first, out bigInteger);
-			BigInteger bigInteger2 = new BigInteger(0);
-			BigInteger.TryParse(second, out bigInteger2);
-			return bigInteger.CompareTo(bigInteger2);
+			BigInteger firstNumber = new BigInteger(0);
+			BigInteger.TryParse(first, out firstNumber);
+			BigInteger secondNumber = new BigInteger(0);
+			BigInteger.TryParse(second, out secondNumber);
+			return firstNumber.CompareTo(secondNumber);
 		}
 
 		public static string SeparateNumbers(string value)
@@ -265,17 +265,17 @@ namespace WelreLio.Sys
 			{
 				InitNumberSeparatorMap();
 			}
-			char[] array = value.ToCharArray();
-			int num = array.Length;
-			for (int i = 1; i < num; i++)
+			char[] chars = value.ToCharArray();
+			int length = chars.Length;
+			for (int i = 1; i < length; i++)
 			{
-				if ((char.IsDigit(array[i - 1]) && ((i == num - 1 || char.IsDigit(array[i + 1])) || array[i + 1] == ' ') && numberSeparatorMap[(int)array[i]]))
+				if ((char.IsDigit(chars[i - 1]) && ((i == length - 1 || char.IsDigit(chars[i + 1])) || chars[i + 1] == ' ') && numberSeparatorMap[chars[i]]))
 				{
-					array[i] = ' ';
+					chars[i] = ' ';
 					i++;
 				}
 			}
-			return new string(array);
+			return new string(chars);
 		}
 
 		private static string SplitDigitSuffixes(string value)
@@ -284,17 +284,17 @@ namespace WelreLio.Sys
 			{
 				return null;
 			}
-			bool flag = false;
+			bool inNumber = false;
 			List<int> list = null;
 			for (int i = 0; i < value.Length; i++)
 			{
-				bool flag2 = flag;
+				bool wasInNumber = inNumber;
 				if ((i == 0 || value[i - 1] == ' '))
 				{
-					flag = true;
+					inNumber = true;
 				}
-				flag &= char.IsDigit(value[i]);
-				if (flag2 && !flag && value[i] != ' ')
+				inNumber &= char.IsDigit(value[i]);
+				if (wasInNumber && !inNumber && value[i] != ' ')
 				{
 					if (list == null)
 					{
@@ -307,20 +307,20 @@ namespace WelreLio.Sys
 			{
 				return value;
 			}
-			char[] array = new char[value.Length + (list.Count * 2)];
-			int num = 0;
+			char[] chars = new char[value.Length + (list.Count * 2)];
+			int position = 0;
 			for (int j = 0; j < value.Length; j++)
 			{
 				if (list.Contains(j))
 				{
-					array[num] = ' ';
-					array[num + 1] = '_';
-					num += 2;
+					chars[position] = ' ';
+					chars[position + 1] = '_';
+					position += 2;
 				}
-				array[num] = value[j];
-				num++;
+				chars[position] = value[j];
+				position++;
 			}
-			return new string(array);
+			return new string(chars);
 		}
 
 		private static void InitNumberSeparatorMap()
@@ -328,7 +328,7 @@ namespace WelreLio.Sys
 			numberSeparatorMap = new bool[char.MaxValue + 1];
 			for (int i = 0; i < NumberSeparatorChars.Length; i++)
 			{
-				numberSeparatorMap[(int)NumberSeparatorChars[i]] = true;
+				numberSeparatorMap[NumberSeparatorChars[i]] = true;
 			}
 		}
 
@@ -342,12 +342,12 @@ namespace WelreLio.Sys
 			{
 				InitFoldingMap();
 			}
-			char[] array = value.ToCharArray();
-			for (int i = 0; i < array.Length; i++)
+			char[] chars = value.ToCharArray();
+			for (int i = 0; i < chars.Length; i++)
 			{
-				array[i] = foldingMap[(int)array[i]];
+				chars[i] = foldingMap[chars[i]];
 			}
-			return new string(array);
+			return new string(chars);
 		}
 
 		private static void InitFoldingMap()
@@ -363,20 +363,20 @@ namespace WelreLio.Sys
 			}
 			for (int k = 0; k < FoldingPairs.Length; k += 2)
 			{
-				foldingMap[(int)FoldingPairs[k]] = FoldingPairs[k + 1];
+				foldingMap[FoldingPairs[k]] = FoldingPairs[k + 1];
 			}
 			for (int l = 0; l < FoldingPairs.Length; l += 2)
 			{
-				foldingMap[(int)ToUpperChar(FoldingPairs[l])] = FoldingPairs[l + 1];
+				foldingMap[ToUpperChar(FoldingPairs[l])] = FoldingPairs[l + 1];
 			}
 		}
 
 		public static string TruncateAtInvalidChar(string value)
 		{
-			int num = IndexOfInvalidChar(value);
-			if ((num != -1))
+			int invalidIndex = IndexOfInvalidChar(value);
+			if ((invalidIndex != -1))
 			{
-				return value.Substring(0, num);
+				return value.Substring(0, invalidIndex);
 			}
 			return value;
 		}
@@ -386,40 +386,40 @@ namespace WelreLio.Sys
 			int i = 0;
 			while (i < value.Length)
 			{
-				int num = value[i];
-				if (num >= 55296)
+				int codePoint = value[i];
+				if (codePoint >= 55296)
 				{
-					if (num >= 55296 && num <= 56319)
+					if (codePoint >= 55296 && codePoint <= 56319)
 					{
 						i++;
 						if (i == value.Length)
 						{
 							return i - 1;
 						}
-						int num2 = value[i];
-						if (num2 < 56320 || num2 > 57343)
+						int lowSurrogate = value[i];
+						if (lowSurrogate < 56320 || lowSurrogate > 57343)
 						{
 							return i - 1;
 						}
-						num = (num - 55296) * 1024 + num2 - 56320 + 65536;
-						if (num > 1114111)
+						codePoint = (codePoint - 55296) * 1024 + lowSurrogate - 56320 + 65536;
+						if (codePoint > 1114111)
 						{
 							return i;
 						}
-						if ((num & 65534) == 65534)
+						if ((codePoint & 65534) == 65534)
 						{
 							return i;
 						}
 					}
-					else if (num >= 56320 && num <= 57343)
+					else if (codePoint >= 56320 && codePoint <= 57343)
 					{
 						return i;
 					}
-					else if (num >= 64976 && num <= 65007)
+					else if (codePoint >= 64976 && codePoint <= 65007)
 					{
 						return i;
 					}
-					else if ((num & 65534) == 65534)
+					else if ((codePoint & 65534) == 65534)
 					{
 						return i;
 					}
@@ -441,34 +441,34 @@ namespace WelreLio.Sys
 
 		public static int LevenshteinDistance(string first, string second)
 		{
-			int num = first.Length;
-			int num2 = second.Length;
-			int[,] array = new int[num + 1, num2 + 1];
-			if ((num == 0))
+			int firstLength = first.Length;
+			int secondLength = second.Length;
+			int[,] distances = new int[firstLength + 1, secondLength + 1];
+			if ((firstLength == 0))
 			{
-				return num2;
+				return secondLength;
 			}
-			if ((num2 == 0))
+			if ((secondLength == 0))
 			{
-				return num;
+				return firstLength;
 			}
-			for (int i = 0; i <= num; )
+			for (int i = 0; i <= firstLength; )
 			{
-				array[i, 0] = i++;
+				distances[i, 0] = i++;
 			}
-			for (int j = 0; j <= num2; )
+			for (int j = 0; j <= secondLength; )
 			{
-				array[0, j] = j++;
+				distances[0, j] = j++;
 			}
-			for (int k = 1; k <= num; k++)
+			for (int k = 1; k <= firstLength; k++)
 			{
-				for (int l = 1; l <= num2; l++)
+				for (int l = 1; l <= secondLength; l++)
 				{
-					int num3 = ((second[l - 1] == first[k - 1]) ? 0 : 1);
-					array[k, l] = Math.Min(Math.Min(array[k - 1, l] + 1, array[k, l - 1] + 1), array[k - 1, l - 1] + num3);
+					int cost = ((second[l - 1] == first[k - 1]) ? 0 : 1);
+					distances[k, l] = Math.Min(Math.Min(distances[k - 1, l] + 1, distances[k, l - 1] + 1), distances[k - 1, l - 1] + cost);
 				}
 			}
-			return array[num, num2];
+			return distances[firstLength, secondLength];
 		}
 
 		public static string RemoveOrderPrefix(string name)
@@ -480,10 +480,10 @@ namespace WelreLio.Sys
 			if ((name.Length >= 4 && name[0] == '('))
 			{
 				string text = name.Substring(1);
-				int num = text.IndexOf(')');
-				if ((num > -1 && num < text.Length - 1))
+				int closeIndex = text.IndexOf(')');
+				if ((closeIndex > -1 && closeIndex < text.Length - 1))
 				{
-					return text.Substring(0, num) + text.Substring(num + 1);
+					return text.Substring(0, closeIndex) + text.Substring(closeIndex + 1);
 				}
 				return name;
 			}
@@ -557,7 +557,7 @@ namespace WelreLio.Sys
 			{
 				return 0;
 			}
-			int num = 0;
+			int comparison = 0;
 			if ((HasOrderPrefix(first) && !HasOrderPrefix(second)))
 			{
 				return -1;
@@ -568,18 +568,18 @@ namespace WelreLio.Sys
 			}
 			first = TrimOrderPrefix(first, false);
 			second = TrimOrderPrefix(second, false);
-			string text = SeparateNumbers(first);
-			string text2 = SeparateNumbers(second);
-			text = SplitDigitSuffixes(text);
-			text2 = SplitDigitSuffixes(text2);
-			string[] array = text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			string[] array2 = text2.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < array.Length && i < array2.Length; i++)
+			string firstText = SeparateNumbers(first);
+			string secondText = SeparateNumbers(second);
+			firstText = SplitDigitSuffixes(firstText);
+			secondText = SplitDigitSuffixes(secondText);
+			string[] firstTokens = firstText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] secondTokens = secondText.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < firstTokens.Length && i < secondTokens.Length; i++)
 			{
-				num = CompareTokens(array[i], array2[i]);
-				if ((num != 0))
+				comparison = CompareTokens(firstTokens[i], secondTokens[i]);
+				if ((comparison != 0))
 				{
-					return num;
+					return comparison;
 				}
 			}
 			return first.CompareTo(second);
@@ -611,15 +611,14 @@ namespace WelreLio.Sys
 			}
 			foreach (FileInfo fileInfo in directoryInfo.GetFiles())
 			{
-				string text = Path.Combine(targetPath, fileInfo.Name);
-				fileInfo.CopyTo(text, overwrite);
+				fileInfo.CopyTo(Path.Combine(targetPath, fileInfo.Name), overwrite);
 			}
 			if (recursive)
 			{
-				foreach (DirectoryInfo directoryInfo2 in directories)
+				foreach (DirectoryInfo subdirectory in directories)
 				{
-					string text2 = Path.Combine(targetPath, directoryInfo2.Name);
-					CopyDirectory(directoryInfo2.FullName, text2, recursive, overwrite);
+					string targetSubdirectory = Path.Combine(targetPath, subdirectory.Name);
+					CopyDirectory(subdirectory.FullName, targetSubdirectory, recursive, overwrite);
 				}
 			}
 		}
@@ -627,13 +626,13 @@ namespace WelreLio.Sys
 		public static long GetDirectorySize(string path, bool recursive)
 		{
 			string[] files = Directory.GetFiles(path, Decode("«¦¥", "Çõ\u000Eµâ="), recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
-			long num = 0L;
+			long totalSize = 0L;
 			foreach (string fileName in files)
 			{
 				FileInfo fileInfo = new FileInfo(fileName);
-				num += fileInfo.Length;
+				totalSize += fileInfo.Length;
 			}
-			return num;
+			return totalSize;
 		}
 
 		public static string GetShortName(string location)
@@ -646,8 +645,8 @@ namespace WelreLio.Sys
 					int startIndex = location.LastIndexOf('\\', num);
 					return WebUtility.UrlDecode(location.Substring(startIndex + 1, num - startIndex - 1));
 				}
-				int startIndex2 = location.LastIndexOf('\\');
-				return WebUtility.UrlDecode(location.Substring(startIndex2 + 1));
+				int lastBackslashIndex = location.LastIndexOf('\\');
+				return WebUtility.UrlDecode(location.Substring(lastBackslashIndex + 1));
 			}
 			else
 			{
@@ -665,14 +664,14 @@ namespace WelreLio.Sys
 				{
 					location = location.Substring(0, num2);
 				}
-				string[] array = location.Split(new char[] { '.' });
-				if (array != null && array.Length != 0)
+				string[] parts = location.Split(new char[] { '.' });
+				if (parts != null && parts.Length != 0)
 				{
-					if (array.Length <= 2)
+					if (parts.Length <= 2)
 					{
-						return array[0];
+						return parts[0];
 					}
-					return array[1];
+					return parts[1];
 				}
 				else
 				{
@@ -683,21 +682,20 @@ namespace WelreLio.Sys
 
 		public static string ToSafeFileName(string name, bool strict = false, bool truncate = true)
 		{
-			string value = (strict ? StrictInvalidFileNameChars : InvalidFileNameChars);
+			string invalidChars = (strict ? StrictInvalidFileNameChars : InvalidFileNameChars);
 			StringBuilder stringBuilder = new StringBuilder(name);
 			for (int i = 0; i < stringBuilder.Length; i++)
 			{
 				char c = stringBuilder[i];
-				if ((value.IndexOf(c) != -1 || c < ' '))
+				if ((invalidChars.IndexOf(c) != -1 || c < ' '))
 				{
 					stringBuilder[i] = '_';
 				}
 			}
 			string text = stringBuilder.ToString();
-			string[] array = ReservedFileNames;
-			foreach (string text2 in array)
+			foreach (string reservedName in ReservedFileNames)
 			{
-				if (text.ToUpper().Equals(text2))
+				if (text.ToUpper().Equals(reservedName))
 				{
 					return text + Decode("ï", "\u008D\\áä\u0094n\u00A0\r>");
 				}
@@ -719,23 +717,23 @@ namespace WelreLio.Sys
 			{
 				return -1;
 			}
-			int num = 0;
+			int distance = 0;
 			for (int i = 0; i < first.Length; i++)
 			{
 				if (first[i] != second[i])
 				{
-					num++;
+					distance++;
 				}
 			}
-			return num;
+			return distance;
 		}
 
 		public static string GetBaseDomain(string host)
 		{
-			string[] array = host.Split(new char[] { '.' });
-			if (array.Length >= 2)
+			string[] labels = host.Split(new char[] { '.' });
+			if (labels.Length >= 2)
 			{
-				return string.Format(Decode("ë§ã\u008B×\u0082Ç", "°>\u0081 sÄ"), array[array.Length - 2], array[array.Length - 1]);
+				return string.Format(Decode("ë§ã\u008B×\u0082Ç", "°>\u0081 sÄ"), labels[labels.Length - 2], labels[labels.Length - 1]);
 			}
 			return host;
 		}
@@ -799,10 +797,9 @@ namespace WelreLio.Sys
 			}
 			else
 			{
-				string[] array = KnownUrlPrefixes;
-				foreach (string text in array)
+				foreach (string prefix in KnownUrlPrefixes)
 				{
-					if (value.StartsWith(text))
+					if (value.StartsWith(prefix))
 					{
 						return true;
 					}
@@ -819,8 +816,8 @@ namespace WelreLio.Sys
 				{
 					return false;
 				}
-				char[] array2 = value.Substring(0, num).ToCharArray();
-				foreach (char c in array2)
+				char[] chars = value.Substring(0, num).ToCharArray();
+				foreach (char c in chars)
 				{
 					if (!(('a' <= c && c <= 'z') || ('0' <= c && c <= '9') || c == '-'))
 					{
@@ -829,8 +826,8 @@ namespace WelreLio.Sys
 				}
 				if (strict)
 				{
-					array2 = value.Substring(num + 3).ToCharArray();
-					foreach (char c2 in array2)
+					chars = value.Substring(num + 3).ToCharArray();
+					foreach (char c2 in chars)
 					{
 						if ((UrlSafeChars.IndexOf(c2) == -1 && UrlReservedChars.IndexOf(c2) == -1))
 						{
@@ -840,8 +837,8 @@ namespace WelreLio.Sys
 				}
 				else
 				{
-					array2 = value.Substring(num + 3).ToCharArray();
-					foreach (char c3 in array2)
+					chars = value.Substring(num + 3).ToCharArray();
+					foreach (char c3 in chars)
 					{
 						if (char.IsWhiteSpace(c3))
 						{
@@ -873,13 +870,13 @@ namespace WelreLio.Sys
 				if (relativeUrl.StartsWith(Decode("*", "1Ú\u0084tuó\tvXÏ}'#")))
 				{
 					relativeUrl = relativeUrl.Substring(1);
-					Uri uri2 = new Uri(baseUrl);
-					string text = uri2.Host;
-					if ((!uri2.IsDefaultPort))
+					Uri baseUri = new Uri(baseUrl);
+					string authority = baseUri.Host;
+					if ((!baseUri.IsDefaultPort))
 					{
-						text = text + Decode("\u0012", "÷y\u0010¦w¢9\t") + uri2.Port.ToString();
+						authority = authority + Decode("\u0012", "÷y\u0010¦w¢9\t") + baseUri.Port.ToString();
 					}
-					baseUrl = uri2.Scheme + Decode("¦\u008C\u0085", "ewáÝù5m³]¨\u000C(Á") + text + Decode("k", "¨U©\u009CÇäê");
+					baseUrl = baseUri.Scheme + Decode("¦\u008C\u0085", "ewáÝù5m³]¨\u000C(Á") + authority + Decode("k", "¨U©\u009CÇäê");
 					return baseUrl + relativeUrl;
 				}
 				if ((!baseUrl.EndsWith(Decode(">", ""))))
@@ -910,9 +907,9 @@ namespace WelreLio.Sys
 
 		public static string ComputeMd5Base64(string value)
 		{
-			MD5 mD = MD5.Create();
+			MD5 md5 = MD5.Create();
 			byte[] bytes = Encoding.UTF8.GetBytes(value);
-			return Convert.ToBase64String(mD.ComputeHash(bytes));
+			return Convert.ToBase64String(md5.ComputeHash(bytes));
 		}
 
 		public static int ParseHex(string value)
@@ -961,8 +958,8 @@ namespace WelreLio.Sys
 		{
 			try
 			{
-				int num = char.ConvertToUtf32(value.ToString() ?? "", 0);
-				if (num >= 65024 && num <= 65039)
+				int codePoint = char.ConvertToUtf32(value.ToString() ?? "", 0);
+				if (codePoint >= 65024 && codePoint <= 65039)
 				{
 					return true;
 				}
@@ -1001,23 +998,23 @@ namespace WelreLio.Sys
 						return -1L;
 					}
 				}
-				string text = emoji.Substring(0, 1);
+				string firstChar = emoji.Substring(0, 1);
 				if (IsVariationSelector(emoji[1]))
 				{
-					return GetEmojiCode(text);
+					return GetEmojiCode(firstChar);
 				}
-				if (GetEmojiCode(text) >= 0L)
+				if (GetEmojiCode(firstChar) >= 0L)
 				{
 					return -1L;
 				}
 			}
 			if (((emoji.Length == 4 && char.IsSurrogate(emoji[0])) && (char.IsSurrogate(emoji[1]) && char.IsSurrogate(emoji[2])) && char.IsSurrogate(emoji[3])))
 			{
-				long num = GetEmojiCode(emoji.Substring(0, 2));
-				long num2 = GetEmojiCode(emoji.Substring(2, 2));
-				if ((num >= 0L && num2 >= 0L))
+				long firstCode = GetEmojiCode(emoji.Substring(0, 2));
+				long secondCode = GetEmojiCode(emoji.Substring(2, 2));
+				if ((firstCode >= 0L && secondCode >= 0L))
 				{
-					return (num << 32) + num2;
+					return (firstCode << 32) + secondCode;
 				}
 			}
 			return -1L;
