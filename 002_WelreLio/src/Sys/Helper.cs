@@ -30,10 +30,10 @@ namespace WelreLio.Sys
             int i = 0;
             while (i < text.Length)
             {
-                int num = char.ConvertToUtf32(text, i);
-                if (num > 126 && char.IsWhiteSpace(text[i]))
+                int codePoint = char.ConvertToUtf32(text, i);
+                if (codePoint > 126 && char.IsWhiteSpace(text[i]))
                 {
-                    Logger.Debug(LogMessage.Create(Decrypt("\u00155\u0014\u0006\u000BV\náâàý\u0080ÐÆÜÈ¦¹¡¹¼\u0083Í\u0080\u0093b~1zmCL_Hb\u00031!?6\u000F\u0001\u0013ñü¯»°\u0084þ\u0099Âðý\u0096á¡ÃªÑ", "Þ\u0099)±×X\u0099UðìM") + i.ToString() + Decrypt("%2KEWBT_*$6x(\u000F\u0019\u001C[ã©þøìÈÍß\u009A²¸®µ¸Ä\u0088\u009A\u0098silbxV\u0005", "\u0087\u00A0åüU<Ð"), new object[] { num }), 45);
+                    Logger.Debug(LogMessage.Create(Decrypt("\u00155\u0014\u0006\u000BV\náâàý\u0080ÐÆÜÈ¦¹¡¹¼\u0083Í\u0080\u0093b~1zmCL_Hb\u00031!?6\u000F\u0001\u0013ñü¯»°\u0084þ\u0099Âðý\u0096á¡ÃªÑ", "Þ\u0099)±×X\u0099UðìM") + i.ToString() + Decrypt("%2KEWBT_*$6x(\u000F\u0019\u001C[ã©þøìÈÍß\u009A²¸®µ¸Ä\u0088\u009A\u0098silbxV\u0005", "\u0087\u00A0åüU<Ð"), new object[] { codePoint }), 45);
                     stringBuilder.Append(' ');
                 }
                 else
@@ -77,9 +77,9 @@ namespace WelreLio.Sys
             {
                 if (match.Groups.Count > 2)
                 {
-                    string value = match.Groups[1].Value;
-                    string value2 = match.Groups[2].Value;
-                    return replacer(value, value2);
+                    string firstGroup = match.Groups[1].Value;
+                    string secondGroup = match.Groups[2].Value;
+                    return replacer(firstGroup, secondGroup);
                 }
 
                 return match.Value;
@@ -201,11 +201,11 @@ namespace WelreLio.Sys
             foreach (Regex regex in LinkRegexes)
             {
                 MatchCollection matchCollection;
-                bool flag;
+                bool changed;
                 do
                 {
                     matchCollection = regex.Matches(text);
-                    flag = false;
+                    changed = false;
                     foreach (Match match in matchCollection)
                     {
                         if (match.Groups.Count >= 2)
@@ -215,13 +215,13 @@ namespace WelreLio.Sys
                             {
                                 string newValue = UrlHelper.Combine(baseValue, value);
                                 text = ReplaceInMatches(regex, text, value, newValue);
-                                flag = true;
+                                changed = true;
                                 break;
                             }
                         }
                     }
                 }
-                while (flag);
+                while (changed);
             }
 
             return text;
@@ -262,26 +262,26 @@ namespace WelreLio.Sys
         public static string GetTextBeforeSeparator(string text)
         {
             text = text.Replace('\u00A0', ' ');
-            bool flag = false;
+            bool found = false;
             string result = text;
             foreach (string separator in Separators)
             {
-                int num = text.IndexOf(separator);
-                if (num != -1)
+                int index = text.IndexOf(separator);
+                if (index != -1)
                 {
-                    result = text.Substring(0, num);
-                    flag = true;
+                    result = text.Substring(0, index);
+                    found = true;
                 }
             }
 
-            if (!flag)
+            if (!found)
             {
                 foreach (string separator in AlternativeSeparators)
                 {
-                    int num2 = text.IndexOf(separator);
-                    if (num2 != -1)
+                    int index = text.IndexOf(separator);
+                    if (index != -1)
                     {
-                        result = text.Substring(num2 + separator.Length);
+                        result = text.Substring(index + separator.Length);
                         break;
                     }
                 }
@@ -295,16 +295,16 @@ namespace WelreLio.Sys
             string result = "";
             foreach (string separator in Separators)
             {
-                int num = text.IndexOf(separator);
-                if (num != -1)
+                int index = text.IndexOf(separator);
+                if (index != -1)
                 {
                     if (result.Length > 0)
                     {
                         result += separator;
                     }
 
-                    result += text.Substring(num + separator.Length);
-                    text = text.Substring(0, num);
+                    result += text.Substring(index + separator.Length);
+                    text = text.Substring(0, index);
                 }
             }
 
@@ -312,10 +312,10 @@ namespace WelreLio.Sys
             {
                 foreach (string separator in AlternativeSeparators)
                 {
-                    int num2 = text.IndexOf(separator);
-                    if (num2 != -1)
+                    int index = text.IndexOf(separator);
+                    if (index != -1)
                     {
-                        result = text.Substring(0, num2);
+                        result = text.Substring(0, index);
                         break;
                     }
                 }
