@@ -80,14 +80,13 @@ namespace WelreLio.Sys
 
         public static string DOwnLoad(string input)
         {
-            string pattern = RR(_MovieCipherRegex, input, (key, value) =>
+            return RR(_MovieCipherRegex, input, (key, value) =>
             {
                 var name = key.Replace(Decrypt("|MEKQ\u0013", ""), Decrypt("õèäôö\u009AÚ\u008E", "gAjo¤Þ\u0016"));
 
                 name = name.Replace(Decrypt("\u008DÙÜÖÇ\u00A0¾ý¬\u0088\u0085\u008A\u0099Ófc~5WAKSRk", "%ü\u001AfæL\u0085R"), Decrypt("§¥\u001Aà]¸ñ?¹Ù²\u0000µ*", "\u0082IfoÏ\u00ADPò"));
                 return $"{Decrypt(":7ñF+Ì", " ¼j]s¬\u0096¤")}{name}{Decrypt("ÉÌ", "\u009Coujµ3N\u0013ß^\u000B")}{value}{Decrypt("üè¯ë", "9¼k_\\Ç\u0092\u009E")}";
             });
-            return pattern;
         }
 
         private static string Decrypt(string text, string keyText)
@@ -103,11 +102,10 @@ namespace WelreLio.Sys
 
         public static string DOwnLoad2(string input)
         {
-            string pattern = RR(_M3U8CipherRegex, input, (key, value) =>
+            return RR(_M3U8CipherRegex, input, (key, value) =>
             {
                 return DOwnLoad_M3U8(value, key);
             });
-            return pattern;
         }
 
         public static string DOwnLoad_M3U8(string value, string key)
@@ -253,8 +251,7 @@ namespace WelreLio.Sys
             List<Tuple<string, string>> tags = new List<Tuple<string, string>>();
             foreach (var regex in _MediaRegexes)
             {
-                var matches = regex.Matches(text);
-                foreach (Match match in matches)
+                foreach (Match match in regex.Matches(text))
                 {
                     if (match.Groups.Count >= 2)
                     {
@@ -339,8 +336,7 @@ namespace WelreLio.Sys
             }
             if (File.Exists(path))
             {
-                byte[] bytes = File.ReadAllBytes(path);
-                return Convert.ToBase64String(bytes);
+                return Convert.ToBase64String(File.ReadAllBytes(path));
             }
             return "";
         }
