@@ -107,23 +107,23 @@ public static class HttpHelper
         {
             return await GetTitleAsync(httpWebResponse);
         }
-        int num = url.LastIndexOf('/');
-        if (num == url.Length - 1)
+        int lastSlash = url.LastIndexOf('/');
+        if (lastSlash == url.Length - 1)
         {
-            url = url.Substring(0, num);
-            num = url.LastIndexOf('/');
+            url = url.Substring(0, lastSlash);
+            lastSlash = url.LastIndexOf('/');
         }
-        if (num == -1)
+        if (lastSlash == -1)
         {
             return null;
         }
-        string text = url.Substring(num + 1);
-        int num2 = text.LastIndexOf('.');
-        if (num2 == -1)
+        string text = url.Substring(lastSlash + 1);
+        int lastDot = text.LastIndexOf('.');
+        if (lastDot == -1)
         {
             return text;
         }
-        return text.Substring(0, num2);
+        return text.Substring(0, lastDot);
     }
 
     /// <summary>
@@ -139,21 +139,21 @@ public static class HttpHelper
         {
             try
             {
-                string[] array = url.Substring(url.ToLowerInvariant().IndexOf(GitHubHost) + GitHubHost.Length + 1).Split(new char[1] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-                if (array.Length == 1)
+                string[] segments = url.Substring(url.ToLowerInvariant().IndexOf(GitHubHost) + GitHubHost.Length + 1).Split(new char[1] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+                if (segments.Length == 1)
                 {
-                    if (SpecialPages.Contains(array[0]))
+                    if (SpecialPages.Contains(segments[0]))
                     {
-                        result = Decrypt("", "z¶ÅTÙÄL\u0098\u001BÇ§\u0004¸M") + array[0][0].ToString().ToUpperInvariant() + array[0].Substring(1);
+                        result = Decrypt("", "z¶ÅTÙÄL\u0098\u001BÇ§\u0004¸M") + segments[0][0].ToString().ToUpperInvariant() + segments[0].Substring(1);
                     }
                     else
                     {
-                        result = Decrypt("\u0005", "]ÓRÁ´¯\u009EAÍ\u0019BØ") + array[0];
+                        result = Decrypt("\u0005", "]ÓRÁ´¯\u009EAÍ\u0019BØ") + segments[0];
                     }
                 }
                 else
                 {
-                    result = Decrypt("ã", "") + array[0] + Decrypt("", "(ÄggT\u001AJ5");
+                    result = Decrypt("ã", "") + segments[0] + Decrypt("", "(ÄggT\u001AJ5");
                 }
             }
             catch
@@ -200,54 +200,54 @@ public static class HttpHelper
                 encoding = Encoding.UTF8;
             }
             StreamReader streamReader = new StreamReader(stream, encoding);
-            char[] array = new char[256];
-            string[] array2 = new string[3]
+            char[] buffer = new char[256];
+            string[] chunks = new string[3]
             {
                 "",
                 "",
                 ""
             };
             string result = "";
-            string text = "";
-            bool flag = false;
-            int read = await streamReader.ReadAsync(array, 0, 256);
+            string attributeValue = "";
+            bool attributeFound = false;
+            int read = await streamReader.ReadAsync(buffer, 0, 256);
             while (read > 0)
             {
-                string text2 = new string(array, 0, read);
-                array2[0] = array2[1];
-                array2[1] = array2[2];
-                array2[2] = text2;
-                string text3 = array2[0] + array2[1] + array2[2];
+                string chunk = new string(buffer, 0, read);
+                chunks[0] = chunks[1];
+                chunks[1] = chunks[2];
+                chunks[2] = chunk;
+                string window = chunks[0] + chunks[1] + chunks[2];
                 string text4 = Decrypt("·ÿüÔÆ\u008EÅÎ¬º´ª«\u009FÐÖ\u0094d0eqkJH\u0016\u001B!&>#;\u000B\u0018NX", "");
-                if (text3.ToLower().Contains(text4))
+                if (window.ToLower().Contains(text4))
                 {
-                    int num = text3.IndexOf(text4) + text4.Length;
-                    for (int j = num; j < text3.Length - 1; j++)
+                    int valueIndex = window.IndexOf(text4) + text4.Length;
+                    for (int j = valueIndex; j < window.Length - 1; j++)
                     {
-                        if (text3[j] == '"' && text3[j + 1] == '>')
+                        if (window[j] == '"' && window[j + 1] == '>')
                         {
-                            flag = true;
+                            attributeFound = true;
                             break;
                         }
                     }
-                    if (flag)
+                    if (attributeFound)
                     {
-                        string text5 = "";
-                        while (text3[num] != '"')
+                        string rawAttributeValue = "";
+                        while (window[valueIndex] != '"')
                         {
-                            text5 += text3[num];
-                            num++;
+                            rawAttributeValue += window[valueIndex];
+                            valueIndex++;
                         }
-                        text = WebUtility.HtmlDecode(text5);
-                        Logger.Info(LogMessage.Create(Decrypt("", ""), new object[1] { text }));
+                        attributeValue = WebUtility.HtmlDecode(rawAttributeValue);
+                        Logger.Info(LogMessage.Create(Decrypt("", ""), new object[1] { attributeValue }));
                         break;
                     }
-                    read = await streamReader.ReadAsync(array, 0, 256);
+                    read = await streamReader.ReadAsync(buffer, 0, 256);
                     continue;
                 }
-                if (text3.ToLower().Contains(Decrypt("IS÷ãåôú\u0098", "Ì3\u00A0ÔON\u009E\u0018")))
+                if (window.ToLower().Contains(Decrypt("IS÷ãåôú\u0098", "Ì3\u00A0ÔON\u009E\u0018")))
                 {
-                    Match match = Regex.Match(text3, Decrypt("ñ\u00A0²\u0096\u0085\u0095ÉÖ]S(F\t\0", "{u$¸Z\u0080o\u009F"), RegexOptions.IgnoreCase);
+                    Match match = Regex.Match(window, Decrypt("ñ\u00A0²\u0096\u0085\u0095ÉÖ]S(F\t\0", "{u$¸Z\u0080o\u009F"), RegexOptions.IgnoreCase);
                     if (match.Success)
                     {
                         result = WebUtility.HtmlDecode(match.Groups[1].Value);
@@ -255,24 +255,24 @@ public static class HttpHelper
                         break;
                     }
                 }
-                read = await streamReader.ReadAsync(array, 0, 256);
+                read = await streamReader.ReadAsync(buffer, 0, 256);
             }
-            string text6 = (flag ? text : result);
+            string title = (attributeFound ? attributeValue : result);
             await streamReader.ReadToEndAsync();
             response.Close();
             streamReader.Close();
-            if (text6 == null || text6.Trim().Length == 0)
+            if (title == null || title.Trim().Length == 0)
             {
                 return null;
             }
-            text6 = text6.Replace(Decrypt("\u0003", "ü®Õ\u008C\u0090s"), "");
-            text6 = text6.Replace(Decrypt("V", ""), "");
-            text6 = text6.Trim();
-            while (text6.Contains(Decrypt("òù", "Yà<\\ó")))
+            title = title.Replace(Decrypt("\u0003", "ü®Õ\u008C\u0090s"), "");
+            title = title.Replace(Decrypt("V", ""), "");
+            title = title.Trim();
+            while (title.Contains(Decrypt("òù", "Yà<\\ó")))
             {
-                text6 = text6.Replace(Decrypt("ôû", "\"8p\nPLÄÝ\u0094¶\u0094"), Decrypt("Å", "\u00AD\"\u00ADhE&¸\u009A<g"));
+                title = title.Replace(Decrypt("ôû", "\"8p\nPLÄÝ\u0094¶\u0094"), Decrypt("Å", "\u00AD\"\u00ADhE&¸\u009A<g"));
             }
-            return text6;
+            return title;
         }
         return null;
     }
@@ -309,14 +309,14 @@ public static class HttpHelper
                 encoding = Encoding.UTF8;
             }
             StreamReader streamReader = new StreamReader(responseStream, encoding);
-            int num = 4096;
+            int bufferSize = 4096;
             StringBuilder stringBuilder = new StringBuilder();
-            char[] array = new char[num];
-            int num2 = streamReader.Read(array, 0, num);
-            while (num2 > 0)
+            char[] buffer = new char[bufferSize];
+            int charsRead = streamReader.Read(buffer, 0, bufferSize);
+            while (charsRead > 0)
             {
-                stringBuilder.Append(array, 0, num2);
-                num2 = streamReader.Read(array, 0, num);
+                stringBuilder.Append(buffer, 0, charsRead);
+                charsRead = streamReader.Read(buffer, 0, bufferSize);
             }
             streamReader.ReadToEnd();
             response.Close();
@@ -359,15 +359,15 @@ public static class HttpHelper
     {
         string host = StringUtils.GetHost(url);
         string result = null;
-        int num = url.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
-        int num2 = url.IndexOf(Decrypt("\u0015", "~N\u009E¾Åe\u001C"), num, StringComparison.InvariantCultureIgnoreCase);
-        if (num2 != -1)
+        int start = url.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
+        int end = url.IndexOf(Decrypt("\u0015", "~N\u009E¾Åe\u001C"), start, StringComparison.InvariantCultureIgnoreCase);
+        if (end != -1)
         {
-            result = url.Substring(num, num2 - num);
+            result = url.Substring(start, end - start);
         }
         else
         {
-            result = url.Substring(num);
+            result = url.Substring(start);
         }
         return result;
     }
@@ -375,22 +375,22 @@ public static class HttpHelper
     private static string ExtractQueryValue(string url)
     {
         string result = null;
-        int num = url.IndexOf(Decrypt("", "Ù\u0083ð\u0011é~"), StringComparison.InvariantCultureIgnoreCase);
-        if (num != -1)
+        int start = url.IndexOf(Decrypt("", "Ù\u0083ð\u0011é~"), StringComparison.InvariantCultureIgnoreCase);
+        if (start != -1)
         {
-            num += 5;
-            int num2 = url.IndexOf(Decrypt("L", "ÞìÒÔ'\u0087ë\u0090±"), num, StringComparison.InvariantCultureIgnoreCase);
-            if (num2 == -1)
+            start += 5;
+            int end = url.IndexOf(Decrypt("L", "ÞìÒÔ'\u0087ë\u0090±"), start, StringComparison.InvariantCultureIgnoreCase);
+            if (end == -1)
             {
-                num2 = url.IndexOf(Decrypt("N", "4a\u00938=\u0098a¬,z0"), num, StringComparison.InvariantCultureIgnoreCase);
+                end = url.IndexOf(Decrypt("N", "4a\u00938=\u0098a¬,z0"), start, StringComparison.InvariantCultureIgnoreCase);
             }
-            if (num2 != -1)
+            if (end != -1)
             {
-                result = url.Substring(num, num2 - num);
+                result = url.Substring(start, end - start);
             }
             else
             {
-                result = url.Substring(num);
+                result = url.Substring(start);
             }
             if (!StringUtils.IsAllDigits(result))
             {
@@ -403,26 +403,26 @@ public static class HttpHelper
     private static string ExtractPathId(string url)
     {
         string result = null;
-        int num = url.IndexOf(Decrypt("\u0007I{", ""), StringComparison.InvariantCultureIgnoreCase);
-        if (num == -1)
+        int start = url.IndexOf(Decrypt("\u0007I{", ""), StringComparison.InvariantCultureIgnoreCase);
+        if (start == -1)
         {
-            num = url.IndexOf(Decrypt("µ×\u0087", "í©£_]©\u0018 ?8"), StringComparison.InvariantCultureIgnoreCase);
+            start = url.IndexOf(Decrypt("µ×\u0087", "í©£_]©\u0018 ?8"), StringComparison.InvariantCultureIgnoreCase);
         }
-        if (num == -1)
+        if (start == -1)
         {
-            num = url.IndexOf(Decrypt("\rD\u0004", "§\u009D\u0088]\u0002~b¸0xn\u000C}"), StringComparison.InvariantCultureIgnoreCase);
+            start = url.IndexOf(Decrypt("\rD\u0004", "§\u009D\u0088]\u0002~b¸0xn\u000C}"), StringComparison.InvariantCultureIgnoreCase);
         }
-        if (num != -1)
+        if (start != -1)
         {
-            num += 3;
-            int num2 = url.IndexOf(Decrypt("P", "µ»9Ëè\r\u009A"), num, StringComparison.InvariantCultureIgnoreCase);
-            if (num2 != -1)
+            start += 3;
+            int end = url.IndexOf(Decrypt("P", "µ»9Ëè\r\u009A"), start, StringComparison.InvariantCultureIgnoreCase);
+            if (end != -1)
             {
-                result = url.Substring(num, num2 - num);
+                result = url.Substring(start, end - start);
             }
             else
             {
-                result = url.Substring(num);
+                result = url.Substring(start);
             }
         }
         return result;
