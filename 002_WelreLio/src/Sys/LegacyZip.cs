@@ -48,18 +48,18 @@ namespace WelreLio.Sys
             {
                 foreach (ZipEntry item in zipFile)
                 {
-                    string text = PathSanitizer.Sanitize(item.FileName, true, true);
-                    if (text != item.FileName)
+                    string safeName = PathSanitizer.Sanitize(item.FileName, true, true);
+                    if (safeName != item.FileName)
                     {
-                        log(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "") + item.FileName + Unscramble("\u001C4#%0\u007F", "ã¤¥\u000Eëm-\u0085\u0013ªÎ=Âø·H>\u000B") + text + Unscramble("ç", ""));
+                        log(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "") + item.FileName + Unscramble("\u001C4#%0\u007F", "ã¤¥\u000Eëm-\u0085\u0013ªÎ=Âø·H>\u000B") + safeName + Unscramble("ç", ""));
                     }
                     if (item.IsDirectory)
                     {
-                        createDirectory(text);
+                        createDirectory(safeName);
                     }
-                    else if (!isUpToDate(text, item.LastModified))
+                    else if (!isUpToDate(safeName, item.LastModified))
                     {
-                        using Stream target = openFile(text);
+                        using Stream target = openFile(safeName);
                         item.Extract(target);
                     }
                 }
@@ -69,56 +69,56 @@ namespace WelreLio.Sys
         [Obsolete("Don't use this method as it relies on DotNetZip which is proven unreliable. " + "Kept only for BrainZip import.")]
         public static Dictionary<string, string> ImportBrainZip(string zipPath, string targetDirectory, int maxPathLength, Action<int> reportProgress)
         {
-            Dictionary<string, string> dictionary = new Dictionary<string, string>();
+            Dictionary<string, string> renames = new Dictionary<string, string>();
             string path = zipPath;
             ReadOptions options = new ReadOptions();
             options.Encoding = EntryNameEncoding.Instance;
             using (ZipFile zipFile = ZipFile.Read(path, options))
             {
                 int count = zipFile.Count;
-                int num = 0;
+                int processedCount = 0;
                 foreach (ZipEntry zipEntry in zipFile)
                 {
-                    string text = zipEntry.FileName.Replace('\\', '/');
-                    string text2 = PathSanitizer.Sanitize(text, true, false);
-                    if (text2 != text)
+                    string entryName = zipEntry.FileName.Replace('\\', '/');
+                    string sanitizedName = PathSanitizer.Sanitize(entryName, true, false);
+                    if (sanitizedName != entryName)
                     {
-                        dictionary[ZipRoutines.GetLastSegment(text)] = ZipRoutines.GetLastSegment(text2);
-                        Logger.Info(LogMessage.Create(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "Ä\u0099Æ\u008DÁiu\u001Cðø'\u007F¶ëî¯/") + ZipRoutines.GetLastSegment(text) + Unscramble("2nISF\u0015", "QW\u000E[Y3ð(") + ZipRoutines.GetLastSegment(text2) + Unscramble("ë", "\u000B\u0088\u0012 þî©Gz¡f"), Array.Empty<object>()), 84);
+                        renames[ZipRoutines.GetLastSegment(entryName)] = ZipRoutines.GetLastSegment(sanitizedName);
+                        Logger.Info(LogMessage.Create(Unscramble("àÜ°«¯¶µ\u008D\u008DÑ\u0091lkkr}O\nWQS##56\u0007I", "Ä\u0099Æ\u008DÁiu\u001Cðø'\u007F¶ëî¯/") + ZipRoutines.GetLastSegment(entryName) + Unscramble("2nISF\u0015", "QW\u000E[Y3ð(") + ZipRoutines.GetLastSegment(sanitizedName) + Unscramble("ë", "\u000B\u0088\u0012 þî©Gz¡f"), Array.Empty<object>()), 84);
                     }
-                    string text3 = text2.Substring(text2.IndexOf('/', text2.IndexOf('/') + 1) + 1);
-                    if (text3.Length > maxPathLength)
+                    string relativePath = sanitizedName.Substring(sanitizedName.IndexOf('/', sanitizedName.IndexOf('/') + 1) + 1);
+                    if (relativePath.Length > maxPathLength)
                     {
-                        string[] array = text3.Split('/');
-                        string[] array2 = new string[array.Length];
-                        Array.Copy(array, array2, array.Length);
-                        for (int i = 0; i < array2.Length; i++)
+                        string[] segments = relativePath.Split('/');
+                        string[] shortenedSegments = new string[segments.Length];
+                        Array.Copy(segments, shortenedSegments, segments.Length);
+                        for (int i = 0; i < shortenedSegments.Length; i++)
                         {
-                            if (dictionary.ContainsKey(array[i]))
+                            if (renames.ContainsKey(segments[i]))
                             {
-                                array2[i] = dictionary[array[i]];
+                                shortenedSegments[i] = renames[segments[i]];
                             }
                         }
-                        text3 = string.Join(Unscramble("\u0013", "\u0089÷Ok¯ò\u0013"), array2);
-                        for (int num2 = text3.Length; num2 > maxPathLength; num2 = text3.Length)
+                        relativePath = string.Join(Unscramble("\u0013", "\u0089÷Ok¯ò\u0013"), shortenedSegments);
+                        for (int previousLength = relativePath.Length; previousLength > maxPathLength; previousLength = relativePath.Length)
                         {
-                            string text4 = array2.OrderByDescending((string part) => part.Length).First();
-                            int num3 = Array.IndexOf(array2, text4);
-                            array2[num3] = ShortenName(array2[num3].TrimStart('.'));
-                            text3 = string.Join(Unscramble(">", "(¿ÖR\u008E\u0093\u007F;'z1ØÌ"), array2);
-                            if (text3.Length == num2)
+                            string longestPart = shortenedSegments.OrderByDescending((string part) => part.Length).First();
+                            int longestIndex = Array.IndexOf(shortenedSegments, longestPart);
+                            shortenedSegments[longestIndex] = ShortenName(shortenedSegments[longestIndex].TrimStart('.'));
+                            relativePath = string.Join(Unscramble(">", "(¿ÖR\u008E\u0093\u007F;'z1ØÌ"), shortenedSegments);
+                            if (relativePath.Length == previousLength)
                             {
-                                throw new Exception(Unscramble("tJFQ`$/;2\u000C\u001EQ\u001A\u001A¦þüôÐÝÕÙÛ¡ì¶´\u008E\u009D\u0088\u009EÝqc3|H\\\u0015\u0016", "_Ûxp¡`R\u008F+.p\u001D9") + text);
+                                throw new Exception(Unscramble("tJFQ`$/;2\u000C\u001EQ\u001A\u001A¦þüôÐÝÕÙÛ¡ì¶´\u008E\u009D\u0088\u009EÝqc3|H\\\u0015\u0016", "_Ûxp¡`R\u008F+.p\u001D9") + entryName);
                             }
                         }
-                        for (int j = 0; j < array2.Length; j++)
+                        for (int j = 0; j < shortenedSegments.Length; j++)
                         {
-                            if (array2[j] != array[j])
+                            if (shortenedSegments[j] != segments[j])
                             {
-                                if (!dictionary.ContainsKey(array[j]) || dictionary[array[j]] != array2[j])
+                                if (!renames.ContainsKey(segments[j]) || renames[segments[j]] != shortenedSegments[j])
                                 {
-                                    Logger.Info(LogMessage.Create(Unscramble("n,$ -\u0005\t\u0007\u001B\u001B£ìøôú\u0089ËÛ×¦¬¢¹¿\u0088\u0089Ó", "") + array[j] + Unscramble("'zz<", "÷A+¢õ».") + array2[j], Array.Empty<object>()), 126);
-                                    dictionary[array[j]] = array2[j];
+                                    Logger.Info(LogMessage.Create(Unscramble("n,$ -\u0005\t\u0007\u001B\u001B£ìøôú\u0089ËÛ×¦¬¢¹¿\u0088\u0089Ó", "") + segments[j] + Unscramble("'zz<", "÷A+¢õ».") + shortenedSegments[j], Array.Empty<object>()), 126);
+                                    renames[segments[j]] = shortenedSegments[j];
                                 }
                             }
                         }
@@ -129,103 +129,103 @@ namespace WelreLio.Sys
                 while (p)
                 {
                     p = false;
-                    bool flag = false;
-                    HashSet<string> hashSet = new HashSet<string>();
-                    HashSet<string> hashSet2 = new HashSet<string>();
-                    foreach (ZipEntry zipEntry2 in zipFile)
+                    bool collisionFound = false;
+                    HashSet<string> filePaths = new HashSet<string>();
+                    HashSet<string> directoryPaths = new HashSet<string>();
+                    foreach (ZipEntry zipEntry in zipFile)
                     {
-                        string text5 = zipEntry2.FileName.Replace('\\', '/');
-                        if (!text5.StartsWith(Unscramble("ùÏÁÑÈí", ""), StringComparison.InvariantCultureIgnoreCase))
+                        string entryName = zipEntry.FileName.Replace('\\', '/');
+                        if (!entryName.StartsWith(Unscramble("ùÏÁÑÈí", ""), StringComparison.InvariantCultureIgnoreCase))
                         {
                             continue;
                         }
-                        string[] array3 = text5.Split('/');
-                        if (array3.Length < 3)
+                        string[] segments = entryName.Split('/');
+                        if (segments.Length < 3)
                         {
                             continue;
                         }
-                        for (int k = 3; k < array3.Length + 1; k++)
+                        for (int k = 3; k < segments.Length + 1; k++)
                         {
-                            string[] array4 = new string[k];
+                            string[] prefixSegments = new string[k];
                             for (int l = 0; l < k; l++)
                             {
-                                array4[l] = array3[l];
+                                prefixSegments[l] = segments[l];
                             }
-                            string text6 = ApplyRenames(Path.Combine(array4), dictionary);
-                            bool num4 = k == array3.Length && zipEntry2.IsDirectory || k < array3.Length;
-                            bool flag2 = false;
-                            if (num4)
+                            string prefixPath = ApplyRenames(Path.Combine(prefixSegments), renames);
+                            bool isDirectory = k == segments.Length && zipEntry.IsDirectory || k < segments.Length;
+                            bool collides = false;
+                            if (isDirectory)
                             {
-                                if (hashSet.Contains(text6))
+                                if (filePaths.Contains(prefixPath))
                                 {
-                                    flag2 = true;
+                                    collides = true;
                                 }
                             }
-                            else if (hashSet.Contains(text6) || hashSet2.Contains(text6))
+                            else if (filePaths.Contains(prefixPath) || directoryPaths.Contains(prefixPath))
                             {
-                                flag2 = true;
+                                collides = true;
                             }
-                            if (flag2)
+                            if (collides)
                             {
-                                flag = true;
-                                string text7 = array4[array4.Length - 1];
-                                string text8 = MakeUniqueName(dictionary[text7]);
-                                Logger.Info(LogMessage.Create(Unscramble("", "Ö÷Ý)ãÂË{") + text7 + Unscramble("\u008BÆÖà", "½¾mÁ-,\"\u009FÉW²{Ì") + text8, Array.Empty<object>()), 180);
-                                dictionary[text7] = text8;
+                                collisionFound = true;
+                                string lastSegment = prefixSegments[prefixSegments.Length - 1];
+                                string uniqueName = MakeUniqueName(renames[lastSegment]);
+                                Logger.Info(LogMessage.Create(Unscramble("", "Ö÷Ý)ãÂË{") + lastSegment + Unscramble("\u008BÆÖà", "½¾mÁ-,\"\u009FÉW²{Ì") + uniqueName, Array.Empty<object>()), 180);
+                                renames[lastSegment] = uniqueName;
                             }
-                            else if (num4)
+                            else if (isDirectory)
                             {
-                                hashSet2.Add(text6);
+                                directoryPaths.Add(prefixPath);
                             }
                             else
                             {
-                                hashSet.Add(text6);
+                                filePaths.Add(prefixPath);
                             }
                         }
                     }
-                    p = flag;
+                    p = collisionFound;
                 }
-                foreach (ZipEntry zipEntry3 in zipFile)
+                foreach (ZipEntry zipEntry in zipFile)
                 {
-                    string text9 = zipEntry3.FileName.Replace('\\', '/');
-                    if (text9.StartsWith(Unscramble("\t\u001F\u0011áø½", ""), ignoreCase: true, CultureInfo.InvariantCulture))
+                    string entryPath = zipEntry.FileName.Replace('\\', '/');
+                    if (entryPath.StartsWith(Unscramble("\t\u001F\u0011áø½", ""), ignoreCase: true, CultureInfo.InvariantCulture))
                     {
-                        text9 = ApplyRenames(text9, dictionary);
+                        entryPath = ApplyRenames(entryPath, renames);
                     }
-                    string path2 = Path.Combine(targetDirectory, text9);
-                    if (zipEntry3.IsDirectory)
+                    string targetPath = Path.Combine(targetDirectory, entryPath);
+                    if (zipEntry.IsDirectory)
                     {
-                        Directory.CreateDirectory(path2);
+                        Directory.CreateDirectory(targetPath);
                     }
                     else
                     {
-                        Directory.CreateDirectory(Directory.GetParent(path2).FullName);
-                        using FileStream target = File.Create(path2);
-                        zipEntry3.Extract(target);
+                        Directory.CreateDirectory(Directory.GetParent(targetPath).FullName);
+                        using FileStream target = File.Create(targetPath);
+                        zipEntry.Extract(target);
                     }
-                    num++;
-                    int percent = (int)Math.Round((double)(100 * num) / count);
+                    processedCount++;
+                    int percent = (int)Math.Round((double)(100 * processedCount) / count);
                     reportProgress(percent);
                 }
             }
-            return dictionary;
+            return renames;
         }
 
         private static string MakeUniqueName(string fileName)
         {
             string extension = Path.GetExtension(fileName);
-            string text = fileName.Substring(0, fileName.Length - extension.Length);
-            if (text.Length < 2)
+            string baseName = fileName.Substring(0, fileName.Length - extension.Length);
+            if (baseName.Length < 2)
             {
                 return fileName;
             }
-            char c = (char)(65 + _suffixIndex);
+            char suffixLetter = (char)(65 + _suffixIndex);
             _suffixIndex++;
             if (_suffixIndex > 25)
             {
                 _suffixIndex = 0;
             }
-            return text.Substring(0, text.Length - 2) + Unscramble("#", "ÄJc\n1¦") + c.ToString() + extension;
+            return baseName.Substring(0, baseName.Length - 2) + Unscramble("#", "ÄJc\n1¦") + suffixLetter.ToString() + extension;
         }
 
         /// <summary>
@@ -234,15 +234,15 @@ namespace WelreLio.Sys
         [Obsolete("Kept only for BrainZip import.")]
         public static string ApplyRenames(string path, Dictionary<string, string> renames)
         {
-            string[] array = path.Split('/');
-            for (int i = 0; i < array.Length; i++)
+            string[] segments = path.Split('/');
+            for (int i = 0; i < segments.Length; i++)
             {
-                if (renames.ContainsKey(array[i]))
+                if (renames.ContainsKey(segments[i]))
                 {
-                    array[i] = renames[array[i]];
+                    segments[i] = renames[segments[i]];
                 }
             }
-            return Path.Combine(array);
+            return Path.Combine(segments);
         }
 
         private static readonly ILogger Logger = LoggerFactory.GetLogger(Unscramble("vAUuL$%=t2\u0011\u001CX1áìóúÙáÇÙÙ\u0096¾¸´¶\u0092\u0094", ""));
@@ -258,15 +258,15 @@ namespace WelreLio.Sys
         private static string RemoveInnerChars(string name)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            bool flag = true;
+            bool atWordStart = true;
             string text = name;
             for (int i = 0; i < text.Length; i++)
             {
                 char c = text[i];
-                if (flag || RemovableChars.IndexOf(c) == -1)
+                if (atWordStart || RemovableChars.IndexOf(c) == -1)
                 {
                     stringBuilder.Append(c);
-                    flag = (WordSeparators.IndexOf(c) != -1);
+                    atWordStart = (WordSeparators.IndexOf(c) != -1);
                 }
             }
             return stringBuilder.ToString();
@@ -301,19 +301,19 @@ namespace WelreLio.Sys
         private static string ShortenName(string fileName)
         {
             string extension = Path.GetExtension(fileName);
-            string text = fileName.Substring(0, fileName.Length - extension.Length);
-            int length = text.Length;
-            string text2 = text;
-            text2 = RemoveInnerChars(text2);
-            if (text2.Length == length)
+            string baseName = fileName.Substring(0, fileName.Length - extension.Length);
+            int length = baseName.Length;
+            string shortName = baseName;
+            shortName = RemoveInnerChars(shortName);
+            if (shortName.Length == length)
             {
-                text2 = RemoveFillerChars(text2);
-                if (text2.Length == length)
+                shortName = RemoveFillerChars(shortName);
+                if (shortName.Length == length)
                 {
-                    text2 = text2.Substring(0, (int)((float)text2.Length * 0.7f));
+                    shortName = shortName.Substring(0, (int)((float)shortName.Length * 0.7f));
                 }
             }
-            return text2 + extension;
+            return shortName + extension;
         }
     }
 }
