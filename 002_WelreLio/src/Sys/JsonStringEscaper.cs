@@ -9,8 +9,8 @@ namespace WelreLio.Sys
         {
             builder.Append(Unscramble(" ö", ".Å7Qé®fr"));
             StringBuilder stringBuilder = builder;
-            int num = c;
-            stringBuilder.Append(num.ToString(Unscramble("\u0092Å", ""), CultureInfo.InvariantCulture));
+            int charCode = c;
+            stringBuilder.Append(charCode.ToString(Unscramble("\u0092Å", ""), CultureInfo.InvariantCulture));
         }
 
         private static bool ShouldEscape(char c)
@@ -25,8 +25,8 @@ namespace WelreLio.Sys
                 return string.Empty;
             }
             StringBuilder builder = null;
-            int num = 0;
-            int num2 = 0;
+            int runStart = 0;
+            int runLength = 0;
             for (int i = 0; i < value.Length; i++)
             {
                 char c = value[i];
@@ -36,12 +36,12 @@ namespace WelreLio.Sys
                     {
                         builder = new StringBuilder(value.Length + 5);
                     }
-                    if (num2 > 0)
+                    if (runLength > 0)
                     {
-                        builder.Append(value, num, num2);
+                        builder.Append(value, runStart, runLength);
                     }
-                    num = i + 1;
-                    num2 = 0;
+                    runStart = i + 1;
+                    runLength = 0;
                     switch (c)
                     {
                         case '\r':
@@ -71,15 +71,15 @@ namespace WelreLio.Sys
                     }
                     continue;
                 }
-                num2++;
+                runLength++;
             }
             if (builder == null)
             {
                 return value;
             }
-            if (num2 > 0)
+            if (runLength > 0)
             {
-                builder.Append(value, num, num2);
+                builder.Append(value, runStart, runLength);
             }
             return builder.ToString();
         }
