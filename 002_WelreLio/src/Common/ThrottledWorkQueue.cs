@@ -106,21 +106,21 @@ namespace WelreLio.Common
 
     public void WaitUntilEmpty(string name = "")
     {
-        bool flag = false;
-        while (!flag)
+        bool isEmpty = false;
+        while (!isEmpty)
         {
-            int num;
+            int pendingCount;
             lock (syncRoot)
             {
-                num = pendingItems.Count;
+                pendingCount = pendingItems.Count;
             }
-            if (num == 0)
+            if (pendingCount == 0)
             {
-                flag = true;
+                isEmpty = true;
             }
             else if (!string.IsNullOrEmpty(name))
             {
-                Console.WriteLine(Decrypt("\u0080¿\u008C\u0098µ\u0095p^\u007FeuqCuS/!<>}IFR", "ÆRTjx") + name + Decrypt("", "") + string.Format("{0}", num));
+                Console.WriteLine(Decrypt("\u0080¿\u008C\u0098µ\u0095p^\u007FeuqCuS/!<>}IFR", "ÆRTjx") + name + Decrypt("", "") + string.Format("{0}", pendingCount));
                 Thread.Sleep(5000);
             }
         }
@@ -129,7 +129,7 @@ namespace WelreLio.Common
 
     private void ProcessItems(TItem item)
     {
-        bool flag;
+        bool hasNextItem;
         do
         {
             try
@@ -140,30 +140,30 @@ namespace WelreLio.Common
             {
                 Logger.Error(LogMessage.Create(Decrypt("XyoO\u000B]_`37%9C\u0011A\u0005_òåæþÕ\u0089ÑÙ\u009E\u00A0´°¿\u0091\u009C\u0086\u0099\u0093?,h+\\\"T\u0004@", "\u0003ld;2ÚPxÌ"), new object[] { typeof(TItem), ex.Message, ex.StackTrace }), 121);
             }
-            flag = false;
-            bool flag2 = false;
+            hasNextItem = false;
+            bool becameIdle = false;
             lock (syncRoot)
             {
                 if (pauseCount == 0 && pendingItems.Count > 0)
                 {
                     item = pendingItems.Dequeue();
-                    flag = true;
+                    hasNextItem = true;
                 }
                 else
                 {
                     runningCount--;
                     if (runningCount == 0)
                     {
-                        flag2 = true;
+                        becameIdle = true;
                     }
                 }
             }
-            if (flag2)
+            if (becameIdle)
             {
                 onIdle();
             }
         }
-        while (flag);
+        while (hasNextItem);
     }
 
     private static string Decrypt(string text, string key)
