@@ -38,22 +38,21 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         public static async Task<HttpWebResponse> __xx_x_x___xx_x__x_____x(string url, int timeout) {
             try {
                 WebRequest webRequest = WebRequest.Create(url);
-                if (!(webRequest is HttpWebRequest webRequest2)) {
+                if (!(webRequest is HttpWebRequest httpRequest)) {
                     _logger._xx_x_lorlerix_xx___x____xx(
                         WelreLio.___x_xx_x___xx__x__x._x____lorlerix___xx__x_x._____xx__x___x_x__x_x._x___xx_x_x_x_xx__xxxxxx(
                             Decode("", "ºÀK\u009F"), url), 21);
 
                     return null;
                 }
-                webRequest2.MaximumAutomaticRedirections = 10;
-                webRequest2.MaximumResponseHeadersLength = 4;
-                webRequest2.Timeout = timeout;
+                httpRequest.MaximumAutomaticRedirections = 10;
+                httpRequest.MaximumResponseHeadersLength = 4;
+                httpRequest.Timeout = timeout;
                 if (webRequest.RequestUri.Host.IndexOf(Decode("îàþüûÁÅÝ\u0094¢§¢", "ü¹dg\u0019")) != -1) {
-                    webRequest2.UserAgent = Decode("", "Äøm£\u0097à\u009E^");
-                    webRequest2.AutomaticDecompression = DecompressionMethods.GZip;
+                    httpRequest.UserAgent = Decode("", "Äøm£\u0097à\u009E^");
+                    httpRequest.AutomaticDecompression = DecompressionMethods.GZip;
                 }
-                WebResponse webResponse = await webRequest2.GetResponseAsync();
-                return (HttpWebResponse)webResponse;
+                return (HttpWebResponse)await httpRequest.GetResponseAsync();
             }
             catch (Exception ex) {
                 _logger._xx_x_lorlerix_xx___x____xx(
@@ -90,12 +89,12 @@ namespace WelreLio.___x_xx_x___xx__x__x {
             if (startIndex == -1) {
                 return null;
             }
-            string url2 = url.Substring(startIndex + 1);
-            int num = url2.LastIndexOf('.');
-            if (num == -1) {
-                return url2;
+            string lastSegment = url.Substring(startIndex + 1);
+            int dotIndex = lastSegment.LastIndexOf('.');
+            if (dotIndex == -1) {
+                return lastSegment;
             }
-            return url2.Substring(0, num);
+            return lastSegment.Substring(0, dotIndex);
         }
 
         private static string GetSpecialTitle(string url) {
@@ -103,19 +102,19 @@ namespace WelreLio.___x_xx_x___xx__x__x {
 
             if (WelreLio.Sys.StringUtils.GetHost(url).Equals(_specialType, StringComparison.InvariantCultureIgnoreCase)) {
                 try {
-                    string[] array = url.Substring(url.ToLowerInvariant().IndexOf(_specialType) + _specialType.Length + 1).Split(new[] {
+                    string[] segments = url.Substring(url.ToLowerInvariant().IndexOf(_specialType) + _specialType.Length + 1).Split(new[] {
                         '/'
                     }, StringSplitOptions.RemoveEmptyEntries);
-                    if (array.Length == 1) {
-                        if (_knownPages.Contains(array[0])) {
-                            result = Decode("Óùüè×ÏÃ\u0098", "") + array[0][0].ToString().ToUpperInvariant() + array[0].Substring(1);
+                    if (segments.Length == 1) {
+                        if (_knownPages.Contains(segments[0])) {
+                            result = Decode("Óùüè×ÏÃ\u0098", "") + segments[0][0].ToString().ToUpperInvariant() + segments[0].Substring(1);
                         }
                         else {
-                            result = Decode("n", "EJ}!\u0002§?A\u000B") + array[0];
+                            result = Decode("n", "EJ}!\u0002§?A\u000B") + segments[0];
                         }
                     }
                     else {
-                        result = Decode("M", "ÇcJ\u0097>+é") + array[0] + Decode("", "");
+                        result = Decode("M", "ÇcJ\u0097>+é") + segments[0] + Decode("", "");
                     }
                 }
                 catch {
@@ -141,26 +140,26 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         public static async Task<string> _x____xxx_xx_lorlerix___x_x(HttpWebResponse response) {
             if (response != null) {
                 Stream stream = response.GetResponseStream();
-                string text = response.CharacterSet;
-                if (text.StartsWith(Decode("«º¿ÚÆ>8-6", ""), StringComparison.OrdinalIgnoreCase)) {
-                    text = Decode("YG\\lp", "\u0095fâMäF=|");
+                string charset = response.CharacterSet;
+                if (charset.StartsWith(Decode("«º¿ÚÆ>8-6", ""), StringComparison.OrdinalIgnoreCase)) {
+                    charset = Decode("YG\\lp", "\u0095fâMäF=|");
                 }
                 else {
                     for (int i = 0; i < _charsetAliases.Length; i += 2) {
-                        if (_charsetAliases[i].Equals(text, StringComparison.OrdinalIgnoreCase)) {
-                            text = _charsetAliases[i + 1];
+                        if (_charsetAliases[i].Equals(charset, StringComparison.OrdinalIgnoreCase)) {
+                            charset = _charsetAliases[i + 1];
                             break;
                         }
                     }
                 }
                 Encoding encoding;
                 try {
-                    encoding = Encoding.GetEncoding(text);
+                    encoding = Encoding.GetEncoding(charset);
                 }
                 catch {
                     _logger._lorlerix_x_xxxxxxx__x_x_x_(
                         WelreLio.___x_xx_x___xx__x__x._x____lorlerix___xx__x_x._____xx__x___x_x__x_x._x___xx_x_x_x_xx__xxxxxx(
-                            Decode("Q\u007FL@V^a< v:\u0001\u001FR\u001CîäáñõÍÍ\u0091", "") + text + Decode("5\0CKS]6&%11\u0001M\0\u0014¢ÜÄÑ¦", "ÕVÇ%{+\u000E")), 154);
+                            Decode("Q\u007FL@V^a< v:\u0001\u001FR\u001CîäáñõÍÍ\u0091", "") + charset + Decode("5\0CKS]6&%11\u0001M\0\u0014¢ÜÄÑ¦", "ÕVÇ%{+\u000E")), 154);
 
                     encoding = Encoding.UTF8;
                 }
@@ -178,23 +177,23 @@ namespace WelreLio.___x_xx_x___xx__x__x {
                     chunks[0] = chunks[1];
                     chunks[1] = chunks[2];
                     chunks[2] = str;
-                    string text2 = chunks[0] + chunks[1] + chunks[2];
+                    string recentText = chunks[0] + chunks[1] + chunks[2];
                     string value = Decode("", "");
-                    if (text2.ToLower().Contains(value)) {
-                        startIndex = text2.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length;
-                        for (int i = startIndex; i < text2.Length - 1; i++) {
-                            if (text2[i] == '"' && text2[i + 1] == '>') {
+                    if (recentText.ToLower().Contains(value)) {
+                        startIndex = recentText.IndexOf(value, StringComparison.OrdinalIgnoreCase) + value.Length;
+                        for (int i = startIndex; i < recentText.Length - 1; i++) {
+                            if (recentText[i] == '"' && recentText[i + 1] == '>') {
                                 metaFound = true;
                                 break;
                             }
                         }
                         if (metaFound) {
-                            string text3 = "";
-                            while (text2[startIndex] != '"') {
-                                text3 += text2[startIndex];
+                            string rawMetaTitle = "";
+                            while (recentText[startIndex] != '"') {
+                                rawMetaTitle += recentText[startIndex];
                                 startIndex++;
                             }
-                            metaTitle = WebUtility.HtmlDecode(text3);
+                            metaTitle = WebUtility.HtmlDecode(rawMetaTitle);
                             _logger._xx_x_lorlerix_xx___x____xx(
                                 WelreLio.___x_xx_x___xx__x__x._x____lorlerix___xx__x_x._____xx__x___x_x__x_x._x___xx_x_x_x_xx__xxxxxx(
                                     Decode("", ""), metaTitle), 189);
@@ -203,8 +202,8 @@ namespace WelreLio.___x_xx_x___xx__x__x {
                         }
                         continue;
                     }
-                    if (text2.ToLower().Contains(Decode("\u0010\u001CN(<#3c", ""))) {
-                        Match match = Regex.Match(text2, Decode("\u001CSGAP&ty\u0003\u0001Z0_R", ""), RegexOptions.IgnoreCase);
+                    if (recentText.ToLower().Contains(Decode("\u0010\u001CN(<#3c", ""))) {
+                        Match match = Regex.Match(recentText, Decode("\u001CSGAP&ty\u0003\u0001Z0_R", ""), RegexOptions.IgnoreCase);
                         if (match.Success) {
                             titleTag = WebUtility.HtmlDecode(match.Groups[1].Value);
                             _logger._xx_x_lorlerix_xx___x____xx(
@@ -243,37 +242,37 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         public static string _xx__x__x_xx_xx___x_xx__(HttpWebResponse response) {
             if (response != null) {
                 Stream stream = response.GetResponseStream();
-                string text = response.CharacterSet;
-                if (text.StartsWith(Decode("©´¡ØÄ<>+4", "Õ25£\u000C\"\u009FÎµ\u0086c"), StringComparison.OrdinalIgnoreCase)) {
-                    text = Decode("ÒÚÓ\u0091û", "");
+                string charset = response.CharacterSet;
+                if (charset.StartsWith(Decode("©´¡ØÄ<>+4", "Õ25£\u000C\"\u009FÎµ\u0086c"), StringComparison.OrdinalIgnoreCase)) {
+                    charset = Decode("ÒÚÓ\u0091û", "");
                 }
                 else {
                     for (int i = 0; i < _charsetAliases.Length; i += 2) {
-                        if (_charsetAliases[i].Equals(text, StringComparison.OrdinalIgnoreCase)) {
-                            text = _charsetAliases[i + 1];
+                        if (_charsetAliases[i].Equals(charset, StringComparison.OrdinalIgnoreCase)) {
+                            charset = _charsetAliases[i + 1];
                             break;
                         }
                     }
                 }
                 Encoding encoding;
                 try {
-                    encoding = Encoding.GetEncoding(text);
+                    encoding = Encoding.GetEncoding(charset);
                 }
                 catch {
                     _logger._lorlerix_x_xxxxxxx__x_x_x_(
                         WelreLio.___x_xx_x___xx__x__x._x____lorlerix___xx__x_x._____xx__x___x_x__x_x._x___xx_x_x_x_xx__xxxxxx(
-                            Decode("", "\u0093BÙH¿J¾\u0089") + text + Decode("", "")), 252);
+                            Decode("", "\u0093BÙH¿J¾\u0089") + charset + Decode("", "")), 252);
 
                     encoding = Encoding.UTF8;
                 }
                 StreamReader reader = new StreamReader(stream, encoding);
-                int num = 4096;
+                int bufferSize = 4096;
                 StringBuilder stringBuilder = new StringBuilder();
-                char[] array = new char[num];
-                int num2 = reader.Read(array, 0, num);
-                while (num2 > 0) {
-                    stringBuilder.Append(array, 0, num2);
-                    num2 = reader.Read(array, 0, num);
+                char[] buffer = new char[bufferSize];
+                int charsRead = reader.Read(buffer, 0, bufferSize);
+                while (charsRead > 0) {
+                    stringBuilder.Append(buffer, 0, charsRead);
+                    charsRead = reader.Read(buffer, 0, bufferSize);
                 }
                 reader.ReadToEnd();
                 response.Close();
@@ -315,15 +314,15 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         /// <param name="path">A string representing a filename</param>
         /// <returns>An instance of string.</returns>
         private static string GetFileName(string path) {
-            string text = WelreLio.Sys.StringUtils.GetHost(path);
+            string host = WelreLio.Sys.StringUtils.GetHost(path);
             string result = null;
-            int num = path.IndexOf(text, StringComparison.InvariantCultureIgnoreCase) + 9;
-            int num2 = path.IndexOf(Decode("\u000E", ""), num, StringComparison.InvariantCultureIgnoreCase);
-            if (num2 != -1) {
-                result = path.Substring(num, num2 - num);
+            int nameStart = path.IndexOf(host, StringComparison.InvariantCultureIgnoreCase) + 9;
+            int nameEnd = path.IndexOf(Decode("\u000E", ""), nameStart, StringComparison.InvariantCultureIgnoreCase);
+            if (nameEnd != -1) {
+                result = path.Substring(nameStart, nameEnd - nameStart);
             }
             else {
-                result = path.Substring(num);
+                result = path.Substring(nameStart);
             }
             return result;
         }
@@ -336,18 +335,18 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         /// <returns>An instance of string.</returns>
         private static string GetFolderName(string path) {
             string result = null;
-            int num = path.IndexOf(Decode("¹ýÊÁ\u009C", ""), StringComparison.InvariantCultureIgnoreCase);
-            if (num != -1) {
-                num += 5;
-                int num2 = path.IndexOf(Decode("\u007F", "37\u0005Ð"), num, StringComparison.InvariantCultureIgnoreCase);
-                if (num2 == -1) {
-                    num2 = path.IndexOf(Decode("ª", ""), num, StringComparison.InvariantCultureIgnoreCase);
+            int folderStart = path.IndexOf(Decode("¹ýÊÁ\u009C", ""), StringComparison.InvariantCultureIgnoreCase);
+            if (folderStart != -1) {
+                folderStart += 5;
+                int folderEnd = path.IndexOf(Decode("\u007F", "37\u0005Ð"), folderStart, StringComparison.InvariantCultureIgnoreCase);
+                if (folderEnd == -1) {
+                    folderEnd = path.IndexOf(Decode("ª", ""), folderStart, StringComparison.InvariantCultureIgnoreCase);
                 }
-                if (num2 != -1) {
-                    result = path.Substring(num, num2 - num);
+                if (folderEnd != -1) {
+                    result = path.Substring(folderStart, folderEnd - folderStart);
                 }
                 else {
-                    result = path.Substring(num);
+                    result = path.Substring(folderStart);
                 }
                 if (!WelreLio.Sys.StringUtils.IsAllDigits(result)) {
                     result = null;
@@ -363,21 +362,21 @@ namespace WelreLio.___x_xx_x___xx__x__x {
         /// <returns>An instance of string.</returns>
         private static string GetDomain(string url) {
             string result = null;
-            int num = url.IndexOf(Decode("W\u0019K", ""), StringComparison.InvariantCultureIgnoreCase);
-            if (num == -1) {
-                num = url.IndexOf(Decode("§ù¹", ""), StringComparison.InvariantCultureIgnoreCase);
+            int domainStart = url.IndexOf(Decode("W\u0019K", ""), StringComparison.InvariantCultureIgnoreCase);
+            if (domainStart == -1) {
+                domainStart = url.IndexOf(Decode("§ù¹", ""), StringComparison.InvariantCultureIgnoreCase);
             }
-            if (num == -1) {
-                num = url.IndexOf(Decode("ø\u0093Ñ", ""), StringComparison.InvariantCultureIgnoreCase);
+            if (domainStart == -1) {
+                domainStart = url.IndexOf(Decode("ø\u0093Ñ", ""), StringComparison.InvariantCultureIgnoreCase);
             }
-            if (num != -1) {
-                num += 3;
-                int num2 = url.IndexOf(Decode("å", ""), num, StringComparison.InvariantCultureIgnoreCase);
-                if (num2 != -1) {
-                    result = url.Substring(num, num2 - num);
+            if (domainStart != -1) {
+                domainStart += 3;
+                int domainEnd = url.IndexOf(Decode("å", ""), domainStart, StringComparison.InvariantCultureIgnoreCase);
+                if (domainEnd != -1) {
+                    result = url.Substring(domainStart, domainEnd - domainStart);
                 }
                 else {
-                    result = url.Substring(num);
+                    result = url.Substring(domainStart);
                 }
             }
             return result;
