@@ -26,18 +26,18 @@ namespace WelreLio.___x_xx_x___xx__x__x._x____lorlerix___xx__x_x {
         }
 
         private void Write(string level, int lineNumber, _____xx__x___x_x__x_x message) {
-            bool flag = false;
+            bool written = false;
             if (message.___x____xxx_x__x_xx_xxx_ != null && message.___x____xxx_x__x_xx_xxx_.Length != 0) {
                 try {
                     Console.WriteLine(Decode("", "kÝgÔ£\u0017¥%n"), level.PadRight(5), _name, lineNumber, string.Format(message._xxx_x_x__xx_xxxxxx_lorlerix, message.___x____xxx_x__x_xx_xxx_));
 
-                    flag = true;
+                    written = true;
                 }
                 catch (Exception ex) {
                     Console.WriteLine(Decode("", "\t÷\u0012eq") + ex.Message);
                 }
             }
-            if (!flag) {
+            if (!written) {
                 Console.WriteLine(Decode("Äö°ô§Â\u0092Á\u008AÞz-O`\u0010Tm\u0017Ev1", "Ù{¹°Ôã\u0081"), level.PadRight(5), _name, lineNumber, message._xxx_x_x__xx_xxxxxx_lorlerix);
             }
         }
