@@ -13,44 +13,39 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
     {
         private static HtmlWordCounter.CharKind Classify(char c)
         {
-            bool flag = c == '\'' || c == '’';
+            bool isApostrophe = c == '\'' || c == '’';
             HtmlWordCounter.CharKind result;
-            if (flag)
+            if (isApostrophe)
             {
                 result = HtmlWordCounter.CharKind.Apostrophe;
             }
             else
             {
-                bool flag2 = c == '.';
-                if (flag2)
+                if (c == '.')
                 {
                     result = HtmlWordCounter.CharKind.Period;
                 }
                 else
                 {
-                    bool flag3 = c == ',';
-                    if (flag3)
+                    if (c == ',')
                     {
                         result = HtmlWordCounter.CharKind.Comma;
                     }
                     else
                     {
-                        bool flag4 = char.IsLetter(c);
-                        if (flag4)
+                        if (char.IsLetter(c))
                         {
                             result = HtmlWordCounter.CharKind.Letter;
                         }
                         else
                         {
-                            bool flag5 = char.IsWhiteSpace(c);
-                            if (flag5)
+                            if (char.IsWhiteSpace(c))
                             {
                                 result = HtmlWordCounter.CharKind.WhiteSpace;
                             }
                             else
                             {
-                                bool flag6 = char.IsNumber(c);
-                                if (flag6)
+                                if (char.IsNumber(c))
                                 {
                                     result = HtmlWordCounter.CharKind.Digit;
                                 }
@@ -89,19 +84,16 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
         public override void Write(char value)
         {
             HtmlWordCounter.CharKind kind = HtmlWordCounter.Classify(value);
-            bool flag = this.state == HtmlWordCounter.State.BetweenWords;
-            if (flag)
+            if (this.state == HtmlWordCounter.State.BetweenWords)
             {
-                bool flag2 = kind == HtmlWordCounter.CharKind.Letter;
-                if (flag2)
+                if (kind == HtmlWordCounter.CharKind.Letter)
                 {
                     this.state = HtmlWordCounter.State.InWord;
                     this.wordCount++;
                 }
                 else
                 {
-                    bool flag3 = kind == HtmlWordCounter.CharKind.Digit;
-                    if (flag3)
+                    if (kind == HtmlWordCounter.CharKind.Digit)
                     {
                         this.state = HtmlWordCounter.State.InNumber;
                         this.wordCount++;
@@ -110,14 +102,11 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
             }
             else
             {
-                bool flag4 = this.state == HtmlWordCounter.State.InWord;
-                if (flag4)
+                if (this.state == HtmlWordCounter.State.InWord)
                 {
-                    bool flag5 = kind != HtmlWordCounter.CharKind.Letter && kind != HtmlWordCounter.CharKind.Apostrophe;
-                    if (flag5)
+                    if (kind != HtmlWordCounter.CharKind.Letter && kind != HtmlWordCounter.CharKind.Apostrophe)
                     {
-                        bool flag6 = kind == HtmlWordCounter.CharKind.Digit;
-                        if (flag6)
+                        if (kind == HtmlWordCounter.CharKind.Digit)
                         {
                             this.state = HtmlWordCounter.State.InNumber;
                         }
@@ -129,8 +118,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 }
                 else
                 {
-                    bool flag7 = this.state == HtmlWordCounter.State.InNumber && kind != HtmlWordCounter.CharKind.Digit && kind != HtmlWordCounter.CharKind.Period && kind != HtmlWordCounter.CharKind.Comma;
-                    if (flag7)
+                    if (this.state == HtmlWordCounter.State.InNumber && kind != HtmlWordCounter.CharKind.Digit && kind != HtmlWordCounter.CharKind.Period && kind != HtmlWordCounter.CharKind.Comma)
                     {
                         this.state = HtmlWordCounter.State.BetweenWords;
                     }
