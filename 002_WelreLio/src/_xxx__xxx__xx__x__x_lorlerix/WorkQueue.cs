@@ -38,8 +38,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void Pause()
         {
-            object lockObject = this.syncRoot;
-            lock (lockObject)
+            lock (this.syncRoot)
             {
                 this.pauseCount++;
             }
@@ -47,12 +46,11 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void Resume()
         {
-            object lockObject = this.syncRoot;
-            lock (lockObject)
+            lock (this.syncRoot)
             {
                 this.pauseCount--;
-                bool flag2 = this.pauseCount > 0;
-                if (!flag2)
+                bool stillPaused = this.pauseCount > 0;
+                if (!stillPaused)
                 {
                     while (this.pending.Count > 0 && this.activeWorkers < this.maxWorkers)
                     {
@@ -69,11 +67,9 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void Enqueue(T item)
         {
-            object lockObject = this.syncRoot;
-            lock (lockObject)
+            lock (this.syncRoot)
             {
-                bool flag2 = this.pauseCount == 0 && this.activeWorkers < this.maxWorkers;
-                if (flag2)
+                if (this.pauseCount == 0 && this.activeWorkers < this.maxWorkers)
                 {
                     this.activeWorkers++;
                     _xxxxx___x_xx__xx__x__.EnableExceptionLogging(Task.Run(delegate ()
@@ -90,8 +86,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void Clear()
         {
-            object lockObject = this.syncRoot;
-            lock (lockObject)
+            lock (this.syncRoot)
             {
                 this.pending.Clear();
             }
@@ -99,24 +94,21 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void WaitUntilEmpty(string name = "")
         {
-            bool flag = false;
-            while (!flag)
+            bool queueEmpty = false;
+            while (!queueEmpty)
             {
                 int count;
-                object lockObject = this.syncRoot;
-                lock (lockObject)
+                lock (this.syncRoot)
                 {
                     count = this.pending.Count;
                 }
-                bool flag3 = count == 0;
-                if (flag3)
+                if (count == 0)
                 {
-                    flag = true;
+                    queueEmpty = true;
                 }
                 else
                 {
-                    bool flag4 = !string.IsNullOrEmpty(name);
-                    if (flag4)
+                    if (!string.IsNullOrEmpty(name))
                     {
                         Console.WriteLine(WorkQueue<T>.Decode("", "") + name + WorkQueue<T>.Decode("¦\u00A0¹»\u0081\u0089ßÑ\u009E±\u00AD\u00A0±\u0092ÈÒÖ", "¹  \u008C") + string.Format("{0}", count));
                         Thread.Sleep(5000);
@@ -128,7 +120,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         private void Work(T item)
         {
-            bool flag;
+            bool hasNextItem;
             do
             {
                 try
@@ -144,33 +136,29 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                     ex.StackTrace
                     }), 121);
                 }
-                flag = false;
-                bool flag2 = false;
-                object lockObject = this.syncRoot;
-                lock (lockObject)
+                hasNextItem = false;
+                bool becameIdle = false;
+                lock (this.syncRoot)
                 {
-                    bool flag4 = this.pauseCount == 0 && this.pending.Count > 0;
-                    if (flag4)
+                    if (this.pauseCount == 0 && this.pending.Count > 0)
                     {
                         item = this.pending.Dequeue();
-                        flag = true;
+                        hasNextItem = true;
                     }
                     else
                     {
                         this.activeWorkers--;
-                        bool flag5 = this.activeWorkers == 0;
-                        if (flag5)
+                        if (this.activeWorkers == 0)
                         {
-                            flag2 = true;
+                            becameIdle = true;
                         }
                     }
                 }
-                bool flag6 = flag2;
-                if (flag6)
+                if (becameIdle)
                 {
                     this.onIdle();
                 }
-            } while (flag);
+            } while (hasNextItem);
         }
 
         private static string Decode(string text, string key)
