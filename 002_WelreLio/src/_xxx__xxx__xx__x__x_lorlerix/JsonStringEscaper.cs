@@ -11,8 +11,8 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
         {
             builder.Append(JsonStringEscaper.Decode("-\r", "zRéº©¡Z\t"));
             StringBuilder stringBuilder = builder;
-            int num = (int)c;
-            stringBuilder.Append(num.ToString(JsonStringEscaper.Decode("*m", "wyøh"), global::System.Globalization.CultureInfo.InvariantCulture));
+            int charCode = (int)c;
+            stringBuilder.Append(charCode.ToString(JsonStringEscaper.Decode("*m", "wyøh"), global::System.Globalization.CultureInfo.InvariantCulture));
         }
 
         private static bool NeedsEscape(char c)
@@ -22,9 +22,9 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public static string Escape(string value)
         {
-            bool flag = string.IsNullOrEmpty(value);
+            bool isEmpty = string.IsNullOrEmpty(value);
             string result;
-            if (flag)
+            if (isEmpty)
             {
                 result = string.Empty;
             }
@@ -36,16 +36,13 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 for (int i = 0; i < value.Length; i++)
                 {
                     char c = value[i];
-                    bool flag2 = JsonStringEscaper.NeedsEscape(c);
-                    if (flag2)
+                    if (JsonStringEscaper.NeedsEscape(c))
                     {
-                        bool flag3 = stringBuilder == null;
-                        if (flag3)
+                        if (stringBuilder == null)
                         {
                             stringBuilder = new StringBuilder(value.Length + 5);
                         }
-                        bool flag4 = length > 0;
-                        if (flag4)
+                        if (length > 0)
                         {
                             stringBuilder.Append(value, start, length);
                         }
@@ -84,15 +81,13 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                         length++;
                     }
                 }
-                bool flag5 = stringBuilder == null;
-                if (flag5)
+                if (stringBuilder == null)
                 {
                     result = value;
                 }
                 else
                 {
-                    bool flag6 = length > 0;
-                    if (flag6)
+                    if (length > 0)
                     {
                         stringBuilder.Append(value, start, length);
                     }
