@@ -16,15 +16,14 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public TValue Get(TKey key)
         {
-            TValue tvalue;
-            bool flag = !this.values.TryGetValue(key, out tvalue);
-            if (flag)
+            TValue value;
+            if (!this.values.TryGetValue(key, out value))
             {
-                tvalue = this.factory(key);
-                this.values[key] = tvalue;
+                value = this.factory(key);
+                this.values[key] = value;
             }
             this.usedKeys.Add(key);
-            return tvalue;
+            return value;
         }
 
         public void ClearUsage()
@@ -34,12 +33,11 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
 
         public void RemoveUnused()
         {
-            TKey[] array = this.values.Keys.ToArray<TKey>();
-            for (int i = 0; i < array.Length; i++)
+            TKey[] keys = this.values.Keys.ToArray<TKey>();
+            for (int i = 0; i < keys.Length; i++)
             {
-                TKey key = array[i];
-                bool flag = !this.usedKeys.Contains(key);
-                if (flag)
+                TKey key = keys[i];
+                if (!this.usedKeys.Contains(key))
                 {
                     this.values.Remove(key);
                 }
