@@ -19,21 +19,21 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                     char c = html[i];
                     if (c == '<')
                     {
-                        int num = 1;
+                        int depth = 1;
                         i++;
                         while (i < html.Length)
                         {
                             c = html[i];
                             if (c == '>')
                             {
-                                num--;
+                                depth--;
                             }
                             else if (c == '<')
                             {
-                                num++;
+                                depth++;
                             }
 
-                            if (num == 0)
+                            if (depth == 0)
                             {
                                 break;
                             }
@@ -46,7 +46,7 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
 
                     if (c == '&')
                     {
-                        System.Text.StringBuilder stringBuilder2 =
+                        System.Text.StringBuilder entityBuilder =
                             new System.Text.StringBuilder("");
                         i++;
                         while (i < html.Length)
@@ -57,36 +57,36 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                                 break;
                             }
 
-                            stringBuilder2.Append(c);
+                            entityBuilder.Append(c);
                             i++;
                         }
 
                         string text =
-                            DecodeEntity(stringBuilder2
+                            DecodeEntity(entityBuilder
                                 .ToString());
                         if (text == Decode("ß", "Lù\u008A)\u0089Uß¿t"))
                         {
-                            System.Text.StringBuilder stringBuilder3 =
+                            System.Text.StringBuilder nextEntityBuilder =
                                 new System.Text.StringBuilder("");
-                            int num2 = i + 1;
-                            while (num2 < html.Length)
+                            int lookahead = i + 1;
+                            while (lookahead < html.Length)
                             {
-                                c = html[num2];
+                                c = html[lookahead];
                                 if (c == ';')
                                 {
                                     break;
                                 }
 
-                                stringBuilder3.Append(c);
-                                num2++;
+                                nextEntityBuilder.Append(c);
+                                lookahead++;
                             }
 
-                            string text2 =
-                                DecodeEntity(stringBuilder3.ToString());
-                            if (text2.Length > 0)
+                            string nextEntityText =
+                                DecodeEntity(nextEntityBuilder.ToString());
+                            if (nextEntityText.Length > 0)
                             {
-                                text = text2;
-                                i = num2;
+                                text = nextEntityText;
+                                i = lookahead;
                             }
                         }
                         else if (text.Length == 0)
@@ -102,28 +102,28 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                     }
                 }
 
-                string[] array =
+                string[] lines =
                     stringBuilder.ToString().Split('\n');
                 stringBuilder = new StringBuilder("");
-                bool flag = false;
-                for (int j = 0; j < array.Length; j++)
+                bool previousLineBlank = false;
+                for (int j = 0; j < lines.Length; j++)
                 {
-                    if (array[j].Trim().Length == 0)
+                    if (lines[j].Trim().Length == 0)
                     {
-                        if (flag)
+                        if (previousLineBlank)
                         {
                             continue;
                         }
 
-                        flag = true;
+                        previousLineBlank = true;
                     }
                     else
                     {
-                        flag = false;
+                        previousLineBlank = false;
                     }
 
                     stringBuilder.Append(
-                        array[j].Trim() +
+                        lines[j].Trim() +
                         Decode("Ñ", "_³óÔ¨\u008EÁæ\u008EÇ!"));
                 }
 
