@@ -95,24 +95,24 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                         Decode("1atrU[\t[¸©ë¦²\u0091Ñ\u0096", ""),
                         new object[] { key, percentage }), 60);
 
-                foreach (string key2 in this._stepWatches.Keys)
+                foreach (string stepKey in this._stepWatches.Keys)
                 {
-                    if (key2.StartsWith(key))
+                    if (stepKey.StartsWith(key))
                     {
-                        int percentage2 = (int)
-                            (100d * this._stepWatches[key2].Elapsed.TotalSeconds /
+                        int sectionPercentage = (int)
+                            (100d * this._stepWatches[stepKey].Elapsed.TotalSeconds /
                              this._sectionWatches[key].Elapsed.TotalSeconds);
-                        int percentage3 = (int)
-                            (100d * this._stepWatches[key2].Elapsed.TotalSeconds /
+                        int totalPercentage = (int)
+                            (100d * this._stepWatches[stepKey].Elapsed.TotalSeconds /
                              this._totalWatch.Elapsed.TotalSeconds);
                         Logger.Info(
                             WelreLio.Sys.Logging.LogMessage.Create(
                                 Decode("·¾\u0085×\u0083\u0096ìûü«ýÞËÒÙ!s>:)Y\u000E\u0012\u0019`gnu'QFE\u0005Z¦âò»ÖÆÄÖÒ", "ïÙ]pdCqC\u0099³\u0018«<åÁý"),
                                 new object[]
                                 {
-                                    key2.Replace(
+                                    stepKey.Replace(
                                         key + Decode("Y", "»'ü\u0083"),
-                                        ""), percentage2, percentage3
+                                        ""), sectionPercentage, totalPercentage
                                 }), 66);
                     }
                 }
