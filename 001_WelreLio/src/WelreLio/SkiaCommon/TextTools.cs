@@ -50,54 +50,53 @@ namespace WelreLio.SkiaCommon
 
 		static TextTools()
 		{
-			char[] array = BreakCharList;
-			foreach (char item in array)
+			foreach (char breakChar in BreakCharList)
 			{
-				BreakChars.Add(item);
-				WordSeparatorChars.Add(item);
+				BreakChars.Add(breakChar);
+				WordSeparatorChars.Add(breakChar);
 			}
 			string text = SpaceText;
-			foreach (char item2 in text)
+			foreach (char spaceChar in text)
 			{
-				SpaceChars.Add(item2);
-				WordSeparatorChars.Add(item2);
-				WhitespaceChars.Add(item2);
+				SpaceChars.Add(spaceChar);
+				WordSeparatorChars.Add(spaceChar);
+				WhitespaceChars.Add(spaceChar);
 			}
 			text = WordJoinerText;
-			foreach (char item3 in text)
+			foreach (char joinerChar in text)
 			{
-				WordJoinerChars.Add(item3);
+				WordJoinerChars.Add(joinerChar);
 			}
 			text = NewlineText;
-			foreach (char item4 in text)
+			foreach (char newlineChar in text)
 			{
-				NewlineChars.Add(item4);
-				WhitespaceChars.Add(item4);
+				NewlineChars.Add(newlineChar);
+				WhitespaceChars.Add(newlineChar);
 			}
 			text = SymbolText;
-			foreach (char item5 in text)
+			foreach (char symbolChar in text)
 			{
-				SymbolChars.Add(item5);
+				SymbolChars.Add(symbolChar);
 			}
 			text = NoBreakAfterText;
-			foreach (char item6 in text)
+			foreach (char noBreakAfterChar in text)
 			{
-				NoBreakAfterChars.Add(item6);
+				NoBreakAfterChars.Add(noBreakAfterChar);
 			}
 			text = NoBreakBeforeText;
-			foreach (char item7 in text)
+			foreach (char noBreakBeforeChar in text)
 			{
-				NoBreakBeforeChars.Add(item7);
+				NoBreakBeforeChars.Add(noBreakBeforeChar);
 			}
 			text = NoBreakAroundText;
-			foreach (char item8 in text)
+			foreach (char noBreakAroundChar in text)
 			{
-				NoBreakAroundChars.Add(item8);
+				NoBreakAroundChars.Add(noBreakAroundChar);
 			}
 			text = DirectionalText;
-			foreach (char item9 in text)
+			foreach (char directionalChar in text)
 			{
-				DirectionalChars.Add(item9);
+				DirectionalChars.Add(directionalChar);
 			}
 		}
 
@@ -178,32 +177,32 @@ namespace WelreLio.SkiaCommon
 			{
 				position--;
 			}
-			int num = position;
-			while (num < text.Length && num > 0)
+			int breakIndex = position;
+			while (breakIndex < text.Length && breakIndex > 0)
 			{
 				char next = '\0';
-				if (num + 1 < text.Length)
+				if (breakIndex + 1 < text.Length)
 				{
-					next = text[num + 1];
+					next = text[breakIndex + 1];
 				}
-				if (CanBreakAt(text[num], next) && text.Substring(0, num).Trim().Length > 0)
+				if (CanBreakAt(text[breakIndex], next) && text.Substring(0, breakIndex).Trim().Length > 0)
 				{
 					break;
 				}
 				if (searchBackward)
 				{
-					num--;
+					breakIndex--;
 				}
 				else
 				{
-					num++;
+					breakIndex++;
 				}
 			}
-			if (num == text.Length)
+			if (breakIndex == text.Length)
 			{
 				return text;
 			}
-			if (num == 0)
+			if (breakIndex == 0)
 			{
 				brokeWord = true;
 				if (text.Length == 1 && IsBreakChar(text[0]))
@@ -212,7 +211,7 @@ namespace WelreLio.SkiaCommon
 				}
 				return text.Substring(0, position + 1);
 			}
-			return text.Substring(0, num + 1);
+			return text.Substring(0, breakIndex + 1);
 		}
 
 		public static bool IsNewline(string text)
@@ -264,8 +263,8 @@ namespace WelreLio.SkiaCommon
 		{
 			for (int i = 0; i < CjkRanges.Length; i += 2)
 			{
-				uint num = c;
-				if (num >= CjkRanges[i] && num <= CjkRanges[i + 1])
+				uint codePoint = c;
+				if (codePoint >= CjkRanges[i] && codePoint <= CjkRanges[i + 1])
 				{
 					return true;
 				}
@@ -314,11 +313,10 @@ namespace WelreLio.SkiaCommon
 
 		public static int CountWords(string text)
 		{
-			int num = 0;
+			int wordCount = 0;
 			for (int i = 0; i < text.Length; i++)
 			{
-				char c = text[i];
-				if (IsWordSeparator(c))
+				if (IsWordSeparator(text[i]))
 				{
 					continue;
 				}
@@ -331,10 +329,10 @@ namespace WelreLio.SkiaCommon
 						break;
 					}
 				}
-				num++;
+				wordCount++;
 				i = j - 1;
 			}
-			return num;
+			return wordCount;
 		}
 
 		public static bool ContainsWordSeparator(string text)
