@@ -155,10 +155,9 @@ namespace WelreLio.SkiaDraw
             {
                 return false;
             }
-            ushort[] glyphs = EmojiTypeface.GetGlyphs(text);
-            foreach (ushort num in glyphs)
+            foreach (ushort glyph in EmojiTypeface.GetGlyphs(text))
             {
-                if (num != 0)
+                if (glyph != 0)
                 {
                     return true;
                 }
@@ -207,12 +206,12 @@ namespace WelreLio.SkiaDraw
             EnsureJoinerGlyph();
             text = text.Replace(' ', 'a');
             ushort[] glyphs = EmojiTypeface.GetGlyphs(text);
-            int num = EmojiTypeface.CountGlyphs(text + probeSuffix);
-            if (glyphs.Length == 1 && num == 2)
+            int probeGlyphCount = EmojiTypeface.CountGlyphs(text + probeSuffix);
+            if (glyphs.Length == 1 && probeGlyphCount == 2)
             {
                 return true;
             }
-            if (glyphs.Length + 1 != num)
+            if (glyphs.Length + 1 != probeGlyphCount)
             {
                 return false;
             }
@@ -229,19 +228,19 @@ namespace WelreLio.SkiaDraw
             {
                 glyphs = EmojiTypeface.GetGlyphs(text);
             }
-            bool flag = true;
+            bool glyphAllowed = true;
             for (int i = 0; i < glyphs.Length; i++)
             {
                 if (glyphs[i] == joinerGlyph)
                 {
-                    flag = true;
+                    glyphAllowed = true;
                     continue;
                 }
-                if (!flag)
+                if (!glyphAllowed)
                 {
                     return false;
                 }
-                flag = false;
+                glyphAllowed = false;
             }
             return true;
         }
@@ -301,45 +300,45 @@ namespace WelreLio.SkiaDraw
             {
                 return current;
             }
-            int num = 0;
-            SKTypeface sKTypeface = null;
+            int bestGlyphCount = 0;
+            SKTypeface bestTypeface = null;
             for (int i = 0; i < text.Length; i++)
             {
-                SKTypeface sKTypeface2;
+                SKTypeface candidate;
                 if (char.IsSurrogate(text[i]))
                 {
                     if (i == text.Length - 1 || !char.IsSurrogatePair(text[i], text[i + 1]))
                     {
                         continue;
                     }
-                    int num2 = char.ConvertToUtf32(text[i], text[i + 1]);
+                    int codepoint = char.ConvertToUtf32(text[i], text[i + 1]);
                     i++;
-                    sKTypeface2 = FontManager.MatchCharacter(familyName, weight, (int)width, slant, bcp47, num2);
+                    candidate = FontManager.MatchCharacter(familyName, weight, (int)width, slant, bcp47, codepoint);
                 }
                 else
                 {
-                    sKTypeface2 = FontManager.MatchCharacter(familyName, weight, (int)width, slant, bcp47, text[i]);
+                    candidate = FontManager.MatchCharacter(familyName, weight, (int)width, slant, bcp47, text[i]);
                 }
-                if (sKTypeface2 != null)
+                if (candidate != null)
                 {
-                    if (sKTypeface == null)
+                    if (bestTypeface == null)
                     {
-                        sKTypeface = sKTypeface2;
+                        bestTypeface = candidate;
                     }
-                    if (sKTypeface2.ContainsGlyphs(text))
+                    if (candidate.ContainsGlyphs(text))
                     {
-                        sKTypeface = sKTypeface2;
+                        bestTypeface = candidate;
                         break;
                     }
-                    int num3 = sKTypeface2.CountGlyphs(text);
-                    if (num3 > num)
+                    int glyphCount = candidate.CountGlyphs(text);
+                    if (glyphCount > bestGlyphCount)
                     {
-                        num = num3;
-                        sKTypeface = sKTypeface2;
+                        bestGlyphCount = glyphCount;
+                        bestTypeface = candidate;
                     }
                 }
             }
-            if (sKTypeface == null)
+            if (bestTypeface == null)
             {
                 if (weight != 400 || depth == 0)
                 {
@@ -355,11 +354,11 @@ namespace WelreLio.SkiaDraw
                     return MatchTypeface(null, DefaultTypeface.FamilyName, fontWeight, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright, bcp47, text, 1);
                 }
             }
-            if (sKTypeface == null && depth < 2)
+            if (bestTypeface == null && depth < 2)
             {
                 return MatchTypeface(null, DefaultTypeface.FamilyName, 400, SKFontStyleWidth.Normal, SKFontStyleSlant.Upright, bcp47, DecodeString("\u0099", "bº!\u009A©¯ÚU"), 2);
             }
-            return sKTypeface;
+            return bestTypeface;
         }
 
         public void FindEmoji(string text, TargetCharacterTypeFound found)
@@ -372,26 +371,26 @@ namespace WelreLio.SkiaDraw
                     i++;
                     continue;
                 }
-                int num = -1;
-                int num2 = 0;
+                int emojiLength = -1;
+                int missCount = 0;
                 for (int j = 2; i + j <= text.Length; j++)
                 {
                     if (IsEmoji(text.Substring(i, j), false))
                     {
-                        num = j;
-                        num2 = 0;
+                        emojiLength = j;
+                        missCount = 0;
                         continue;
                     }
-                    num2++;
-                    if (num2 > 1)
+                    missCount++;
+                    if (missCount > 1)
                     {
                         break;
                     }
                 }
-                if (num > 0)
+                if (emojiLength > 0)
                 {
-                    found(i, num);
-                    i += num;
+                    found(i, emojiLength);
+                    i += emojiLength;
                 }
                 else
                 {
@@ -496,38 +495,38 @@ namespace WelreLio.SkiaDraw
         {
             category = 0; // normal alphabetic
 
-            int num = -1;
+            int runStart = -1;
 
             for (int i = startIndex; i < text.Length; i++)
             {
                 var block = GetUnicodeBlock(text[i]);
 
-                if (num == -1)
+                if (runStart == -1)
                 {
                     if (block > 2)
                     {
-                        num = i;
+                        runStart = i;
                     }
                 }
                 else if (block != category)
                 {
-                    length = i - num;
-                    return num;
+                    length = i - runStart;
+                    return runStart;
                 }
 
                 category = block;
             }
 
-            if (num != -1)
+            if (runStart != -1)
             {
-                length = text.Length - num;
+                length = text.Length - runStart;
             }
             else
             {
                 length = 0;
             }
 
-            return num;
+            return runStart;
         }
 
         private static int GetUnicodeBlock(char c)
