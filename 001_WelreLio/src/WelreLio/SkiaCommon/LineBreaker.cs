@@ -140,8 +140,7 @@ public static class LineBreaker
     public static string RemoveNeutralCharacters(string text)
     {
         var stringBuilder = new StringBuilder();
-        var array = text;
-        foreach (var character in array)
+        foreach (var character in text)
         {
             if (!IsNeutralDirection(character))
             {
@@ -237,32 +236,32 @@ public static class LineBreaker
         {
             position--;
         }
-        var num = position;
-        while (num < text.Length && num > 0)
+        var breakIndex = position;
+        while (breakIndex < text.Length && breakIndex > 0)
         {
             var next = '\0';
-            if (num + 1 < text.Length)
+            if (breakIndex + 1 < text.Length)
             {
-                next = text[num + 1];
+                next = text[breakIndex + 1];
             }
-            if (CanBreakBetween(text[num], next)
-             && text.Substring(0, num).Trim().Length > 0)
+            if (CanBreakBetween(text[breakIndex], next)
+             && text.Substring(0, breakIndex).Trim().Length > 0)
             {
                 break;
             }
 
             if (searchBackward)
             {
-                num--;
+                breakIndex--;
                 continue;
             }
-            num++;
+            breakIndex++;
         }
-        if (num == text.Length)
+        if (breakIndex == text.Length)
         {
             return text;
         }
-        if (num == 0)
+        if (breakIndex == 0)
         {
             isForced = true;
             if (text.Length == 1
@@ -272,13 +271,12 @@ public static class LineBreaker
             }
             return text.Substring(0, position + 1);
         }
-        return text.Substring(0, num + 1);
+        return text.Substring(0, breakIndex + 1);
     }
 
     public static bool IsLineBreak(string text)
     {
-        var array = text;
-        foreach (var character in array)
+        foreach (var character in text)
         {
             if (!IsLineBreak(character))
             {
@@ -324,8 +322,8 @@ public static class LineBreaker
     {
         for (var i = 0; i < CjkRanges.Length; i += 2)
         {
-            var num = (int)character;
-            if (num >= CjkRanges[i] && num <= CjkRanges[i + 1])
+            var codePoint = (int)character;
+            if (codePoint >= CjkRanges[i] && codePoint <= CjkRanges[i + 1])
             {
                 return true;
             }
@@ -373,7 +371,7 @@ public static class LineBreaker
 
     public static int CountWords(string text)
     {
-        var num = 0;
+        var wordCount = 0;
         for (int i = 0; i < text.Length; i++)
         {
             if (!IsSeparator(text[i]))
@@ -387,11 +385,11 @@ public static class LineBreaker
                         break;
                     }
                 }
-                num++;
+                wordCount++;
                 i = j - 1;
             }
         }
-        return num;
+        return wordCount;
     }
 
     public static bool ContainsSeparator(string text)
