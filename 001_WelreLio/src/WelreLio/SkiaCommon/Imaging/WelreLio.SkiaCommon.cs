@@ -37,22 +37,21 @@ public static class SkiaImageUtils
 				throw new System.Exception(DecodeString("QS5%.&}\r\u0018R\u0017õëâ", "n\u0086mÐ\u0087"));
 			}
 
-			SkiaSharp.SKEncodedOrigin encodedOrigin = codec.EncodedOrigin;
-			switch (encodedOrigin)
+			switch (codec.EncodedOrigin)
 			{
 				case SkiaSharp.SKEncodedOrigin.BottomRight:
 					{
 						SkiaSharp.SKCanvas canvas = new SkiaSharp.SKCanvas(bitmap);
 						try
 						{
-							canvas.RotateDegrees(180f, (float)(bitmap.Width / 2), (float)(bitmap.Height / 2));
+							canvas.RotateDegrees(180f, bitmap.Width / 2, bitmap.Height / 2);
 							canvas.DrawBitmap(bitmap.Copy(), 0f, 0f);
 						}
 						finally
 						{
 							if (canvas != null)
 							{
-								((System.IDisposable)canvas).Dispose();
+								canvas.Dispose();
 							}
 						}
 
@@ -63,7 +62,7 @@ public static class SkiaImageUtils
 						SkiaSharp.SKBitmap rotated = new SkiaSharp.SKBitmap(bitmap.Height, bitmap.Width, isOpaque: false);
 						using (SkiaSharp.SKCanvas rotatedCanvas = new SkiaSharp.SKCanvas(rotated))
 						{
-							rotatedCanvas.Translate((float)rotated.Width, 0f);
+							rotatedCanvas.Translate(rotated.Width, 0f);
 							rotatedCanvas.RotateDegrees(90f);
 							rotatedCanvas.DrawBitmap(bitmap, 0f, 0f);
 						}
@@ -76,7 +75,7 @@ public static class SkiaImageUtils
 						SkiaSharp.SKBitmap rotated = new SkiaSharp.SKBitmap(bitmap.Height, bitmap.Width, isOpaque: false);
 						using (SkiaSharp.SKCanvas rotatedCanvas = new SkiaSharp.SKCanvas(rotated))
 						{
-							rotatedCanvas.Translate(0f, (float)rotated.Height);
+							rotatedCanvas.Translate(0f, rotated.Height);
 							rotatedCanvas.RotateDegrees(270f);
 							rotatedCanvas.DrawBitmap(bitmap, 0f, 0f);
 						}
@@ -250,7 +249,7 @@ public static class SvgRenderer
 	{
 		float ratio = GetAspectRatio(width, height);
 		int fittedHeight = (int)System.Math.Round(maxWidth / ratio);
-		if (maxHeight < (float)fittedHeight)
+		if (maxHeight < fittedHeight)
 		{
 			fittedHeight = (int)maxHeight;
 		}
