@@ -41,7 +41,7 @@ namespace WelreLio.SkiaCommon
 						}
 						finally
 						{
-							if (canvas != null) ((IDisposable)canvas).Dispose();
+							if (canvas != null) canvas.Dispose();
 						}
 						return bitmap;
 					case SKEncodedOrigin.RightTop:
