@@ -27,8 +27,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 TreeNode<T> node = queue.Dequeue();
                 foreach (KeyedTreeNode<T, TKey> child in node.Children)
                 {
-                    bool flag = child.Item.Key.Equals(key);
-                    if (flag)
+                    if (child.Item.Key.Equals(key))
                     {
                         return child;
                     }

@@ -10,17 +10,16 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
         public T Get()
         {
             T result;
-            bool flag = this.items.TryTake(out result);
-            T result2;
-            if (flag)
+            T instance;
+            if (this.items.TryTake(out result))
             {
-                result2 = result;
+                instance = result;
             }
             else
             {
-                result2 = Activator.CreateInstance<T>();
+                instance = Activator.CreateInstance<T>();
             }
-            return result2;
+            return instance;
         }
 
         public void Return(T item)

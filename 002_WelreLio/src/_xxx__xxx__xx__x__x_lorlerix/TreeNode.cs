@@ -33,8 +33,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
             while (queue.Count > 0)
             {
                 TreeNode<T> node = queue.Dequeue();
-                bool flag = node.Parent != null;
-                if (flag)
+                if (node.Parent != null)
                 {
                     list.Add(node.Parent);
                     queue.Enqueue(node.Parent);
