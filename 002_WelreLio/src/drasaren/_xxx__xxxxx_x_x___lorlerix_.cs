@@ -113,13 +113,13 @@ public class _xxx__xxxxx_x_x___lorlerix_
     {
         if (entity.StartsWith(DecryptString("\u00AD", @"Ë²ñ¼«Ì²ÞÇÙÌ")))
         {
-            var num = 0;
-            if (!int.TryParse(entity.Substring(1), out num))
+            var code = 0;
+            if (!int.TryParse(entity.Substring(1), out code))
             {
                 return "";
             }
 
-            return ((char)num).ToString();
+            return ((char)code).ToString();
         }
 
         entity = entity.ToLower();
