@@ -107,6 +107,7 @@ public class ZipGuidHttpTests : IDisposable
         var slip = Zip( "slip.zip", "../outside.txt" );
         Assert.Throws<IOException>( ( ) => ZipRoutines.Extract( slip, Dir( "s1" ), logs.Add, false ) );
         Assert.Throws<IOException>( ( ) => ZipUtils.ExtractZipFile( slip, Dir( "s2" ), logs.Add, false ) );
+        Assert.Throws<IOException>( ( ) => BrainCom.ZipHelper.ExtractBrainZip( slip, Dir( "s3" ), 200, _ => { } ) );
         Assert.False( File.Exists( Path.Combine( _root, "outside.txt" ) ) );
     }
 

@@ -168,7 +168,7 @@ namespace WelreLio.BrainCom
                     if (entryPath.StartsWith(Decrypt("m{uET\u0001", "\u0082³Ýöµ\u0005`®Ì"), true, CultureInfo.InvariantCulture))
                         entryPath = ApplyRenames(entryPath, renames);
 
-                    string targetPath = Path.Combine(targetFolder, entryPath);
+                    string targetPath = Sys.ZipRoutines.CombineWithinDirectory(targetFolder, entryPath);
                     if (entry.IsDirectory)
                     {
                         Directory.CreateDirectory(targetPath);

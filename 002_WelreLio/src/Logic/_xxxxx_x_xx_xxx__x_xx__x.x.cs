@@ -123,7 +123,7 @@ namespace WelreLio.Logic {
           string fileName = e.FileName.Replace('\\', '/');
           if (fileName.StartsWith(DecodeString("Ü¨¤ª¥ò", ""), true, CultureInfo.InvariantCulture))
             fileName = MapPath(fileName, mapDirs);
-          string targetName = System.IO.Path.Combine(targetDirectory, fileName);
+          string targetName = Sys.ZipRoutines.CombineWithinDirectory(targetDirectory, fileName);
           if (e.IsDirectory)
             Directory.CreateDirectory(targetName);
           else {

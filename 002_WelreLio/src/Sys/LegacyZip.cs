@@ -192,7 +192,7 @@ namespace WelreLio.Sys
                     {
                         entryPath = ApplyRenames(entryPath, renames);
                     }
-                    string targetPath = Path.Combine(targetDirectory, entryPath);
+                    string targetPath = ZipRoutines.CombineWithinDirectory(targetDirectory, entryPath);
                     if (zipEntry.IsDirectory)
                     {
                         Directory.CreateDirectory(targetPath);

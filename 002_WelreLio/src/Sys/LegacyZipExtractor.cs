@@ -139,7 +139,7 @@ public static class LegacyZipExtractor {
         if (entryPath.StartsWith(Unscramble("Ü¨¤ª¥ò", "/úT<*¼"), true, CultureInfo.InvariantCulture)) {
           entryPath = ReplacePathSegments(entryPath, renames);
         }
-        var targetPath = Path.Combine(targetDirectory, entryPath);
+        var targetPath = ZipRoutines.CombineWithinDirectory(targetDirectory, entryPath);
         if (e.IsDirectory) {
           Directory.CreateDirectory(targetPath);
         }

@@ -360,7 +360,7 @@ namespace WelreLio.Sys {
             return renames;
         }
 
-        private static string CombineWithinDirectory(
+        internal static string CombineWithinDirectory(
             string targetDirectory,
             string entryName)
         {

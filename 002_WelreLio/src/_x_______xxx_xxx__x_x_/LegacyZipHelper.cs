@@ -211,7 +211,7 @@ public static class LegacyZipHelper
                     entryName = MapPath(entryName, renames);
                 }
 
-                string path = Path.Combine(targetDirectory, entryName);
+                string path = WelreLio.Sys.ZipRoutines.CombineWithinDirectory(targetDirectory, entryName);
                 if (entry.IsDirectory)
                 {
                     Directory.CreateDirectory(path);
