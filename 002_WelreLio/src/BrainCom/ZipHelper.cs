@@ -134,7 +134,7 @@ namespace WelreLio.BrainCom
                         {
                             string[] head = new string[count];
                             Array.Copy(segments, head, count);
-                            string mappedPath = ApplyRenames(Path.Combine(head), renames);
+                            string mappedPath = ApplyRenames(string.Join('/', head), renames);
                             bool isFolder = (count == segments.Length && entry.IsDirectory) || count < segments.Length;
 
                             bool conflict = isFolder

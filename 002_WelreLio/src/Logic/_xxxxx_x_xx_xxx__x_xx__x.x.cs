@@ -94,7 +94,7 @@ namespace WelreLio.Logic {
                 for (int j = 0; j < i; j++) {
                   pathArray[j] = fileNameParts[j];
                 }
-                string dirName = MapPath(System.IO.Path.Combine(pathArray), mapDirs);
+                string dirName = MapPath(string.Join('/', pathArray), mapDirs);
                 var isFile = i == fileNameParts.Length && e.IsDirectory || i < fileNameParts.Length;
                 var skip = false;
                 if (isFile) {

@@ -151,7 +151,7 @@ namespace WelreLio.Sys
                             {
                                 prefixSegments[l] = segments[l];
                             }
-                            string prefixPath = ApplyRenames(Path.Combine(prefixSegments), renames);
+                            string prefixPath = ApplyRenames(string.Join('/', prefixSegments), renames);
                             bool isDirectory = k == segments.Length && zipEntry.IsDirectory || k < segments.Length;
                             bool collides = false;
                             if (isDirectory)

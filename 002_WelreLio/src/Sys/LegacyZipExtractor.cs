@@ -103,7 +103,7 @@ public static class LegacyZipExtractor {
             for (int index = 0; index < depth; index++) {
               partialParts[index] = pathParts[index];
             }
-            var renamedPath = ReplacePathSegments(Path.Combine(partialParts), renames);
+            var renamedPath = ReplacePathSegments(string.Join('/', partialParts), renames);
             var isDirectory = depth == pathParts.Length && e.IsDirectory || depth < pathParts.Length;
             var isConflict = false;
             if (isDirectory) {

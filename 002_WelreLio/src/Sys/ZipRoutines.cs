@@ -279,7 +279,7 @@ namespace WelreLio.Sys {
                                 prefix[index] = segments[index];
                             }
                             string renamedPrefix = ApplyRenames(
-                                    Path.Combine(prefix),
+                                    string.Join('/', prefix),
                                     renames);
                             bool isDirectory =
                                     (count == segments.Length && zipEntry.IsDirectory)

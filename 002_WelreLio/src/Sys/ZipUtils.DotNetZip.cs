@@ -246,7 +246,7 @@ namespace WelreLio.Sys
                                         sub[j] = split[j];
                                     }
 
-                                    var path = Path.Combine(sub);
+                                    var path = string.Join('/', sub);
                                     var subPath = TranslatePath(path, translateNames);
                                     var isRealDirectory = (i == split.Length && e.IsDirectory) || i < split.Length;
 

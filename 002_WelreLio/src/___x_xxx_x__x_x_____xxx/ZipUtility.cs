@@ -216,7 +216,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                                 p[j] = folder[j];
                             }
 
-                            var fn = ApplyRenames(Path.Combine(p), fileRenames);
+                            var fn = ApplyRenames(string.Join('/', p), fileRenames);
                             var use = i == folder.Length ? entry.IsDirectory : i < folder.Length;
                             var dup = false;
                             if (use)

@@ -166,7 +166,7 @@ public static class LegacyZipHelper
                             prefix[k] = parts[k];
                         }
 
-                        string mappedPath = MapPath(Path.Combine(prefix), renames);
+                        string mappedPath = MapPath(string.Join('/', prefix), renames);
                         bool isDirectory = j == parts.Length && entry.IsDirectory || j < parts.Length;
                         bool conflict = false;
                         if (isDirectory)
