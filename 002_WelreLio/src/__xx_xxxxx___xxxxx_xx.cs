@@ -32,7 +32,6 @@ namespace WelreLio
                     }
                     request.MaximumAutomaticRedirections = 10;
                     request.MaximumResponseHeadersLength = 4;
-                    request.Credentials = CredentialCache.DefaultCredentials;
                     request.Timeout = timeout;
                     request.UserAgent = Decode("\"\u0019\u0007íçþø\u008F\u0092\u0080\u0085\u009Cë\u009D¸¶»\u0089\u009A\u0087ÛM^1)/\u0008\u001D\u000F\u001B\u0015 >aj^L\u000BLµ¡¯×íÔÇ×î¥¥\u0085¼¨ÌßÂÏ.4854hbeusjm82\t\u000CP0\u001Bæçü³\u0081ëÇÄÒ©®ýèÓÞÀÅÒ4%\"9sFHTN*edkhH^B", "");
                     request.AutomaticDecompression = DecompressionMethods.GZip;

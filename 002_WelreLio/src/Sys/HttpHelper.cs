@@ -60,7 +60,6 @@ public static class HttpHelper
             }
             httpWebRequest.MaximumAutomaticRedirections = 10;
             httpWebRequest.MaximumResponseHeadersLength = 4;
-            httpWebRequest.Credentials = CredentialCache.DefaultCredentials;
             httpWebRequest.Timeout = timeout;
             httpWebRequest.UserAgent = Decrypt("", "D»\u008D\u008DPý;");
             httpWebRequest.AutomaticDecompression = DecompressionMethods.GZip;

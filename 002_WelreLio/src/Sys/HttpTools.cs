@@ -50,7 +50,6 @@ namespace WelreLio.Sys {
 
 				request.MaximumAutomaticRedirections = 10;
 				request.MaximumResponseHeadersLength = 4;
-				request.Credentials = CredentialCache.DefaultCredentials;
 				request.Timeout = timeout;
 				request.UserAgent = Unscramble("\u0013\n\u0016\u001A\u0016íé\u00A0£³\u0094\u008B\u009Aî©©ªº«\u0090Ê¿¬ 6>;,\u0018\nfQQpyo{\u001A_D^^ÄüãöÄÿÊÔö\u00AD¿ýìÓÐÀÆÊ$#YQtjb\u0019\u001C/#:=\u007F!\u0008\u0017\u0010í\u00A0°Ôö×ÃÞßîùüïóÔÅÂ×1(\\w{EY[\u0016uty{oU", "");
 				request.AutomaticDecompression = DecompressionMethods.GZip;

@@ -30,7 +30,6 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
 
                 request.MaximumAutomaticRedirections = 10;
                 request.MaximumResponseHeadersLength = 4;
-                request.Credentials = CredentialCache.DefaultCredentials;
                 request.Timeout = timeout;
                 request.UserAgent =
                     Unscramble(

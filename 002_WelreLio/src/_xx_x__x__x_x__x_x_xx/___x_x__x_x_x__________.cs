@@ -47,7 +47,6 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
 
                 httpRequest.MaximumAutomaticRedirections = 10;
                 httpRequest.MaximumResponseHeadersLength = 4;
-                httpRequest.Credentials = CredentialCache.DefaultCredentials;
                 httpRequest.Timeout = timeout;
 
                 if (request.RequestUri.Host.IndexOf(Unscramble("\u0097jdz}{OC\u001AX-$", "À\u000F\t#·V")) != -1)
