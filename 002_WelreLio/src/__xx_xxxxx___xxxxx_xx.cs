@@ -68,6 +68,7 @@ namespace WelreLio
                 {
                     return await _x_x__xx_x_xx_xxx___xx_(res);
                 }
+                res?.Close();
                 int pos = url.LastIndexOf('/');
                 if (pos == url.Length - 1)
                 {

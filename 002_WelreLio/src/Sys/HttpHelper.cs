@@ -106,6 +106,7 @@ public static class HttpHelper
         {
             return await GetTitleAsync(httpWebResponse);
         }
+        httpWebResponse?.Close();
         int lastSlash = url.LastIndexOf('/');
         if (lastSlash == url.Length - 1)
         {

@@ -71,6 +71,7 @@ namespace WelreLio.Sys {
 			if (response != null && response.ContentType.StartsWith(Unscramble("TBVA\u0013+><4", "j´Ó-rÊy®"))){
 				return await GetPageTitleAsync(response);
 			}
+			response?.Close();
 			int slashIndex = url.LastIndexOf('/');
 			if(slashIndex == url.Length - 1){
 				url = url.Substring(0, slashIndex);

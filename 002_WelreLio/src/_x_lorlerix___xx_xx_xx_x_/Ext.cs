@@ -71,6 +71,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
             {
                 return await GetTitleAsync(response);
             }
+            response?.Close();
 
             int
                 slashIndex = url.LastIndexOf('/');

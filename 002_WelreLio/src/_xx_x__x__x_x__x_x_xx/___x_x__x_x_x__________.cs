@@ -75,6 +75,7 @@ namespace WelreLio._xx_x__x__x_x__x_x_xx
             HttpWebResponse response = await _xx___xxx__x____xx_xx___(url, timeout);
             if (response != null && response.ContentType.StartsWith(Unscramble("\u0085\u009Dxs!}hNF", "")))
                 return await ___xxxxxxxx_xxxxxx__x__(response);
+            response?.Close();
 
             int slash = url.LastIndexOf('/');
             if (slash == url.Length - 1)
