@@ -63,7 +63,8 @@ namespace WelreLio.Imaging
                         using (SKCanvas canvas = new SKCanvas(bitmap))
                         {
                             canvas.RotateDegrees(180f, bitmap.Width / 2, bitmap.Height / 2);
-                            canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+                            using (SKBitmap copy = bitmap.Copy())
+                                canvas.DrawBitmap(copy, 0, 0);
                         }
 
                         return bitmap;

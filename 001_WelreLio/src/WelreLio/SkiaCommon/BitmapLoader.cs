@@ -30,7 +30,8 @@ namespace WelreLio.SkiaCommon
                         using (SKCanvas canvas = new SKCanvas(skbitmap))
                         {
                             canvas.RotateDegrees(180, skbitmap.Width / 2, skbitmap.Height / 2);
-                            canvas.DrawBitmap(skbitmap.Copy(), 0, 0);
+                            using (SKBitmap copy = skbitmap.Copy())
+                                canvas.DrawBitmap(copy, 0, 0);
                         }
                         return skbitmap;
                     case SKEncodedOrigin.RightTop:  //90°

@@ -75,7 +75,8 @@ public static class ImageExtensions
                         using (SKCanvas canvas = new SKCanvas(bitmap))
                         {
                             canvas.RotateDegrees(180, bitmap.Width / 2f, bitmap.Height / 2f);
-                            canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+                            using (SKBitmap copy = bitmap.Copy())
+                                canvas.DrawBitmap(copy, 0, 0);
                         }
                         return bitmap;
                     }

@@ -37,7 +37,8 @@ namespace WelreLio.SkiaCommon
 						try
 						{
 							canvas.RotateDegrees(180f, bitmap.Width / 2, bitmap.Height / 2);
-							canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+							using (SKBitmap copy = bitmap.Copy())
+								canvas.DrawBitmap(copy, 0, 0);
 						}
 						finally
 						{

@@ -38,7 +38,8 @@ namespace WelreLio.SkiaCommon
                                 // Drawn from a copy because the canvas writes into the same bitmap
                                 // it would otherwise read from; 180 degrees keeps width and
                                 // height.
-                                surface.DrawBitmap(bitmap.Copy(), 0, 0);
+                                using (var copy = bitmap.Copy())
+                                    surface.DrawBitmap(copy, 0, 0);
                             }
                             return bitmap;
                         }

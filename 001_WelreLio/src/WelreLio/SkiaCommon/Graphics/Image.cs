@@ -47,7 +47,8 @@ namespace WelreLio.SkiaCommon.Graphics
                         using (var canvas = new SKCanvas(bitmap))
                         {
                             canvas.RotateDegrees(180, bitmap.Width / 2, bitmap.Height / 2);
-                            canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+                            using (var copy = bitmap.Copy())
+                                canvas.DrawBitmap(copy, 0, 0);
                         }
 
                         return bitmap;

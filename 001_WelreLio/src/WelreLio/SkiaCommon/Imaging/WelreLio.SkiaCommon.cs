@@ -45,7 +45,8 @@ public static class SkiaImageUtils
 						try
 						{
 							canvas.RotateDegrees(180f, bitmap.Width / 2, bitmap.Height / 2);
-							canvas.DrawBitmap(bitmap.Copy(), 0f, 0f);
+							using (SkiaSharp.SKBitmap copy = bitmap.Copy())
+								canvas.DrawBitmap(copy, 0f, 0f);
 						}
 						finally
 						{
