@@ -206,5 +206,7 @@ public class GraphicsTests
 
         Assert.Equal( ( FontMixing.CHARACTERTYPE_TYPE.CHARACTERTYPE_TYPE_LATIN, 0, 6 ), ( run.CharacterType, run.CharacterIndex, run.CharacterLength ) );
         Assert.Equal( ( 0, 10 ), ( emojiHelperRun.Start, emojiHelperRun.Length ) );
+        Assert.True( FontMixing.Instance.HasAllGlyphs( "ab" ) );
+        Assert.False( FontMixing.Instance.HasAllGlyphs( "a\U00100000" ) );
     }
 }

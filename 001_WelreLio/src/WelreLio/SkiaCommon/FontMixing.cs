@@ -418,10 +418,10 @@ namespace WelreLio.SkiaCommon
 
             foreach (var _Glyph in _Glyphs)
             {
-                if (_Glyph != 0) return true;
+                if (_Glyph == 0) return false;
             }
 
-            return false;
+            return _Glyphs.Length > 0;
         }
 
         private void InitializeIfNecessary()
