@@ -129,6 +129,9 @@ namespace WelreLio {
                             case CharKind.Period:
                             case CharKind.Comma:
                             return;
+                            case CharKind.Letter:
+                            _state = State.InWord;
+                            return;
                             default:
                             _state = State.BetweenWords;
                             return;

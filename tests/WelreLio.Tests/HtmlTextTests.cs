@@ -27,7 +27,7 @@ public class HtmlTextTests
         foreach( var count in WordCounters )
         {
             // a digit inside a word and a letter after a number start no new word
-            Assert.Equal( 4, count( "abc123def don't x" ) );
+            Assert.Equal( 3, count( "abc123def don't x" ) );
             // '.' and ',' continue a number; the decoded '&' is no word
             Assert.Equal( 4, count( "It's 3.14 &amp; 1,000 ok" ) );
         }

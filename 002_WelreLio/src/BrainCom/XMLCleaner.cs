@@ -106,7 +106,7 @@ namespace WelreLio.BrainCom
             {
                 if (charType != CharType.LetterSurrogate && charType != CharType.ObjectityLost && charType != CharType.BalancedObjectable)
                 {
-                    ObjSurrogate = Surrogate.Hard;
+                    ObjSurrogate = charType == CharType.AllowThrough ? Surrogate.Soft : Surrogate.Hard;
                 }
             }
         }

@@ -127,7 +127,7 @@ namespace WelreLio.Common
                 }
                 else if (this.state == WordCounter.ScanState.InNumber && kind != WordCounter.CharacterKind.Digit && kind != WordCounter.CharacterKind.Period && kind != WordCounter.CharacterKind.Comma)
                 {
-                    this.state = WordCounter.ScanState.Outside;
+                    this.state = kind == WordCounter.CharacterKind.Letter ? WordCounter.ScanState.InWord : WordCounter.ScanState.Outside;
                 }
             }
         }

@@ -37,7 +37,7 @@ namespace WelreLio.Logic {
         }
       }
       else if (state == WordCounter.State.InNumber && charType != WordCounter.CharType.Digit && charType != WordCounter.CharType.Period && charType != WordCounter.CharType.Comma) {
-        state = WordCounter.State.None;
+        state = charType == WordCounter.CharType.Letter ? WordCounter.State.InWord : WordCounter.State.None;
       }
     }
     public override Encoding Encoding {

@@ -85,6 +85,9 @@ namespace WelreLio.Sys {
             case CharKind.Period:
             case CharKind.Comma:
               break;
+            case CharKind.Letter:
+              state = ReadState.InWord;
+              break;
             default:
               state = ReadState.None;
               break;

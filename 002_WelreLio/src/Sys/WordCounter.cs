@@ -104,7 +104,7 @@ namespace WelreLio.Sys
             }
             else if (_state == State.InNumber && kind != CharKind.Digit && kind != CharKind.Period && kind != CharKind.Comma)
             {
-                _state = State.Outside;
+                _state = kind == CharKind.Letter ? State.InWord : State.Outside;
                 return;
             }
         }

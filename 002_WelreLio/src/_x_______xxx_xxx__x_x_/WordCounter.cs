@@ -107,7 +107,7 @@ public class WordCounter : TextWriter
         }
         else if (state == State.InNumber && kind != CharKind.Digit && kind != CharKind.Period && kind != CharKind.Comma)
         {
-            state = State.None;
+            state = kind == CharKind.Letter ? State.InWord : State.None;
         }
     }
 

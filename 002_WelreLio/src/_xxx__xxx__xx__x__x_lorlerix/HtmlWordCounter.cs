@@ -120,7 +120,7 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix
                 {
                     if (this.state == HtmlWordCounter.State.InNumber && kind != HtmlWordCounter.CharKind.Digit && kind != HtmlWordCounter.CharKind.Period && kind != HtmlWordCounter.CharKind.Comma)
                     {
-                        this.state = HtmlWordCounter.State.BetweenWords;
+                        this.state = kind == HtmlWordCounter.CharKind.Letter ? HtmlWordCounter.State.InWord : HtmlWordCounter.State.BetweenWords;
                     }
                 }
             }
