@@ -327,10 +327,10 @@ namespace WelreLio.Converter
             string result = text;
             foreach (string separator in FootnoteSeparators)
             {
-                int position = text.IndexOf(separator);
+                int position = result.IndexOf(separator);
                 if (position != -1)
                 {
-                    result = text.Substring(0,position);
+                    result = result.Substring(0,position);
                     found = true;
                 }
             }

@@ -266,10 +266,10 @@ namespace WelreLio.Sys
             string result = text;
             foreach (string separator in Separators)
             {
-                int index = text.IndexOf(separator);
+                int index = result.IndexOf(separator);
                 if (index != -1)
                 {
-                    result = text.Substring(0, index);
+                    result = result.Substring(0, index);
                     found = true;
                 }
             }

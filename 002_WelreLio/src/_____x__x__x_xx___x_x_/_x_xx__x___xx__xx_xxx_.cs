@@ -301,10 +301,10 @@ namespace WelreLio._____x__x__x_xx___x_x_
 
             foreach (string separator in PrimarySeparators)
             {
-                int position = text.IndexOf(separator);
+                int position = result.IndexOf(separator);
                 if (position != -1)
                 {
-                    result = text.Substring(0, position);
+                    result = result.Substring(0, position);
                     found = true;
                 }
             }

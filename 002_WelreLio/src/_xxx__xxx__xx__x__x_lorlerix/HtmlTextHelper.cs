@@ -208,9 +208,9 @@ namespace WelreLio._xxx__xxx__xx__x__x_lorlerix {
       bool found = false;
       string result = text;
       foreach (string separator in Separators) {
-        int index = text.IndexOf(separator);
+        int index = result.IndexOf(separator);
         if (index != -1) {
-          result = text.Substring(0, index);
+          result = result.Substring(0, index);
           found = true;
         }
       }
