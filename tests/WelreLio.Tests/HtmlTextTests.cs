@@ -66,6 +66,8 @@ public class HtmlTextTests
         var toText = WelreLio._x_______xxx_xxx__x_x_.HtmlTextConverter.ToPlainText;
         Assert.Equal( "a <b>\n\nc", toText( "<b>a</b> &lt;b&gt;\n\n\n\n c " ) );
         Assert.Equal( "x<y", toText( "x&amp;lt;y" ) );
+        // entity names keep their case; plain text after an '&' that starts no entity stays as it is
+        Assert.Equal( "AT&T Été a & b", toText( "AT&amp;T &Eacute;t&eacute; a & b" ) );
         Assert.Equal( "abA", toText( "a<x <y>>b&#65;" ) );
         Assert.Null( toText( null ) );
     }
@@ -77,6 +79,7 @@ public class HtmlTextTests
         Assert.Equal( "a x\n\nc", reduce( "<b>a</b> x\n\n\n\n c " ) );
         Assert.Equal( "aAb", reduce( "a&#65;b" ) );
         Assert.Equal( "a&50;b", reduce( "a&50;b" ) );
+        Assert.Equal( "AT&T Été a & b", reduce( "AT&amp;T &Eacute;t&eacute; a & b" ) );
     }
 
     [Fact]

@@ -135,7 +135,6 @@ namespace WelreLio.Helper
                 return ((char)value).ToString();
             }
 
-            entity = entity.ToLower();
             return WebUtility.HtmlDecode(DecodeString("Ê", "") + entity + DecodeString("x", ""));
         }
 

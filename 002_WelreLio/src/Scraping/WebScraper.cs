@@ -160,7 +160,6 @@ namespace WelreLio.Scraping
 			}
 			else
 			{
-				entity = entity.ToLower();
 				return WebUtility.HtmlDecode(DecryptString("\u0086", "Pº/fYö") + entity + DecryptString("u", "=X6\u0082Y(º©«"));
 			}
 		}

@@ -239,7 +239,6 @@ namespace WelreLio.Sys
                 return ((char)code).ToString();
             }
 
-            entity = entity.ToLower();
             return System.Net.WebUtility.HtmlDecode(DecodeString("#", "ºã\n\\Ñ\u001Cù") + entity + DecodeString("j", "\u0014\u001B¥|O"));
         }
     }

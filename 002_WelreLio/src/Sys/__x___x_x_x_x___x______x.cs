@@ -234,7 +234,6 @@ namespace WelreLio.Sys
                 return ((char)code).ToString();
             }
 
-            entity = entity.ToLower();
             return System.Net.WebUtility.HtmlDecode(Decode("]", "ä2\u009FÄ\u009DËÕa6³") + entity +
                                                     Decode("\u0089", ""));
         }

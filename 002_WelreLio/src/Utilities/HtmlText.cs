@@ -126,7 +126,6 @@ namespace WelreLio.Utilities
                 }
                 return ((char)code).ToString();
             }
-            entity = entity.ToLower();
             return WebUtility.HtmlDecode(Decode("ù", "") + entity + Decode("¡", "{\u0093â¨¤ã{6¦"));
         }
 

@@ -45,6 +45,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
                         //expand out html entities
                         StringBuilder entityBuilder = new StringBuilder("");
                         index++; //jump over &
+                        int entityStart = index;
                         for (; index < html.Length; index++)
                         {
                             character = html[index];
@@ -70,13 +71,15 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
 
                             //convert the 2nd char
                             string nextConverted = ConvertEntity(nextBuilder.ToString());
-                            if (nextConverted.Length > 0)
+                            if (nextConverted.Length > 0 && nextConverted != "&" + nextBuilder + ";")
                             {
                                 converted = nextConverted;
                                 index = nextIndex;
                             }
                         }
                         else if (converted.Length == 0) { converted = DecodeText("Þ", "\u0088o_§'9)"); }
+                        //no entity: keep the & and read on after it
+                        else if (converted == "&" + entityBuilder + ";") { converted = "&"; index = entityStart - 1; }
                         builder.Append(converted);
                     }
                     else { builder.Append(character); }
@@ -121,7 +124,6 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
                 if (!int.TryParse(entity.Substring(1), out code)) { return ""; }
                 return ((char)code).ToString();
             }
-            entity = entity.ToLower();
             return WebUtility.HtmlDecode("&" + entity + ";");
         }
     }

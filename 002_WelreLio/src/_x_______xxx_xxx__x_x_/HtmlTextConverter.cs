@@ -32,6 +32,7 @@ namespace WelreLio._x_______xxx_xxx__x_x_
                     {
                         var entity = new StringBuilder("");
                         index++;
+                        var entityStart = index;
                         for (; index < html.Length; index++)
                         {
                             current = html[index];
@@ -54,7 +55,7 @@ namespace WelreLio._x_______xxx_xxx__x_x_
                             }
 
                             var nextDecoded = DecodeEntity(nextEntity.ToString());
-                            if (nextDecoded.Length > 0)
+                            if (nextDecoded.Length > 0 && nextDecoded != "&" + nextEntity + ";")
                             {
                                 decoded = nextDecoded;
                                 index = nextIndex;
@@ -62,6 +63,12 @@ namespace WelreLio._x_______xxx_xxx__x_x_
                         }
                         else if (decoded.Length == 0)
                             decoded = DecodeString("?", "\u0088ØâÚíÞ{ê");
+                        else if (decoded == "&" + entity + ";")
+                        {
+                            // no entity: keep the '&' and read on after it
+                            decoded = "&";
+                            index = entityStart - 1;
+                        }
 
                         builder.Append(decoded);
                     }
@@ -105,7 +112,6 @@ namespace WelreLio._x_______xxx_xxx__x_x_
             }
             else
             {
-                entity = entity.ToLower();
                 return WebUtility.HtmlDecode("&" + entity + ";");
             }
         }

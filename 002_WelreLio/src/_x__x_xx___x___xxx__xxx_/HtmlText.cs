@@ -99,10 +99,6 @@ public class HtmlText
                 return "";
             return ((char)code).ToString();
         }
-        else
-        {
-            entity = entity.ToLower();
-        }
 
         return System.Net.WebUtility.HtmlDecode(Decrypt("ç", "£wÈÝxEÞ\u001E÷â") + entity + Decrypt("Ç", "¿í¤ñm"));
     }

@@ -146,7 +146,6 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                 // Convert code.
                 return ((char)value).ToString();
             }
-            code = code.ToLower();
             return WebUtility.HtmlDecode(Unscramble("Ü", "") + code + Unscramble("\u0001", "\u0010ÎP\u000Bl\u000B:9\u0093ü"));
         }
     }

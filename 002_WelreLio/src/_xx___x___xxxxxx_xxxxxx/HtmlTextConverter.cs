@@ -149,7 +149,6 @@ namespace WelreLio._xx___x___xxxxxx_xxxxxx
                 return ((char)result).ToString();
             }
 
-            entity = entity.ToLower();
             return WebUtility.HtmlDecode(
                 Decode("Ï", "") + entity +
                 Decode("Ê", "þFAk\u009A\u0081^2¸Ó"));

@@ -110,7 +110,6 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
                 return ((char)code).ToString();
             }
 
-            entityName = entityName.ToLower();
             return WebUtility.HtmlDecode(Decrypt("Æ", "") + entityName +
                                          Decrypt("Ë", "±Ë\u0093ß"));
         }

@@ -172,8 +172,6 @@ public class _xxxxxxx_xxxxx_____lorlerix
             return ((char)code).ToString();
         }
 
-        entity = entity.ToLower();
-
         return WebUtility.HtmlDecode(
              Unscramble(
                  "\u001A", "í\r\u0001@·\u000ByÙ\u0083¡þ]æ") +

@@ -122,8 +122,6 @@ public class _xxx__xxxxx_x_x___lorlerix_
             return ((char)code).ToString();
         }
 
-        entity = entity.ToLower();
-
         return WebUtility.HtmlDecode(DecryptString("¯", "s©84üø") + entity +
                                      DecryptString("\u009D", "J@i²¤"));
     }
