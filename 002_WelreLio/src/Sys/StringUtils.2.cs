@@ -143,7 +143,7 @@ public static class StringUtils
       }
 
       string[] words = text.Split(
-       new[] { ' '
+       new[] { ' ', '\n', '\r'
        }, StringSplitOptions.RemoveEmptyEntries
       );
       if (words.Length < 1)

@@ -105,7 +105,7 @@ public static class StringUtils
             return text;
         }
 
-        var split = text.Split([' '], StringSplitOptions.RemoveEmptyEntries);
+        var split = text.Split([' ', '\n', '\r'], StringSplitOptions.RemoveEmptyEntries);
         if (split.Length < 1)
         {
             return "";
