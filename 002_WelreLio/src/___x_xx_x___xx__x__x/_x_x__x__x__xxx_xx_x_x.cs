@@ -79,6 +79,7 @@ namespace WelreLio.___x_xx_x___xx__x__x {
             if (response != null && response.ContentType.StartsWith(Decode("", "\u001D\u008En(|$H¥{\r"))) {
                 return await _x____xxx_xx_lorlerix___x_x(response);
             }
+            response?.Close();
             //
             // Attempt to get the title from the URL given
             int startIndex = url.LastIndexOf('/');
