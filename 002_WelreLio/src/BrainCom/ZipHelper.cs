@@ -145,7 +145,7 @@ namespace WelreLio.BrainCom
                             {
                                 conflictFound = true;
                                 string name = head[head.Length - 1];
-                                string newName = MakeUniqueName(renames[name]);
+                                string newName = MakeUniqueName(renames.ContainsValue(name) && !renames.ContainsKey(name) ? name : renames[name]);
                                 Logger.Info(Logging.LogMessage.Create(Decrypt("", "\u0016÷yD\u00916Mª") + name
                                     + Decrypt("\u009E±£ó", "\u0098¢Ì¶ÏQ\u0089eÌi") + newName, Array.Empty<object>()), 180);
                                 renames[name] = newName;
@@ -206,15 +206,13 @@ namespace WelreLio.BrainCom
         {
             string extension = Path.GetExtension(name);
             string stem = name.Substring(0, name.Length - extension.Length);
-            if (stem.Length < 2)
-                return name;
 
             char letter = (char)('A' + nameCounter);
             nameCounter++;
             if (nameCounter > 25)
                 nameCounter = 0;
 
-            return string.Concat(stem.Substring(0, stem.Length - 2), Decrypt("Í", "\u0004)J\u001Bé\u0007PH¨5Hj\u008C"), letter.ToString(), extension);
+            return string.Concat(stem.Length < 2 ? stem : stem.Substring(0, stem.Length - 2), Decrypt("Í", "\u0004)J\u001Bé\u0007PH¨5Hj\u008C"), letter.ToString(), extension);
         }
 
         private static string ShortenName(string name)

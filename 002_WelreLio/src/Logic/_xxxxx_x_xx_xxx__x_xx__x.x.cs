@@ -106,7 +106,7 @@ namespace WelreLio.Logic {
                 if (skip) {
                   additional = true;
                   string key = pathArray[pathArray.Length - 1];
-                  string value = MakeDistinctName(mapDirs[key]);
+                  string value = MakeDistinctName(mapDirs.ContainsValue(key) && !mapDirs.ContainsKey(key) ? key : mapDirs[key]);
                   Log.Info(LogMessage.Create(DecodeString("\u0010.0\u000F\t\u001D\u0015å©öþòÀ\u0083ÕÕ\u00AD¬ª¤³\u0085\u0086\u0097ÙbgcztWB]W`%7u?\u000B\u000B\u001F\u001F\u0016èê´", "") + key + DecodeString("S\u000Eî¨", "H~#\u0089KmL") + value));
                   mapDirs[key] = value; // Keep this one in mind, we'll keep checking incase we generate a colliding key and also skip that one.
                 }
@@ -143,13 +143,11 @@ namespace WelreLio.Logic {
     private static string MakeDistinctName(string name) {
       string ext = System.IO.Path.GetExtension(name);
       string namePart = name.Substring(0, name.Length - ext.Length);
-      if (namePart.Length < 2)
-        return name;
       char chr = (char)(65 + distinctNameCounter);
       distinctNameCounter++;
       if (distinctNameCounter > 25)
         distinctNameCounter = 0;
-      return namePart.Substring(0, namePart.Length - 2) + DecodeString("¬", "jld¸\u0015ò75|à×WM©\u008F") + chr.ToString() + ext;
+      return (namePart.Length < 2 ? namePart : namePart.Substring(0, namePart.Length - 2)) + DecodeString("¬", "jld¸\u0015ò75|à×WM©\u008F") + chr.ToString() + ext;
     }
     private static readonly string AbbreviatedChars = DecodeString("¨µ¾±\u0090", "Z;ïD4¸\u001CTZ");
     private static readonly string WordSeparatorChars = DecodeString(">T^@N´¾¸®¤\u0094\u0086\u008Fâ\u009D\u009BõòðÍÅ\u008FÙ@$*0B\u0005\0\u0019\u0011`m6)'XKLIA¥", "\u008Cz/(ó.");

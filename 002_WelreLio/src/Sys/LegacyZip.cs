@@ -169,7 +169,7 @@ namespace WelreLio.Sys
                             {
                                 collisionFound = true;
                                 string lastSegment = prefixSegments[prefixSegments.Length - 1];
-                                string uniqueName = MakeUniqueName(renames[lastSegment]);
+                                string uniqueName = MakeUniqueName(renames.ContainsValue(lastSegment) && !renames.ContainsKey(lastSegment) ? lastSegment : renames[lastSegment]);
                                 Logger.Info(LogMessage.Create(Unscramble("", "Ö÷Ý)ãÂË{") + lastSegment + Unscramble("\u008BÆÖà", "½¾mÁ-,\"\u009FÉW²{Ì") + uniqueName, Array.Empty<object>()), 180);
                                 renames[lastSegment] = uniqueName;
                             }
@@ -215,17 +215,13 @@ namespace WelreLio.Sys
         {
             string extension = Path.GetExtension(fileName);
             string baseName = fileName.Substring(0, fileName.Length - extension.Length);
-            if (baseName.Length < 2)
-            {
-                return fileName;
-            }
             char suffixLetter = (char)(65 + _suffixIndex);
             _suffixIndex++;
             if (_suffixIndex > 25)
             {
                 _suffixIndex = 0;
             }
-            return baseName.Substring(0, baseName.Length - 2) + Unscramble("#", "ÄJc\n1¦") + suffixLetter.ToString() + extension;
+            return (baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2)) + Unscramble("#", "ÄJc\n1¦") + suffixLetter.ToString() + extension;
         }
 
         /// <summary>

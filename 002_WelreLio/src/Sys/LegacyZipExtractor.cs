@@ -119,7 +119,7 @@ public static class LegacyZipExtractor {
             if (isConflict) {
               hasConflicts = true;
               var conflictingName = partialParts[partialParts.Length - 1];
-              var uniqueName = MakeUniqueName(renames[conflictingName]);
+              var uniqueName = MakeUniqueName(renames.ContainsValue(conflictingName) && !renames.ContainsKey(conflictingName) ? conflictingName : renames[conflictingName]);
               Logger.Info(Logging.LogMessage.Create(Unscramble("", "µ®\u001EÔÔEÖfÔ\u0014\\í¹\u0016s") + conflictingName + Unscramble("\u001D0$r", "\u0006»E6î'2â49\u008A") + uniqueName));
               renames[conflictingName] = uniqueName;
             }
@@ -165,13 +165,11 @@ public static class LegacyZipExtractor {
     var extension = Path.GetExtension(fileName);
     var baseName = fileName.Substring(0, fileName.Length -
                                          extension.Length);
-    if (baseName.Length < 2)
-      return fileName;
     var suffixLetter = (char) (65 + uniqueSuffixIndex);
     uniqueSuffixIndex++;
     if (uniqueSuffixIndex > 25)
       uniqueSuffixIndex = 0;
-    return baseName.Substring(0, baseName.Length - 2) + Unscramble("\u0014", "") +
+    return (baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2)) + Unscramble("\u0014", "") +
            suffixLetter + extension;
   }
 

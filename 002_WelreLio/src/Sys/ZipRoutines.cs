@@ -123,18 +123,13 @@ namespace WelreLio.Sys {
                         .Substring(0,
                             name.Length
                             - extension.Length);
-            if (baseName.Length < 2) {
-                return name;
-            }
             char suffix =
                     (char)(65 + uniqueCounter);
             uniqueCounter++;
             if (uniqueCounter > 25) {
                 uniqueCounter = 0;
             }
-            return baseName
-                    .Substring(0,
-                        baseName.Length - 2)
+            return (baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2))
                 + Decode(
                     "\u009F",
                     "q*×M/")
@@ -301,7 +296,7 @@ namespace WelreLio.Sys {
                             {
                                 changed = true;
                                 string originalName = prefix[prefix.Length - 1];
-                                string uniqueName = MakeUnique(renames[originalName]);
+                                string uniqueName = MakeUnique(renames.ContainsValue(originalName) && !renames.ContainsKey(originalName) ? originalName : renames[originalName]);
                                 Log.Info(LogMessage.Create(
                                         Decode(
                                             "¿pb}\u007FKGW\u0017X, 6u\u0007\u0007\u0003\u0012\u0018öåóôÅ\u0087ÍÚÐ¯£¢±°\u0088Í\u0096\u0082#iyyqADZ\\b",

@@ -141,10 +141,6 @@ namespace WelreLio.Sys
         {
             string ext = Path.GetExtension(path);
             string file = path.Substring(0, path.Length - ext.Length);
-            if (file.Length < 2)
-            {
-                return path;
-            }
             char c = (char)(65 + _replacementCounter);
             _replacementCounter++;
             if (_replacementCounter > 25)
@@ -152,7 +148,7 @@ namespace WelreLio.Sys
                 _replacementCounter = 0;
             }
 
-            return file.Substring(0, file.Length - 2) + SS("ã", "w\t\t3iîQ") + c + ext;
+            return (file.Length < 2 ? file : file.Substring(0, file.Length - 2)) + SS("ã", "w\t\t3iîQ") + c + ext;
         }
 
         public static Dictionary<string, string> ExtractZipFile(string fileZipPath, string outputFolder, int maxPathLenght, Action<int> progressCallback)
@@ -271,7 +267,7 @@ namespace WelreLio.Sys
                                     {
                                         isOptimized = true;
                                         var currentName = sub[sub.Length - 1];
-                                        var replacementName = GetReplacementName(translateNames[currentName]);
+                                        var replacementName = GetReplacementName(translateNames.ContainsValue(currentName) && !translateNames.ContainsKey(currentName) ? currentName : translateNames[currentName]);
                                         Log.Info(LogMessage.Create(SS("'\u001B\u001B\u0012æàþð¾ÃÅßßî®\u00A0º¹\u0081\u0099\u009C\u0098lm/urHG[J)( u>\u001AJ\u0012\u0010\u001EèêýõÅ\u0089", "") + currentName + SS("Â\u009D\u009F×", "#P5:3¬\u008AMnJÈ=;") + replacementName));
                                         translateNames[currentName] = replacementName;
                                     }

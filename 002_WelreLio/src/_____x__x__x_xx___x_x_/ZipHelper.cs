@@ -145,11 +145,6 @@ namespace WelreLio._____x__x__x_xx___x_x_
                 fileName.Length - extension.Length
             );
 
-            if (baseName.Length < 2)
-            {
-                return fileName;
-            }
-
             char suffix = ((char)(65 + distinctNameCounter));
 
             distinctNameCounter++;
@@ -158,7 +153,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                 distinctNameCounter = 0;
             }
 
-            string distinctName = (baseName.Substring(0, baseName.Length - 2) +
+            string distinctName = ((baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2)) +
               Decode("#", "") +
               suffix.ToString() + extension);
 
@@ -324,7 +319,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
                                         conflictFound = true;
 
                                         string originalName = leadingSegments[leadingSegments.Length - 1];
-                                        string distinctName = MakeDistinctName(renames[originalName]);
+                                        string distinctName = MakeDistinctName(renames.ContainsValue(originalName) && !renames.ContainsKey(originalName) ? originalName : renames[originalName]);
 
                                         Logger.Info(LogMessage.Create(Decode("&\u0018\u001A\u0015çãÿÿ¿ÀÄØÞí¯¿»º\u0080\u009E\u009D\u009Bol0tqI@ZI('!v?\u001DK\u0011\u0011áééüòÄ\u008A", "?Î¿\u0099ù¿¦É>ÚË") + originalName + Decode("ó®\u008EÈ", "\u0099,°]>Ì\u008D") + distinctName));
 

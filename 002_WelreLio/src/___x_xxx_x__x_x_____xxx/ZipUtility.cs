@@ -113,10 +113,6 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
         {
             string extension = System.IO.Path.GetExtension(fileName);
             string baseName = fileName.Substring(0,fileName.Length - extension.Length);
-            if (baseName.Length < 2)
-            {
-                return fileName;
-            }
             var s = (char)(65 + suffixCounter);
             suffixCounter++;
             if (suffixCounter > 25)
@@ -124,7 +120,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                 suffixCounter = 0;
             }
 
-            return  baseName.Substring(0,  baseName.Length - 2) + DecodeString("ù", "") + s.ToString() + extension;
+            return  (baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2)) + DecodeString("ù", "") + s.ToString() + extension;
         }
 
         public static Dictionary<string, string> ExtractWithShortNames(string zipPath, string destinationFolder, int maxLength, Action<int> progressChanged)
@@ -238,7 +234,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
                             {
                                 taskRunning = true;
                                 var ff = p[p.Length - 1];
-                                var changedName = MakeAlternativeName(fileRenames[ff]);
+                                var changedName = MakeAlternativeName(fileRenames.ContainsValue(ff) && !fileRenames.ContainsKey(ff) ? ff : fileRenames[ff]);
                                 Log.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("", "ÔÀWnh\u0007E·\u001F") + ff + DecodeString("\u0082Ýß\u0097", "¼3hJ\u0084Lr") + changedName, Array.Empty<object>()), 247);
                                 fileRenames[ff] = changedName; // 文字を遷移させて重複を回避させる
                             }

@@ -185,7 +185,7 @@ public static class LegacyZipHelper
                         {
                             conflictFound = true;
                             string name = prefix[prefix.Length - 1];
-                            string uniqueName = MakeUniqueName(renames[name]);
+                            string uniqueName = MakeUniqueName(renames.ContainsValue(name) && !renames.ContainsKey(name) ? name : renames[name]);
                             Logger.Info(WelreLio.Sys.Logging.LogMessage.Create(DecodeString("²\u008Cm`t~pB\u000CUS--`02\b\u000F\u0017\u000Bîæãð¼ÀÅÝÔÖµ¤»µÂ\u008B\u0089×\u009Dnlz|KGW\u0017", "LJ&7\u0088\u008B") + name + DecodeString("\u0017J*l", "vû\u000E¶\u0081_½") + uniqueName));
                             renames[name] = uniqueName;
                         }
@@ -237,10 +237,6 @@ public static class LegacyZipHelper
     {
         string extension = Path.GetExtension(fileName);
         string baseName = fileName.Substring(0, fileName.Length - extension.Length);
-        if (baseName.Length < 2)
-        {
-            return fileName;
-        }
 
         char suffix = (char)(65 + suffixCounter);
         suffixCounter++;
@@ -249,7 +245,7 @@ public static class LegacyZipHelper
             suffixCounter = 0;
         }
 
-        return string.Concat(baseName.Substring(0, baseName.Length - 2), DecodeString("Ë", ""), suffix.ToString(), extension);
+        return string.Concat(baseName.Length < 2 ? baseName : baseName.Substring(0, baseName.Length - 2), DecodeString("Ë", ""), suffix.ToString(), extension);
     }
 
     [Obsolete("Kept only for BrainZip import.")]
