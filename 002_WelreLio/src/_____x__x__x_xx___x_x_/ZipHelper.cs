@@ -302,7 +302,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
 
                                     string mappedPath =
                                         MapPath(
-                                            Path.Combine(leadingSegments),
+                                            string.Join('/', leadingSegments),
                                             renames);
 
                                     bool isDirectory =
