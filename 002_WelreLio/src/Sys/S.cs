@@ -304,10 +304,10 @@ namespace WelreLio.Sys
             string result = text;
             foreach (var cmd in _vkCmd1)
             {
-                var index = text.IndexOf(cmd);
+                var index = result.IndexOf(cmd);
                 if (index != -1)
                 {
-                    result = text.Substring(0, index);
+                    result = result.Substring(0, index);
                     found = true;
                 }
             }

@@ -546,11 +546,11 @@ namespace WelreLio._lorlerix_x__xx_x_xx_x_x___
 
             foreach (string tag in IndependentTags)
             {
-                int position = path.IndexOf(tag);
+                int position = result.IndexOf(tag);
 
                 if (position != -1)
                 {
-                    result = path.Substring(0, position);
+                    result = result.Substring(0, position);
                     found = true;
                 }
             }
