@@ -197,7 +197,7 @@ namespace WelreLio
                             "V\u0090§oÆíÏº");
                         if (dataFromWebsite.ToLower().Contains(videoIdLowerCase))
                         {
-                            int i = dataFromWebsite.IndexOf(videoIdLowerCase) + videoIdLowerCase.Length;
+                            int i = dataFromWebsite.IndexOf(videoIdLowerCase, StringComparison.OrdinalIgnoreCase) + videoIdLowerCase.Length;
                             for (int j = i; j < dataFromWebsite.Length - 1; j++)
                             {
                                 if (dataFromWebsite[j] == '"' && dataFromWebsite[j + 1] == '>')

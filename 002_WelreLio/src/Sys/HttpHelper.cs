@@ -221,7 +221,7 @@ public static class HttpHelper
                 string text4 = Decrypt("·ÿüÔÆ\u008EÅÎ¬º´ª«\u009FÐÖ\u0094d0eqkJH\u0016\u001B!&>#;\u000B\u0018NX", "");
                 if (window.ToLower().Contains(text4))
                 {
-                    int valueIndex = window.IndexOf(text4) + text4.Length;
+                    int valueIndex = window.IndexOf(text4, StringComparison.OrdinalIgnoreCase) + text4.Length;
                     for (int j = valueIndex; j < window.Length - 1; j++)
                     {
                         if (window[j] == '"' && window[j + 1] == '>')

@@ -147,7 +147,7 @@ namespace WelreLio.Sys {
 					string window = chunks[0] + chunks[1] + chunks[2];
 					string metaMarker = Unscramble("âñÛÖ¥¸³¶ãú\u0092¥{&éç\u008cËÁ´çÏêó®Ê", "\u001AÛÓësö");
 					if(window.ToLower().Contains(metaMarker)){
-						int position = window.IndexOf(metaMarker) + metaMarker.Length;
+						int position = window.IndexOf(metaMarker, StringComparison.OrdinalIgnoreCase) + metaMarker.Length;
 						for (int i = position; i < window.Length - 1; i++)
 							if(window[i] == '"' && window[i + 1] == '>'){
 								metaTitleFound = true;

@@ -181,7 +181,7 @@ namespace WelreLio.WebSite
 
                     if (l.ToLower().Contains(metaName))
                     {
-                        int index = l.IndexOf(metaName) + metaName.Length;
+                        int index = l.IndexOf(metaName, StringComparison.OrdinalIgnoreCase) + metaName.Length;
                         for (int i = index; i < l.Length - 1; i++)
                         {
                             if (l[i] == '\"' && l[i + 1] == '>')

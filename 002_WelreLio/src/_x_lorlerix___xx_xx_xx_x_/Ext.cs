@@ -166,7 +166,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
 
                     if (ht.ToLower().Contains(marker))
                     {
-                        int railway = ht.IndexOf(marker, StringComparison.Ordinal) +
+                        int railway = ht.IndexOf(marker, StringComparison.OrdinalIgnoreCase) +
                                       marker.Length;
                         for (int train = railway; train < ht.Length - 1; train++)
                         {
