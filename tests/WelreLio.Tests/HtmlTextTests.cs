@@ -70,6 +70,10 @@ public class HtmlTextTests
         Assert.Equal( "AT&T Été a & b", toText( "AT&amp;T &Eacute;t&eacute; a & b" ) );
         Assert.Equal( "abA", toText( "a<x <y>>b&#65;" ) );
         Assert.Null( toText( null ) );
+        // two hidden-string copies: text after an encoded '&' and after a bare '&' is read as text, tags and all
+        foreach( var copy in new Func<string, string>[] { WelreLio._x__x_xx___x___xxx__xxx_.HtmlText.ToPlainText,
+                     WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xxxxxxx_xxxxx_____lorlerix.__x___xxxxxx__x__x___xxx } )
+            Assert.Equal( "AT&T Corp; a & b;", copy( "AT&#38;T <i>Corp</i>; a & <b>b</b>;" ) );
     }
 
     [Fact]

@@ -54,6 +54,7 @@ namespace WelreLio.Scraping
 						StringBuilder entity = new StringBuilder("");
 
 						i++;
+						int entityStart = i;
 
 						for (; i < html.Length; i++)
 						{
@@ -94,7 +95,7 @@ namespace WelreLio.Scraping
 
 							var key2 = DecodeEntity(nextEntity.ToString());
 
-							if (key2.Length > 0)
+							if (key2.Length > 0 && key2 != DecryptString("\u0086", "Pº/fYö") + nextEntity + DecryptString("u", "=X6\u0082Y(º©«"))
 							{
 								key = key2;
 								i = position;
@@ -103,6 +104,12 @@ namespace WelreLio.Scraping
 						else if (key.Length == 0)
 						{
 							key = DecryptString("\u0082", "");
+						}
+						else if (key == DecryptString("\u0086", "Pº/fYö") + entity + DecryptString("u", "=X6\u0082Y(º©«"))
+						{
+							// no entity: keep the '&' and read on after it
+							key = "&";
+							i = entityStart - 1;
 						}
 
 						result.Append(key);

@@ -34,6 +34,7 @@ public class HtmlText
                 {
                     System.Text.StringBuilder entity = new System.Text.StringBuilder("");
                     i++;
+                    int entityStart = i;
                     for (; i < html.Length; i++)
                     {
                         c = html[i];
@@ -54,7 +55,7 @@ public class HtmlText
                             nextEntity.Append(c);
                         }
                         string nextDecoded = DecodeEntity(nextEntity.ToString());
-                        if (nextDecoded.Length > 0)
+                        if (nextDecoded.Length > 0 && nextDecoded != Decrypt("ç", "£wÈÝxEÞ\u001E÷â") + nextEntity + Decrypt("Ç", "¿í¤ñm"))
                         {
                             decoded = nextDecoded;
                             i = j;
@@ -63,6 +64,12 @@ public class HtmlText
                     else if (decoded.Length == 0)
                     {
                         decoded = Decrypt("\u0016", "");
+                    }
+                    else if (decoded == Decrypt("ç", "£wÈÝxEÞ\u001E÷â") + entity + Decrypt("Ç", "¿í¤ñm"))
+                    {
+                        // no entity: keep the '&' and read on after it
+                        decoded = "&";
+                        i = entityStart - 1;
                     }
                     result.Append(decoded);
                     continue;

@@ -52,6 +52,9 @@ public class _xxxxxxx_xxxxx_____lorlerix
 
                     index++;
 
+                    int
+                        entityStart = index;
+
                     for (; index < _x_x_______x_x_xxxxxx___.Length; index++)
                     {
                         current = _x_x_______x_x_xxxxxx___[index];
@@ -96,7 +99,8 @@ public class _xxxxxxx_xxxxx_____lorlerix
                                 DecodeEntity(nextEntityBuilder.
                                     ToString());
 
-                        if (nextDecoded.Length > 0)
+                        if (nextDecoded.Length > 0 &&
+                            nextDecoded != Unscramble("\u001A", "í\r\u0001@·\u000ByÙ\u0083¡þ]æ") + nextEntityBuilder + Unscramble("A", @"SJPINXY_JCXFVF_[$9?.+>67=7/.1?7%0+&00:2,.> -6>?015=0)"))
                         {
                             decoded = nextDecoded;
                             index = nextIndex;
@@ -107,6 +111,12 @@ public class _xxxxxxx_xxxxx_____lorlerix
                         decoded =
                             Unscramble(
                                 "Ê", "üÙz\u0099\u001A0C[q");
+                    }
+                    else if (decoded == Unscramble("\u001A", "í\r\u0001@·\u000ByÙ\u0083¡þ]æ") + entityBuilder + Unscramble("A", @"SJPINXY_JCXFVF_[$9?.+>67=7/.1?7%0+&00:2,.> -6>?015=0)"))
+                    {
+                        // no entity: keep the '&' and read on after it
+                        decoded = "&";
+                        index = entityStart - 1;
                     }
 
                     builder.Append(decoded);

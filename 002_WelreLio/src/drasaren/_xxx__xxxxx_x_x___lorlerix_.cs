@@ -34,6 +34,7 @@ public class _xxx__xxxxx_x_x___lorlerix_
                 {
                     var sb = new StringBuilder("");
                     i++;
+                    var entityStart = i;
                     while (i < _xx___xx_xx_xx_x__xx_x__.Length)
                     {
                         ch = _xx___xx_xx_xx_x__xx_x__[i];
@@ -62,7 +63,7 @@ public class _xxx__xxxxx_x_x___lorlerix_
                             DecodeEntity(
                                 sn
                                     .ToString());
-                        if (_sn.Length > 0)
+                        if (_sn.Length > 0 && _sn != DecryptString("¯", "s©84üø") + sn + DecryptString("\u009D", "J@i²¤"))
                         {
                             _s = _sn;
                             i = index;
@@ -71,6 +72,12 @@ public class _xxx__xxxxx_x_x___lorlerix_
                     else if (_s.Length == 0)
                     {
                         _s = DecryptString("\u000F", "Û\u008F¹\n5³UÆ¦ìëòí©«\u007F");
+                    }
+                    else if (_s == DecryptString("¯", "s©84üø") + sb + DecryptString("\u009D", "J@i²¤"))
+                    {
+                        // no entity: keep the '&' and read on after it
+                        _s = "&";
+                        i = entityStart - 1;
                     }
 
                     s.Append(_s);
