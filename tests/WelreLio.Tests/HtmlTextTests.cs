@@ -198,6 +198,18 @@ public class HtmlTextTests
         Assert.Equal( new[] { "v1" }, evicted );
         Assert.Null( cache._x___x_xxx_lorlerix_x__x__( "k1" ) );
         Assert.Equal( "v2", cache._x___x_xxx_lorlerix_x__x__( "k2" ) );
+
+        // a re-added key leaves no old node behind whose eviction would drop the new entry
+        var readd = new WelreLio._x_lorlerix___xx_xx_xx_x_.___xx_lorlerix_____x_x_____<string, string>( 3, false );
+        readd._______xxx_x_____x__x__( "a", "A" );
+        readd._x_x__x_x__xx_x_x_x__xxx( "A" );
+        readd._______xxx_x_____x__x__( "b", "B" );
+        readd._x_x__x_x__xx_x_x_x__xxx( "B" );
+        readd._______xxx_x_____x__x__( "a", "A2" );
+        readd._______xxx_x_____x__x__( "c", "C" );
+        readd._______xxx_x_____x__x__( "d", "D" );
+        Assert.Equal( "A2", readd._x___x_xxx_lorlerix_x__x__( "a" ) );
+        Assert.Null( readd._x___x_xxx_lorlerix_x__x__( "b" ) );
     }
 
     [Fact]

@@ -56,7 +56,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
             }
             var newNode = new LinkedListNode<CacheEntry>(new CacheEntry
 			{Key = key, Value = value});
-            _nodes.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => newNode);
+            _nodes.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (_lruList) { _lruList.Remove(existing); } return newNode; });
             _keysByValue.TryAdd(value, key);
 			_refCounts.TryAdd(key, 1);
             lock (_lruList)
