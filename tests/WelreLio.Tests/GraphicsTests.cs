@@ -144,6 +144,10 @@ public class GraphicsTests
         Assert.Null( canvas.GetMetadata( "missing" ) );
         Assert.Null( other.GetMetadata( "k" ) );
         Assert.Null( canvas.GetTag( "k" ) );
+
+        // a later canvas reads nothing that an earlier one left, even where their hash codes meet
+        for( int i = 0; i < 30000; i++ ) { using var old = new SKCanvas( bitmap ); old.SetMetadata( "k", i ); old.SetTag( "k", i ); }
+        for( int i = 0; i < 30000; i++ ) { using var fresh = new SKCanvas( bitmap ); Assert.Null( fresh.GetMetadata( "k" ) ?? fresh.GetTag( "k" ) ); }
     }
 
     static SKPaint TextPaint( ) => new SKPaint { Typeface = SKTypeface.FromFamilyName( "DejaVu Sans" ), TextSize = 20, Color = SKColors.Black, IsAntialias = true };

@@ -1,6 +1,7 @@
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 
@@ -13,26 +14,15 @@ namespace WelreLio.SkiaCommon
     {
         public static void SetTag(this SKCanvas canvas, string key, object value)
         {
-            int referenceCode = canvas.GetHashCode();
-
-            if (!_canvasTags.ContainsKey(referenceCode))
-            {
-                _canvasTags[referenceCode] = new Dictionary<string, object>();
-            }
-
-            _canvasTags[referenceCode][key] = value;
+            _canvasTags.GetOrCreateValue(canvas)[key] = value;
         }
 
         public static object GetTag(this SKCanvas canvas, string key)
         {
-            int referenceCode = canvas.GetHashCode();
-
-            if (!_canvasTags.ContainsKey(referenceCode))
+            if (!_canvasTags.TryGetValue(canvas, out Dictionary<string, object> tags))
             {
                 return null;
             }
-
-            Dictionary<string, object> tags = _canvasTags[referenceCode];
 
             if (!tags.ContainsKey(key))
             {
@@ -94,7 +84,7 @@ namespace WelreLio.SkiaCommon
         }
 #endif
 
-        static Dictionary<int, Dictionary<string, object>> _canvasTags = new Dictionary<int, Dictionary<string, object>>();
+        static ConditionalWeakTable<SKCanvas, Dictionary<string, object>> _canvasTags = new ConditionalWeakTable<SKCanvas, Dictionary<string, object>>();
 
         public static float MeasureMarginalSpace(this SKPaint paint,
             string text)

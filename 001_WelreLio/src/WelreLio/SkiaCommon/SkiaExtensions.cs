@@ -2,6 +2,7 @@ using System;
 using SkiaSharp;
 using SkiaSharp.HarfBuzz;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using Topten.RichTextKit;
@@ -19,15 +20,13 @@ namespace WelreLio.SkiaCommon
         /// on a canvas that is larger than the actual view
         /// (ex: 3 times larger for a paged canvas)
         /// </summary>
-        static Dictionary<int, Dictionary<string, object>> canvasMetadata = new Dictionary<int, Dictionary<string, object>>();
+        static ConditionalWeakTable<SKCanvas, Dictionary<string, object>> canvasMetadata = new ConditionalWeakTable<SKCanvas, Dictionary<string, object>>();
         /// <summary>
-        /// Entries are keyed by the canvas hash code and are not removed by anything here.
+        /// Entries are kept per canvas object and go with it when it is collected.
         /// </summary>
         public static void SetMetadata(this SKCanvas canvas, string key, object value)
         {
-            var hash = canvas.GetHashCode();
-            if (!canvasMetadata.ContainsKey(hash)) canvasMetadata[hash] = new Dictionary<string, object>();
-            canvasMetadata[hash][key] = value;
+            canvasMetadata.GetOrCreateValue(canvas)[key] = value;
         }
 
         /// <summary>
@@ -35,9 +34,7 @@ namespace WelreLio.SkiaCommon
         /// </summary>
         public static object GetMetadata(this SKCanvas canvas, string key)
         {
-            var hash = canvas.GetHashCode();
-            if (!canvasMetadata.ContainsKey(hash)) return null;
-            var metadata = canvasMetadata[hash];
+            if (!canvasMetadata.TryGetValue(canvas, out var metadata)) return null;
             if (!metadata.ContainsKey(key)) return null;
             return metadata[key];
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Linq;
 using System.Text;
 using SkiaSharp;
@@ -17,25 +18,20 @@ namespace WelreLio._x_x__xx__x_x__xxx_xx_x
 	public static class SkiaExtensions
 	{
 		private static readonly ILogger Logger = LoggerFactory.GetLogger(DecodeString("MHBlG]*$\u007F\u000B4\u000F\u000C7\u0014ïäÿù°öÇÚÛ\u0084°»³³\u0097\u0082\u009D\u0097r", ""));
-		private static Dictionary<int, Dictionary<string, object>> CanvasValues = new Dictionary<int, Dictionary<string, object>>();
+		private static ConditionalWeakTable<SKCanvas, Dictionary<string, object>> CanvasValues = new ConditionalWeakTable<SKCanvas, Dictionary<string, object>>();
 		private static int shapeFailureCount;
 		private static MemoryCache ShaperCache = new MemoryCache(new MemoryCacheOptions { SizeLimit = 256 });
 
 
 		public static void SetCanvasValue(this SKCanvas canvas, string key, object value)
 		{
-			var canvasId = canvas.GetHashCode();
-			if (!CanvasValues.ContainsKey(canvasId))
-				CanvasValues[canvasId] = new Dictionary<string, object>();
-			CanvasValues[canvasId][key] = value;
+			CanvasValues.GetOrCreateValue(canvas)[key] = value;
 		}
 
 		public static object GetCanvasValue(this SKCanvas canvas, string key)
 		{
-			var canvasId = canvas.GetHashCode();
-			if (!CanvasValues.ContainsKey(canvasId))
+			if (!CanvasValues.TryGetValue(canvas, out Dictionary<string, object> values))
 				return null;
-			Dictionary<string, object> values = CanvasValues[canvasId];
 			if (!values.ContainsKey(key))
 				return null;
 			return values[key];
