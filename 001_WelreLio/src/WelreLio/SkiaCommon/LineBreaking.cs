@@ -265,7 +265,7 @@ namespace WelreLio.SkiaCommon {
 				case LineBreakClass.PO:
 				case LineBreakClass.PR:
 
-					return true;
+					return false;
 			}
 			return false;
 		}
