@@ -771,11 +771,11 @@ namespace WelreLio.Sys
         {
             var builder = new System.Text.StringBuilder();
 
-            foreach (char c in text.ToCharArray())
+            foreach (Rune c in text.EnumerateRunes())
             {
-                if (SafeUrlChars.IndexOf(c) != -1)
+                if (c.IsBmp && SafeUrlChars.IndexOf((char)c.Value) != -1)
                 {
-                    builder.Append(c);
+                    builder.Append((char)c.Value);
                 }
                 else
                 {

@@ -1480,11 +1480,11 @@ public static class StringUtils
    {
       StringBuilder
          builder = new();
-      foreach (char c in url.ToCharArray())
+      foreach (Rune c in url.EnumerateRunes())
       {
-         if (SafeUrlChars.IndexOf(c) != -1)
+         if (c.IsBmp && SafeUrlChars.IndexOf((char)c.Value) != -1)
          {
-            builder.Append(c);
+            builder.Append((char)c.Value);
          }
          else
          {

@@ -1195,12 +1195,12 @@ public static class StringUtils
     public static String EscapeUrl(String url)
     {
         var escapedstring = new StringBuilder();
-        foreach (var c in url.ToCharArray())
+        foreach (var c in url.EnumerateRunes())
         {
             //We do not want to escape certain characters, most importantly : and / and []
-            if (UrlSafeChars.IndexOf(c) != -1)
+            if (c.IsBmp && UrlSafeChars.IndexOf((char)c.Value) != -1)
             {
-                escapedstring.Append(c);
+                escapedstring.Append((char)c.Value);
                 continue;
             }
 

@@ -896,11 +896,11 @@ namespace WelreLio.Sys
         public static string EncodeUrl(string url)
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            foreach (char c in url.ToCharArray())
+            foreach (System.Text.Rune c in url.EnumerateRunes())
             {
-                if (UnreservedUrlChars.IndexOf(c) != -1)
+                if (c.IsBmp && UnreservedUrlChars.IndexOf((char)c.Value) != -1)
                 {
-                    builder.Append(c);
+                    builder.Append((char)c.Value);
                 }
                 else
                 {

@@ -766,11 +766,11 @@ namespace WelreLio.Sys
 		public static string EncodeUrl(string url)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			foreach (char c in url.ToCharArray())
+			foreach (Rune c in url.EnumerateRunes())
 			{
-				if ((UrlSafeChars.IndexOf(c) != -1))
+				if ((c.IsBmp && UrlSafeChars.IndexOf((char)c.Value) != -1))
 				{
-					stringBuilder.Append(c);
+					stringBuilder.Append((char)c.Value);
 				}
 				else
 				{

@@ -809,10 +809,9 @@ namespace WelreLio.Sys {
 
 		public static string EncodeUrl( string text ) {
 			var stringBuilder = new StringBuilder();
-			char[] chars = text.ToCharArray();
-			foreach ( char ch in chars ) {
-				if ( UrlSafeCharacters.IndexOf( ch ) != -1 ) {
-					stringBuilder.Append( ch );
+			foreach ( Rune ch in text.EnumerateRunes() ) {
+				if ( ch.IsBmp && UrlSafeCharacters.IndexOf( (char)ch.Value ) != -1 ) {
+					stringBuilder.Append( (char)ch.Value );
 				}
 				else {
 					stringBuilder.Append( WebUtility.UrlEncode( ch.ToString() ) );

@@ -582,9 +582,9 @@ namespace WelreLio.Utilities
         public static string	EncodeUrl(string url)
         {
             StringBuilder builder = new StringBuilder();
-            foreach(char c in url.ToCharArray())
+            foreach(Rune c in url.EnumerateRunes())
             {
-                if(UrlSafeChars.IndexOf(c) != -1) builder.Append(c);
+                if(c.IsBmp && UrlSafeChars.IndexOf((char)c.Value) != -1) builder.Append((char)c.Value);
                 else builder.Append(WebUtility.UrlEncode(c.ToString()));
             }
             return builder.ToString();

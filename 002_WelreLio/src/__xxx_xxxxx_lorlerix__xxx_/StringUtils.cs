@@ -953,9 +953,9 @@ public static class StringUtils
     public static string EncodeUrl(string text)
     {
         var builder = new StringBuilder();
-        foreach (var ch in text.ToCharArray())
-            if (UrlSafeChars.IndexOf(ch) != -1)
-                builder.Append(ch);
+        foreach (var ch in text.EnumerateRunes())
+            if (ch.IsBmp && UrlSafeChars.IndexOf((char)ch.Value) != -1)
+                builder.Append((char)ch.Value);
             else
                 builder.Append(WebUtility.UrlEncode(ch.ToString()));
 
