@@ -68,12 +68,12 @@ public class HtmlTextTests
         Assert.Equal( "x<y", toText( "x&amp;lt;y" ) );
         // entity names keep their case; plain text after an '&' that starts no entity stays as it is
         Assert.Equal( "AT&T Été a & b", toText( "AT&amp;T &Eacute;t&eacute; a & b" ) );
-        Assert.Equal( "abA", toText( "a<x <y>>b&#65;" ) );
+        Assert.Equal( "abAB", toText( "a<x <y>>b&#65;&#x42;" ) );
         Assert.Null( toText( null ) );
         // two hidden-string copies: text after an encoded '&' and after a bare '&' is read as text, tags and all
         foreach( var copy in new Func<string, string>[] { WelreLio._x__x_xx___x___xxx__xxx_.HtmlText.ToPlainText,
                      WelreLio._xxx_x_x_xxx_lorlerix__x_xx._xxxxxxx_xxxxx_____lorlerix.__x___xxxxxx__x__x___xxx } )
-            Assert.Equal( "AT&T Corp; a & b;", copy( "AT&#38;T <i>Corp</i>; a & <b>b</b>;" ) );
+            Assert.Equal( "AT&T Corp; a & b;A", copy( "AT&#38;T <i>Corp</i>; a & <b>b</b>;&#x41;" ) );
     }
 
     [Fact]
@@ -81,7 +81,7 @@ public class HtmlTextTests
     {
         var reduce = WelreLio.__xxxxxx_x_x___x_xx___x.HtmlCleaner.ReduceHtml;
         Assert.Equal( "a x\n\nc", reduce( "<b>a</b> x\n\n\n\n c " ) );
-        Assert.Equal( "aAb", reduce( "a&#65;b" ) );
+        Assert.Equal( "aABb", reduce( "a&#65;&#X42;b" ) );
         Assert.Equal( "a&50;b", reduce( "a&50;b" ) );
         Assert.Equal( "AT&T Été a & b", reduce( "AT&amp;T &Eacute;t&eacute; a & b" ) );
     }

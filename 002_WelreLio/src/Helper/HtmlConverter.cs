@@ -128,7 +128,7 @@ namespace WelreLio.Helper
             if (entity.StartsWith(DecodeString("ý", "»÷ö4Ôe")))
             {
                 int value = 0;
-                if (!int.TryParse(entity.Substring(1), out value))
+                if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out value) : int.TryParse(entity.Substring(1), out value)))
                 {
                     return "";
                 }

@@ -159,7 +159,7 @@ namespace WelreLio.Scraping
 			if (entity.StartsWith(DecryptString("\r", "ÝÆ!hý{¶3")))
 			{
 				int c = 0;
-				if (int.TryParse(entity.Substring(1), out c) == false)
+				if ((entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out c) : int.TryParse(entity.Substring(1), out c)) == false)
 				{
 					return "";
 				}

@@ -231,7 +231,7 @@ namespace WelreLio.Sys
             if (entity.StartsWith(DecodeString("\u0083", "")))
             {
                 int code = 0;
-                if (!int.TryParse(entity.Substring(1), out code))
+                if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
                 {
                     return "";
                 }

@@ -230,7 +230,7 @@ namespace WelreLio.Sys
                     "&!\u007F0£ÀÓgÉ§¨¿å×ÅÍýðÜêÔÅÇ¿Ç¿÷ÑÊ¾ÏûÙÙæïÿÜ÷CØßáäùåíç")))
             {
                 var code = 0;
-                if (!int.TryParse(entity.Substring(1), out code)) return "";
+                if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code))) return "";
                 return ((char)code).ToString();
             }
 

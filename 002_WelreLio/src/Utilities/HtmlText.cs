@@ -120,7 +120,7 @@ namespace WelreLio.Utilities
             if (entity.StartsWith(Decode("&", "NvrÍò\u0089òJ0")))
             {
                 int code = 0;
-                if (!int.TryParse(entity.Substring(1), out code))
+                if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
                 {
                     return "";
                 }

@@ -105,7 +105,7 @@ namespace WelreLio._x_______xxx_xxx__x_x_
             if (entity.StartsWith("#"))
             {
                 var code = 0;
-                if (!int.TryParse(entity.Substring(1), out code))
+                if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
                     return "";
                 else
                     return ((char)code).ToString();

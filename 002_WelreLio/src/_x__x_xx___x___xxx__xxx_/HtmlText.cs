@@ -102,7 +102,7 @@ public class HtmlText
         if (entity.StartsWith(Decrypt("N", "x·fÖ\u0019\u0017\rrrGãÑ\u0096")))
         {
             int code = 0;
-            if (!Int32.TryParse(entity.Substring(1), out code))
+            if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? Int32.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : Int32.TryParse(entity.Substring(1), out code)))
                 return "";
             return ((char)code).ToString();
         }

@@ -139,7 +139,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
             {
                 // Check for invalid number parse.
                 int value = 0;
-                if (!int.TryParse(code.Substring(1), out value))
+                if (!(code.Length > 1 && char.ToLowerInvariant(code[1]) == 'x' ? int.TryParse(code.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out value) : int.TryParse(code.Substring(1), out value)))
                 {
                     return "";
                 }

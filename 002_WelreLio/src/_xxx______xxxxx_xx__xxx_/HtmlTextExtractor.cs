@@ -103,7 +103,7 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
         private static string DecodeEntity(string entityName) {
             if (entityName.StartsWith(Decrypt("[", "ðÍÕãJB=i\u0014\u0012¤"))) {
                 var code = 0;
-                if (!int.TryParse(entityName.Substring(1), out code)) {
+                if (!(entityName.Length > 1 && char.ToLowerInvariant(entityName[1]) == 'x' ? int.TryParse(entityName.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entityName.Substring(1), out code))) {
                     return "";
                 }
 

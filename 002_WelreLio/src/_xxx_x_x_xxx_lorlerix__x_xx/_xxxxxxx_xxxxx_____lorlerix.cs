@@ -174,7 +174,7 @@ public class _xxxxxxx_xxxxx_____lorlerix
         {
             int code = 0;
 
-            if (!int.TryParse(entity.Substring(1), out code))
+            if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
             {
                 return "";
             }

@@ -121,7 +121,7 @@ public class _xxx__xxxxx_x_x___lorlerix_
         if (entity.StartsWith(DecryptString("\u00AD", @"Ë²ñ¼«Ì²ÞÇÙÌ")))
         {
             var code = 0;
-            if (!int.TryParse(entity.Substring(1), out code))
+            if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
             {
                 return "";
             }
