@@ -173,6 +173,21 @@ public class CommonStructuresTests
         Assert.Null(readd.Get("b"));
     }
 
+    // Gets and releases of one key on several threads lose no count, and a Get that races
+    // the eviction or re-adding of its key does not throw.
+    [Fact]
+    public void RefCountedLruCacheKeepsCountsAcrossThreads()
+    {
+        var counted = new RefCountedLruCache<int, string>(1, false);
+        counted.Add(0, "0");
+        Parallel.For(0, 4, _ => { for (int i = 0; i < 20000; i++) { counted.Get(0); counted.Release("0"); } });
+        counted.Release("0");
+        Assert.Throws<Exception>(() => counted.Release("0"));
+
+        var churn = new RefCountedLruCache<int, string>(1, true);
+        Parallel.For(0, 4, t => { for (int i = 0; i < 50000; i++) { if (t == 0) churn.Add(i % 2, $"{i % 2}"); else churn.Get(i % 2); } });
+    }
+
     private static (int max, int ran) RunLimited(Action<Action<int>, Action> start, ManualResetEventSlim idle)
     {
         int running = 0, max = 0, ran = 0;

@@ -210,6 +210,15 @@ public class HtmlTextTests
         readd._______xxx_x_____x__x__( "d", "D" );
         Assert.Equal( "A2", readd._x___x_xxx_lorlerix_x__x__( "a" ) );
         Assert.Null( readd._x___x_xxx_lorlerix_x__x__( "b" ) );
+
+        // gets and releases on several threads lose no count; a get racing eviction or re-adding does not throw
+        var counted = new WelreLio._x_lorlerix___xx_xx_xx_x_.___xx_lorlerix_____x_x_____<int, string>( 1, false );
+        counted._______xxx_x_____x__x__( 0, "0" );
+        Parallel.For( 0, 4, _ => { for( int i = 0; i < 20000; i++ ) { counted._x___x_xxx_lorlerix_x__x__( 0 ); counted._x_x__x_x__xx_x_x_x__xxx( "0" ); } } );
+        counted._x_x__x_x__xx_x_x_x__xxx( "0" );
+        Assert.Throws<Exception>( ( ) => counted._x_x__x_x__xx_x_x_x__xxx( "0" ) );
+        var churn = new WelreLio._x_lorlerix___xx_xx_xx_x_.___xx_lorlerix_____x_x_____<int, string>( 1, true );
+        Parallel.For( 0, 4, t => { for( int i = 0; i < 50000; i++ ) { if( t == 0 ) churn._______xxx_x_____x__x__( i % 2, $"{i % 2}" ); else churn._x___x_xxx_lorlerix_x__x__( i % 2 ); } } );
     }
 
     [Fact]

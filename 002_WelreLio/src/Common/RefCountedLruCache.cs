@@ -36,15 +36,15 @@ namespace WelreLio.Common
 		public TValue Get(TKey key)
 		{
 			LinkedListNode<CacheEntry> result;
-			if (nodesByKey.TryGetValue(key, out result))
+			lock (lruList)
 			{
-				lock (lruList)
+				if (nodesByKey.TryGetValue(key, out result))
 				{
 					lruList.Remove(result);
 					lruList.AddFirst(result);
 					refCounts[key]++;
+					return result.Value.Value;
 				}
-				return result.Value.Value;
 			}
 			return default(TValue);
 		}
@@ -60,11 +60,11 @@ namespace WelreLio.Common
 				Key = key,
 				Value = value
 			});
-			nodesByKey.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (lruList) { lruList.Remove(existing); } return newNode; });
-			keysByValue.TryAdd(value, key);
-			refCounts.TryAdd(key, 1);
 			lock (lruList)
 			{
+				nodesByKey.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (lruList) { lruList.Remove(existing); } return newNode; });
+				keysByValue.TryAdd(value, key);
+				refCounts.TryAdd(key, 1);
 				lruList.AddFirst(newNode);
 			}
 		}
@@ -110,12 +110,15 @@ namespace WelreLio.Common
 
 		public void Release(TValue value)
 		{
-			TKey key = keysByValue[value];
-			if (refCounts[key] == 0)
+			lock (lruList)
 			{
-				throw new Exception(Decode("=8\u001DK", "S\u0083J5lA;¦{HR\u0093ÞB·") + $"{key}" + Decode("", "1ì\u000F&\u000FqÚ"));
+				TKey key = keysByValue[value];
+				if (refCounts[key] == 0)
+				{
+					throw new Exception(Decode("=8\u001DK", "S\u0083J5lA;¦{HR\u0093ÞB·") + $"{key}" + Decode("", "1ì\u000F&\u000FqÚ"));
+				}
+				refCounts[key]--;
 			}
-			refCounts[key]--;
 		}
 
 		private static string Decode(string text, string key)

@@ -26,15 +26,15 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
         }
         public TValue _x___x_xxx_lorlerix_x__x__(TKey key)
         {
-            if (_nodes.TryGetValue(key, out var node))
+            lock (_lruList)
             {
-                lock (_lruList)
+                if (_nodes.TryGetValue(key, out var node))
                 {
                     _lruList.Remove(node);
                     _lruList.AddFirst(node);
                     _refCounts[key]++;
+                    return node.Value.Value;
                 }
-                return node.Value.Value;
             }
             return default;
         }
@@ -56,11 +56,11 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
             }
             var newNode = new LinkedListNode<CacheEntry>(new CacheEntry
 			{Key = key, Value = value});
-            _nodes.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (_lruList) { _lruList.Remove(existing); } return newNode; });
-            _keysByValue.TryAdd(value, key);
-			_refCounts.TryAdd(key, 1);
             lock (_lruList)
             {
+                _nodes.AddOrUpdate(key, newNode, (TKey _, LinkedListNode<CacheEntry> existing) => { lock (_lruList) { _lruList.Remove(existing); } return newNode; });
+                _keysByValue.TryAdd(value, key);
+                _refCounts.TryAdd(key, 1);
                 _lruList.AddFirst(newNode);
             }
         }
@@ -101,12 +101,15 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
         }
         public void _x_x__x_x__xx_x_x_x__xxx(TValue value)
         {
-            var key = _keysByValue[value];
-            if (_refCounts[key] == 0)
+            lock (_lruList)
             {
-                throw new Exception(Decode("!4!\u007F", "óqª:À'WÇ\u008DµÆ²ÈÔ&") + $"{key}" + Decode("", "ûÜ`\u001Avï¹r"));
+                var key = _keysByValue[value];
+                if (_refCounts[key] == 0)
+                {
+                    throw new Exception(Decode("!4!\u007F", "óqª:À'WÇ\u008DµÆ²ÈÔ&") + $"{key}" + Decode("", "ûÜ`\u001Avï¹r"));
+                }
+                _refCounts[key]--;
             }
-            _refCounts[key]--;
         }
         private class CacheEntry
         {
