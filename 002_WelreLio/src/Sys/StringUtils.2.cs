@@ -1735,9 +1735,10 @@ public static class StringUtils
    public static int ParseHex(string text)
    {
       int value = -1;
-      int.TryParse(text, NumberStyles.HexNumber,
+      if (!int.TryParse(text, NumberStyles.HexNumber,
                    CultureInfo.InvariantCulture, out value
-      );
+      ))
+         return -1;
 
       return value;
    }
