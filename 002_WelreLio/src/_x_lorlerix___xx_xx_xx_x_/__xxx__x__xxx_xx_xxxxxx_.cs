@@ -92,7 +92,10 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
         /// </summary>
         public bool __x___xx_x_x__xxx__lorlerix(T item)
         {
-            return _pending.Contains(item);
+            lock (_syncRoot)
+            {
+                return _pending.Contains(item);
+            }
         }
 
         /// <summary>
