@@ -106,6 +106,7 @@ namespace WelreLio.Sys {
         public static string GetLastSegment(
             string path)
         {
+            path = path.TrimEnd('/');
             return path
                 .Substring(
                     path

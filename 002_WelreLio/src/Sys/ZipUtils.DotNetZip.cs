@@ -121,6 +121,7 @@ namespace WelreLio.Sys
 
         public static string OnlyFileName(string fileWithPath)
         {
+            fileWithPath = fileWithPath.TrimEnd('/');
             return fileWithPath.Substring(fileWithPath.LastIndexOf('/') + 1);
         }
 

@@ -133,6 +133,7 @@ namespace WelreLio._____x__x__x_xx___x_x_
 
         public static string GetLastSegment(string path)
         {
+            path = path.TrimEnd('/');
             return path.Substring(path.LastIndexOf('/') + 1);
         }
 

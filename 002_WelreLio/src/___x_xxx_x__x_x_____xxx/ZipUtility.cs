@@ -104,6 +104,7 @@ namespace WelreLio.___x_xxx_x__x_x_____xxx
 
         public static string GetLastSegment(string path)
         {
+            path = path.TrimEnd('/');
             return path.Substring(path.LastIndexOf('/') + 1);
         }
 
