@@ -68,7 +68,7 @@ public class HtmlTextTests
         Assert.Equal( "x<y", toText( "x&amp;lt;y" ) );
         // entity names keep their case; plain text after an '&' that starts no entity stays as it is
         Assert.Equal( "AT&T Été a & b", toText( "AT&amp;T &Eacute;t&eacute; a & b" ) );
-        Assert.Equal( "abAB", toText( "a<x <y>>b&#65;&#x42;" ) );
+        Assert.Equal( "abAB\U0001F600", toText( "a<x <y>>b&#65;&#x42;&#128512;" ) );
         Assert.Null( toText( null ) );
         // two hidden-string copies: text after an encoded '&' and after a bare '&' is read as text, tags and all
         foreach( var copy in new Func<string, string>[] { WelreLio._x__x_xx___x___xxx__xxx_.HtmlText.ToPlainText,

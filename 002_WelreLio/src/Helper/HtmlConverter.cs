@@ -132,7 +132,7 @@ namespace WelreLio.Helper
                 {
                     return "";
                 }
-                return ((char)value).ToString();
+                return (value > 0xFFFF && value <= 0x10FFFF ? char.ConvertFromUtf32(value) : ((char)value).ToString());
             }
 
             return WebUtility.HtmlDecode(DecodeString("Ê", "") + entity + DecodeString("x", ""));

@@ -163,7 +163,7 @@ namespace WelreLio.Scraping
 				{
 					return "";
 				}
-				return ((char)c).ToString();
+				return (c > 0xFFFF && c <= 0x10FFFF ? char.ConvertFromUtf32(c) : ((char)c).ToString());
 			}
 			else
 			{

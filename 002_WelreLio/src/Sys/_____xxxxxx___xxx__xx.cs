@@ -236,7 +236,7 @@ namespace WelreLio.Sys
                     return "";
                 }
 
-                return ((char)code).ToString();
+                return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
 
             return System.Net.WebUtility.HtmlDecode(DecodeString("#", "ºã\n\\Ñ\u001Cù") + entity + DecodeString("j", "\u0014\u001B¥|O"));

@@ -231,7 +231,7 @@ namespace WelreLio.Sys
             {
                 var code = 0;
                 if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code))) return "";
-                return ((char)code).ToString();
+                return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
 
             return System.Net.WebUtility.HtmlDecode(Decode("]", "ä2\u009FÄ\u009DËÕa6³") + entity +

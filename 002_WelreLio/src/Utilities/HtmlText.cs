@@ -124,7 +124,7 @@ namespace WelreLio.Utilities
                 {
                     return "";
                 }
-                return ((char)code).ToString();
+                return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
             return WebUtility.HtmlDecode(Decode("ù", "") + entity + Decode("¡", "{\u0093â¨¤ã{6¦"));
         }

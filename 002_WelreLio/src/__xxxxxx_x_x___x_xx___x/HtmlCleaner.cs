@@ -122,7 +122,7 @@ namespace WelreLio.__xxxxxx_x_x___x_xx___x
             {
                 int code = 0;
                 if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code))) { return ""; }
-                return ((char)code).ToString();
+                return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
             return WebUtility.HtmlDecode("&" + entity + ";");
         }

@@ -108,7 +108,7 @@ namespace WelreLio._x_______xxx_xxx__x_x_
                 if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? int.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : int.TryParse(entity.Substring(1), out code)))
                     return "";
                 else
-                    return ((char)code).ToString();
+                    return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
             else
             {

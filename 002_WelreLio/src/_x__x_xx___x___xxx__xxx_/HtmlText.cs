@@ -104,7 +104,7 @@ public class HtmlText
             int code = 0;
             if (!(entity.Length > 1 && char.ToLowerInvariant(entity[1]) == 'x' ? Int32.TryParse(entity.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code) : Int32.TryParse(entity.Substring(1), out code)))
                 return "";
-            return ((char)code).ToString();
+            return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
         }
 
         return System.Net.WebUtility.HtmlDecode(Decrypt("ç", "£wÈÝxEÞ\u001E÷â") + entity + Decrypt("Ç", "¿í¤ñm"));

@@ -144,7 +144,7 @@ namespace WelreLio._x_lorlerix___xx_xx_xx_x_
                     return "";
                 }
                 // Convert code.
-                return ((char)value).ToString();
+                return (value > 0xFFFF && value <= 0x10FFFF ? char.ConvertFromUtf32(value) : ((char)value).ToString());
             }
             return WebUtility.HtmlDecode(Unscramble("Ü", "") + code + Unscramble("\u0001", "\u0010ÎP\u000Bl\u000B:9\u0093ü"));
         }

@@ -107,7 +107,7 @@ namespace WelreLio._xxx______xxxxx_xx__xxx_
                     return "";
                 }
 
-                return ((char)code).ToString();
+                return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
             }
 
             return WebUtility.HtmlDecode(Decrypt("Æ", "") + entityName +

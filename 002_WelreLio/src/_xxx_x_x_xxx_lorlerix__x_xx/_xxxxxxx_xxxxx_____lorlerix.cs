@@ -179,7 +179,7 @@ public class _xxxxxxx_xxxxx_____lorlerix
                 return "";
             }
 
-            return ((char)code).ToString();
+            return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
         }
 
         return WebUtility.HtmlDecode(

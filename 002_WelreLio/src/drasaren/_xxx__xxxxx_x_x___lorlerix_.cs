@@ -126,7 +126,7 @@ public class _xxx__xxxxx_x_x___lorlerix_
                 return "";
             }
 
-            return ((char)code).ToString();
+            return (code > 0xFFFF && code <= 0x10FFFF ? char.ConvertFromUtf32(code) : ((char)code).ToString());
         }
 
         return WebUtility.HtmlDecode(DecryptString("¯", "s©84üø") + entity +
